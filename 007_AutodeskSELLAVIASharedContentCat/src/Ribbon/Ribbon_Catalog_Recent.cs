@@ -1,0 +1,38 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Autodesk.SELLAVIASharedContent.CatalogBuilder.Ribbon;
+namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Ribbon
+{
+    /// <summary>
+    /// Interaction logic for Ribbon_Catalog_Recent.xaml
+    /// </summary>
+    public partial class Ribbon_Catalog_Recent : UserControl
+    {
+        public Ribbon_Catalog_Recent()
+        {
+            InitializeComponent();
+            ExtraInitialize();
+        }
+        private void ExtraInitialize()
+        {
+        }
+
+        //Event handlers
+        private void RibbonCatalogRecent_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            TemplateOpenCmd td = new TemplateOpenCmd();
+            // The double-clicked control's Tag carries the recent item passed to the open command.
+            td.Execute((sender as ContentControl).Tag);
+        }
+        private void Control_KeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.F1)
+            {
+                HelpHookup.InvokeHelpUrl(null);
+                // Marked handled so outer KeyUp handlers skip F1 and help opens only once.
+                e.Handled = true;
+            }
+        }
+    }
+}
