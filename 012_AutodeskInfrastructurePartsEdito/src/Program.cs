@@ -28,9 +28,9 @@ namespace Autodesk.InfrastructurePartsEditor
             try
             {
                 // All args, including the script path at args[0], become sys.argv, so the script
-                // sees its own path first as it would under python.exe. initSigInt: false leaves
+                // sees its own path first as it would under python.exe. initSigs: false leaves
                 // Ctrl+C handling to the host.
-                PythonEngine.Initialize(args, initSigInt: false);
+                PythonEngine.Initialize(args, initSigs: false);
                 using (Py.GIL())
                 {
                     dynamic sys = Py.Import("sys");
