@@ -87,6 +87,11 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils
         /// <param name="name">Name of the element to return</param>
         /// <param name="deflt">Default value if the requested name is not found</param>
         /// <returns></returns>
+        public object GetPropertyValue(string name)
+        {
+            return GetPropertyValue(name, (object)null);
+        }
+
         public virtual double GetPropertyValue(string name, double deflt = -1)
         {
             object t = null;
@@ -133,6 +138,11 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils
         /// <param name="deflt">the default value to return</param>
         /// <typeparam name="T">the type to cast the dictionary value to</typeparam>
         /// <returns>the dictionary value in the specified type</returns>
+        public T GetPropertyValue<T>(string name)
+        {
+            return GetPropertyValue<T>(name, default(T));
+        }
+
         public virtual T GetPropertyValue<T>(string name, T deflt)
         {
             object t = null;
@@ -187,11 +197,16 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils
         /// </summary>
         /// <param name="name">the key in the dictionary</param>
         /// <param name="value">the object to add to the dictionary</param>
-        public virtual void SetPropertyValue(string name, object value, bool setOnlyGeometry = false)
+        public virtual void SetPropertyValue(string name, object value, bool checkOwner = false)
         {
-            // setOnlyGeometry is not used here and exists for overriding classes. An existing key
+            // checkOwner is not used here and exists for overriding classes. An existing key
             // is overwritten.
             Properties[name] = value;
+        }
+
+        public void SetPropertyValue<T>(string name, T value)
+        {
+            SetPropertyValue(name, (object)value);
         }
 
         /// <summary>

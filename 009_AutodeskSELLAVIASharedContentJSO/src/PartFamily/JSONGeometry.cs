@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Autodesk.SELLAVIASharedContent.JSONUtils.JSONHandler;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
 using Newtonsoft.Json;
 

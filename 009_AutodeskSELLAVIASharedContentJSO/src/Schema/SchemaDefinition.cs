@@ -5,7 +5,6 @@ using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Web.Script.Serialization;
-using Autodesk.SELLAVIASharedContent.JSONUtils.Utility;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Config;
 using Autodesk.SELLAVIASharedContent.JSONUtils.SELLAVIADictionary;

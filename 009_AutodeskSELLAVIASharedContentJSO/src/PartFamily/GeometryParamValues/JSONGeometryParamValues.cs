@@ -1,5 +1,5 @@
 using Autodesk.Infrastructure.ContentTools.Storage;
-using Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript;
+using Script = Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript.Script;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord;
 using Autodesk.SELLAVIASharedContent.JSONUtils.SELLAVIADictionary;
 using System;
@@ -101,7 +101,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.GeometryParamValue
         }
     
 
-        public bool SetValue(string key, object value, bool setOnlyGeometry = false)
+        public bool SetValue(string key, object value, bool setAppliesToSize = false)
         {
             // Without special geometry, an unknown key is rejected before m_ParamDict[key] is
             // indexed.
@@ -109,9 +109,9 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.GeometryParamValue
                 return false;
                         
             if (m_AllowSpezialGeometry)
-                SetPropertyValue(key, value, setOnlyGeometry);
+                SetPropertyValue(key, value, setAppliesToSize);
             else
-                SetPropertyValue(key, HelperUtils.ConvertValue(value, GetInternalFieldType(m_ParamDict[key].ParamType)), setOnlyGeometry);
+                SetPropertyValue(key, HelperUtils.ConvertValue(value, GetInternalFieldType(m_ParamDict[key].ParamType)), setAppliesToSize);
 
             return true;
         }

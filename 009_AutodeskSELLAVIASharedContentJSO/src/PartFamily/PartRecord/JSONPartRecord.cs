@@ -3,14 +3,12 @@ using System.Collections;
 using System;
 using System.Linq;
 using Autodesk.SELLAVIASharedContent.JSONUtils;
-using Autodesk.SELLAVIASharedContent.JSONUtils.JSONHandler;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.GeometryParamValues;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.Port;
 using Autodesk.SELLAVIASharedContent.JSONUtils.SELLAVIADictionary;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration.NominalDiameter;
 using Newtonsoft.Json;
-using AdiCtStorageHelpers;
 
 namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord
 {

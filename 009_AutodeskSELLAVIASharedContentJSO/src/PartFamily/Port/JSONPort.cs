@@ -408,7 +408,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.Port
         /// <returns>Guid based on identifying port features</returns>
         public Guid CalcPortId()
         {
-            return (this.CalcPortId(Owner.Owner.PartFamilyId,this));
+            return (CalcPortId(Owner.Owner.PartFamilyId,this));
         }
 
         /// <summary>
