@@ -40,14 +40,13 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex
         {
             get 
             {
-                // With the leading slash, "/Parts/d/c/x.ACItem" splits into 5 parts, not 4, so
-                // null is returned for Uris made by SetUri.
+                // With the leading slash, "/Parts/d/c/x.ACItem" splits into 5 parts.
                 string[] parts = Uri.Split(new char[] { '/' });
-                if (parts.Length != 4)
+                if (parts.Length != 5)
                 {
                     return null;
                 }
-                return parts[2];
+                return parts[3];
             }
         }
 
@@ -57,11 +56,11 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex
             get
             {
                 string[] parts = Uri.Split(new char[] { '/' });
-                if (parts.Length != 4)
+                if (parts.Length != 5)
                 {
                     return null;
                 }
-                return parts[1];
+                return parts[2];
             }
         }
 

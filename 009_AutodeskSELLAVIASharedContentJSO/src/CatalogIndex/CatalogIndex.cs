@@ -393,7 +393,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex
                         foreach (JToken tok in jarr)
                         {
                             // This is used to know the id . . eg 43bd27ff-ed4e-498e-bb7d-b72cd3d8d84c
-                            CatalogContentDefinition defn = new CatalogContentDefinition(tok["LocalName"].ToString(), Uri = tok["Uri"].ToString());
+                            CatalogContentDefinition defn = new CatalogContentDefinition(tok["LocalName"].ToString(), tok["Uri"].ToString());
                             
                             // A repeated id overwrites the dictionary entry but is added to the
                             // key list again.
@@ -409,7 +409,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex
         /*
          * Content contains the stuff known by us .. add extras other than uri and local name
          */
-        public ArrayList Contents
+        public List<CatalogContentDefinition> Contents
         {
             get
             {
@@ -417,7 +417,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex
                 {
                     var cnt = this.Content; // Populate content..
 
-                    ArrayList rlist = new ArrayList();
+                    List<CatalogContentDefinition> rlist = new List<CatalogContentDefinition>();
                     foreach (string pf in m_ContentKeys)
                     {
                         rlist.Add(this[pf]);

@@ -12,6 +12,11 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily
 			this.Parent = owner;
 
 		}
+		public JSONGeometry(JSONPartFamily owner)
+			: this(owner, new Dictionary<string, object>())
+		{
+		}
+
 		[JsonIgnore]
 		public JSONPartFamily Parent { get; set; }
 

@@ -12,6 +12,11 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily
 			this.Owner = owner; 
 		}
 
+		public JSONOccurrence(JSONGeometry owner)
+			: this(owner, new Dictionary<string, object>())
+		{
+		}
+
 		[JsonIgnore]
 		public JSONGeometry Owner { get; set; }
 

@@ -813,6 +813,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily
         {
             Reduced = -1,
             Plain = 0,
+            NOMINALCOMPAREOPTIONCENTER = Plain,
             Expanded = 1
         }
 
@@ -1309,7 +1310,11 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily
             // being in m_props yet.
             traverse(tmp_temp[kEmbeddedData] as IDictionary<string, object>);
 
+            // The traversed (converted) embedded data is kept, and the wrapper is rebuilt over
+            // the new dictionary so the top-level values read back as the document's.
+            tmp_temp[kEmbeddedData] = EmbeddedData;
             m_props = tmp_temp;
+            m_acitemDict = null;
         }
 
         void traverse(IDictionary<string, Object> node)

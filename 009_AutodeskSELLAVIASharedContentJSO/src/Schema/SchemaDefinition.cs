@@ -295,6 +295,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.Schema
         /// </summary>
         void traverseStar()
         {
+            if (starProps == null) return;
             foreach (var cd in starProps)
             {
                 PartClassSchema parent = null;

@@ -215,6 +215,10 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration.NominalDiameter
             return this.CompareTo((NominalDiameter)other) == 0;
         }
 
+        public static bool operator ==(NominalDiameter a, NominalDiameter b) { return a.Equals(b); }
+
+        public static bool operator !=(NominalDiameter a, NominalDiameter b) { return !a.Equals(b); }
+
         public override int GetHashCode()
         {
             // Measures are truncated to int so values that CompareTo treats as equal (e.g. 1.99995
@@ -432,7 +436,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration.NominalDiameter
             return nd;
         }
 
-        public NominalDiameter GetAlternativeND(NominalDiameterMap ndmap)
+        public NominalDiameter GetAlternativeND(NominalDiameterMap ndmap = null)
         {
             NominalDiameter nd = new NominalDiameter();
             // A null map uses the cached alternative if present, giving a round size only; its own

@@ -56,8 +56,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord
 		public JSONPartRecord(string PartFamilyClassName)
 			: base()
 		{
-			// Owner is null here, so SetDefault reaches Owner.FamilyClassDefinition and throws
-			// unless the size property list is empty.
+			// Owner is null here, so SetDefault takes the class from the schema in use.
 			this.SetDefault(PartFamilyClassName);
 			return;
 		}
@@ -87,6 +86,9 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord
         [JsonIgnore]
 		public string ClassName { get => m_ClassName; set => m_ClassName = value; }
 
+		// The owner's class, or without an owner the class from the schema in use.
+		PartClassSchema ClassDefinition => this.Owner?.FamilyClassDefinition ?? SchemaDefinition.ActualSchemaDefinition.Get().GetClassDefinition(this.ClassName);
+
 		private void SetDefault(string PartFamilyClassName)
 		{
 			this.ClassName = PartFamilyClassName;
@@ -95,7 +97,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord
 			{
 				// Size-related properties take the family class default, converted through
 				// SetValue to the declared field type.
-				object varValue = this.Owner.FamilyClassDefinition.Properties[key].DefaultValue;
+				object varValue = this.ClassDefinition.Properties[key].DefaultValue;
 				if (varValue == null)
 				{
 					this.SetValue(key, null);
@@ -129,9 +131,8 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord
 					{
 						m_globalFamilyProperties = new ArrayList();
 						m_globalSizeProperties = new ArrayList();
-						// This branch runs only when Owner is null, so the Owner.Owner lookup
-						// throws a NullReferenceException.
-						PartClassSchema schema =  this.Owner.Owner.GetClassDefinition(this.ClassName);
+						// Without an owner the class comes from the schema in use.
+						PartClassSchema schema =  SchemaDefinition.ActualSchemaDefinition.Get().GetClassDefinition(this.ClassName);
 						foreach(var p in schema.Properties)
 						{
 							if (!p.Value.isSizeRelated)
@@ -164,7 +165,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord
 									{
 										// If the description lookup throws, the empty
 										// PropertyDescription created above is kept.
-										newpd = Owner.Owner.getPropertyDescription(y.Key);
+										newpd = SchemaDefinition.ActualSchemaDefinition.Get().getPropertyDescription(y.Key);
 									}
 									catch(Exception e)
 									{
@@ -223,7 +224,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord
 				{
 					// Size properties are stored on the record after conversion to the family
 					// class field type.
-					this.SetPropertyValue(key, HelperUtils.ConvertValue(value, this.Owner.FamilyClassDefinition.Properties[key].FieldType), checkOwner: false);
+					this.SetPropertyValue(key, HelperUtils.ConvertValue(value, this.ClassDefinition.Properties[key].FieldType), checkOwner: false);
 				}
 				else if (this.GlobalFamilyProperties.Contains(key) && this.Owner != null)
 				{
