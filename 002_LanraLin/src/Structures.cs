@@ -333,11 +333,11 @@ namespace LanraLin
 
 
 
-            // After the file is written it is read back line by line and rewritten. innername of
-            // the first chapter is appended after every line that contains a Chapter start tag
-            // with a title attribute. This needs at least one chapter whenever such a line exists,
-            // or Chapters[0] throws.
+            // After the file is written it is read back line by line and rewritten. Each
+            // chapter's innername is appended after the line that holds its Chapter start tag
+            // with a title attribute.
             System.IO.StreamReader sr = new System.IO.StreamReader(filePath);
+            int chapterIdx = 0;
 
             System.Text.StringBuilder sb = new System.Text.StringBuilder(1024 * 10);
             string tmpstr = string.Empty;
@@ -348,7 +348,7 @@ namespace LanraLin
 
                 if (tmpstr.Contains("<Chapter title="))
                 {
-                    sb.Append(Chapters[0].innername);
+                    sb.Append(Chapters[chapterIdx++].innername);
                 }
                 // Lines are rejoined with CRLF whatever line ending the writer used. The
                 // StreamWriter below writes UTF-8 without a byte order mark.
@@ -404,10 +404,7 @@ namespace LanraLin
                 }
                 reader.Read();
 
-                // Every case must move the reader forward. A node name not listed here, such as
-                // whitespace or a comment with reading positioned on it, does not advance the
-                // reader, so the loop never ends. The loop relies on whitespace being skipped by
-                // the caller's reader settings.
+                // Every case must move the reader forward; a node not listed here is skipped.
                 while (true)
                 {
                     switch (reader.LocalName)
@@ -463,6 +460,9 @@ namespace LanraLin
                             // through its end tag, so repeated chapters are read in order.
                             System.Xml.Serialization.XmlSerializer serializer1 = new System.Xml.Serialization.XmlSerializer(typeof(Chapter));
                             Chapters.Add((Chapter)serializer1.Deserialize(reader));
+                            break;
+                        default:
+                            reader.Skip();
                             break;
 
                     }
@@ -895,7 +895,7 @@ namespace LanraLin
 
         /// <summary>
         /// 章の名前を取得、設定する
-        /// Chapter要素のname属性からデータを取得
+        /// Chapter要素のtitle属性からデータを取得
         /// </summary>
         public string name { get; set; }
 
@@ -923,19 +923,16 @@ namespace LanraLin
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
-            // The value read comes from the name attribute, but WriteXml emits it as title. A file
-            // this class wrote therefore reads back with name set to whatever the reader is on
-            // when no name attribute exists.
-            reader.MoveToAttribute("name");
+            // The name is read from the title attribute that WriteXml emits.
+            reader.MoveToAttribute("title");
             this.name = reader.Value;
             // The attribute value is kept separately from name, so it can be used after writing
             // even if name is edited.
             innername = this.name;
-            // These two reads leave the start tag and skip the whitespace before Desc. This
-            // depends on exactly one whitespace node being there.
+            // Leave the start tag and skip the chapter's text (its innername), if any, before Desc.
             reader.Read();
 
-            reader.Read();
+            if (reader.MoveToContent() == XmlNodeType.Text) reader.Read();
             this.Desc = reader.ReadElementString("Desc");
 
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(Part));
