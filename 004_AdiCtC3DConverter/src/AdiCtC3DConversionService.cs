@@ -2,13 +2,11 @@ using System;
 using System.Xml;
 using System.IO;
 using Newtonsoft.Json;
-using ADIJSON;
 using System.Collections.Generic;
 using AdiCtC3DConverter.Model;
 using System.Linq;
 using Autodesk.Aec.Content;
 using System.Collections;
-using AECDataUtility;
 
 namespace AdiCtC3DConverter
 {
@@ -64,6 +62,7 @@ namespace AdiCtC3DConverter
 				}
 				else
 				{
+					LogTermination();
 					return false;
 				}
 			}
@@ -71,6 +70,7 @@ namespace AdiCtC3DConverter
 			catch (Exception ex)
 			{
 				ErrorList.Add(ex.ToString());
+				LogTermination();
 				return false;
 			}
 
@@ -110,7 +110,10 @@ namespace AdiCtC3DConverter
 
 			destCatalog = CaMgdCatalogService.Instance.LoadCatalog(sqlitePath);
 			if (destCatalog == null)
+			{
+				LogTermination();
 				return false;
+			}
 
 			foreach (string jsonPath in jsonPaths)
 			{
@@ -307,7 +310,7 @@ namespace AdiCtC3DConverter
 							p.Value = ParseNode(property.XPath, record, rootNode);
 							if (property.DataType == "enum")
 							{
-								var attDef = connectionPointDef[property.Name];
+								var attDef = engineeringDef[property.Name];
 								var enumIndex = _catalog.GetEnumIndex(attDef, p.Value);
 								if (enumIndex == 0)
 									p.Value = property.DefaultValue;
@@ -462,13 +465,13 @@ namespace AdiCtC3DConverter
 		{
 			PartDefinition definition = PartDefinition.Instance;
 
+			if (definition == null)
+				return false;
+
 			// The synonym maps are rebuilt for every family and stay in static fields, because
 			// ParseNode and the logging methods read them without receiving them as arguments.
 			_materialSynonymDict = definition.MaterialMapping.ToDictionary(x => x.FromType, x => x.ToType);
 			_jointEndTypeSynonymnDict = definition.JointEndTypeMapping.ToDictionary(x => x.FromType, x => x.ToType);
-
-			if (definition == null)
-				return false;
 
 			string industry = ParseNode(definition.Industry, rootNode, rootNode);
 			// When no industry is given, the family is treated as industry "WA".
