@@ -16,7 +16,7 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
         private const string kIamParametric = "IamParametric";
         private const string IkAssembly = "IAssembly";
 
-        public enum StreamType { ParamXml, DimensionImage, PreviewImage640, PreviewImage200, PreviewImage64, PreviewImage32, DirectoryOnly };
+        public enum StreamType { ParamXml, DimensionImage, PreviewImage640, PreviewImage200, PreviewImage64, PreviewImage32, DirectoryOnly, InvSource, PartBuilderGeom, Preview, Thumbnail };
 
         public readonly string ContentRoot;
         public readonly string TemplatesRoot;
@@ -55,14 +55,14 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
             m_manager = new GeometryTemplateManager(contentRoot);
         }
 
-        public List<string> GetScripts( string partType, string endType )
+        public string[] GetScripts( string partType, string endType )
         {
             // Folder script names come first in the list, followed by names from ScriptGroup.xml.
             // A name present in both sources appears twice.
-            List<string> scriptNames = INVScriptGroup.GetScripts(partType, endType);
-            scriptNames.AddRange(P3DScriptGroup.GetScripts(partType, endType));
+            List<string> scriptNames = INVScriptGroup.GetScripts(partType, endType) ?? new List<string>();
+            scriptNames.AddRange(P3DScriptGroup?.GetScripts(partType, endType) ?? new List<string>());
 
-            return scriptNames;
+            return scriptNames.ToArray();
         }
 
         public ArrayOfScript.Script FindScript( string scriptName )
@@ -192,7 +192,8 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
         {
             get
             {
-                if (null == m_p3dScriptGroup)
+                // A missing ScriptGroup.xml means no scripts from that source (null).
+                if (null == m_p3dScriptGroup && File.Exists(Path.Combine(ContentRoot, "ScriptGroup.xml")))
                 {
                     m_p3dScriptGroup = ScriptGroupHelper.FromXml(Path.Combine(ContentRoot, "ScriptGroup.xml"));
                     m_p3dScriptGroup.EnsurePrimaryKey();
@@ -251,6 +252,7 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
                                 relPath += "_640";
                                 break;
                             case StreamType.PreviewImage200:
+                            case StreamType.Preview:
                                 relPath += "_200";
                                 break;
                             case StreamType.PreviewImage32:
@@ -260,6 +262,7 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
                                 relPath += "_64";
                                 break;
                             case StreamType.DimensionImage:
+                            case StreamType.Thumbnail:
                                 relPath += "_640";
                                 break;
                         }
@@ -290,7 +293,7 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
             return result;
         }
 
-        public string GetInvMetaDataPath( string scriptName, StreamType type )
+        public string GetInvMetaDataPath( string scriptName, StreamType type = StreamType.DirectoryOnly )
         {
             // Names shorter than three characters cannot be split. "ABxyz" maps to
             // TemplatesRoot\AB\xyz.
@@ -308,6 +311,7 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
                     postfix = "dim.jpg";
                     break;
                 case StreamType.PreviewImage200:
+                case StreamType.Preview:
                     postfix = "200.jpg";
                     break;
                 case StreamType.PreviewImage32:
@@ -317,12 +321,15 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
                     postfix = "64.jpg";
                     break;
                 case StreamType.DimensionImage:
+                case StreamType.Thumbnail:
                     postfix = "dim.jpg";
                     break;
                 case StreamType.ParamXml:
                     postfix = "param.xml";
                     break;
                 case StreamType.DirectoryOnly:
+                case StreamType.InvSource:
+                case StreamType.PartBuilderGeom:
                     // An empty postfix makes Path.Combine return the template folder itself.
                     postfix = string.Empty;
                     break;

@@ -59,7 +59,7 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
             return value.Replace("'", "''");
         }
 
-        public List<string> GetScriptsByEngine( string engine )
+        public string[] GetScriptsByEngine( string engine )
         {
             if (string.IsNullOrEmpty(engine))
                 return null;
@@ -75,7 +75,7 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
                     scripts.Add(row["ScriptName"].ToString());
             }
 
-            return scripts;
+            return scripts.ToArray();
         }
 
         public List<string> GetScripts( string partType, string endType )
@@ -278,7 +278,9 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
             foundRow.Constraints.Add("Constraint1", primaryKey, true);
 
             var sgh = new ScriptGroupHelper(set);
-            sgh._Load(foundRow, path);
+            // A missing folder means no scripts from that source.
+            if (Directory.Exists(path))
+                sgh._Load(foundRow, path);
 
             return sgh;
         }
