@@ -110,7 +110,11 @@ namespace Autodesk.ZenlaTro.Common
             PickListName3d,
             PickListValue3d,
             PickListDescription3d,
-            JointDescription3d
+            JointDescription3d,
+            // Names the parts repository uses for the 3d display names of its table columns
+            // and part types; they share the Tables3d entries.
+            TABLECOLUMN = Tables3d,
+            EngineeringItem = Tables3d
         }
 
         #region Private Data Members

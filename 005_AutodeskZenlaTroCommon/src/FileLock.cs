@@ -223,8 +223,9 @@ namespace Autodesk.ZenlaTro.Common
 
         private bool LockFile()
         {
-            // Without wait, a readable stream opened without sharing counts as the lock.
-            if (!IsWaitLock)
+            // Without wait, a readable stream opened without sharing counts as the lock; a failed
+            // open is no lock in either mode.
+            if (!IsWaitLock || FileStream == null)
                 return FileStream != null && FileStream.CanRead;
 
             // An empty file still gets a one-byte range, because locking zero bytes would not

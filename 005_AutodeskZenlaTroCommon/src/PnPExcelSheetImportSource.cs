@@ -149,10 +149,11 @@ namespace Autodesk.ZenlaTro.Common
                 }
 
                 m_tempFileName = System.IO.Path.GetTempFileName();
+                // A CSV source is read directly; a workbook sheet is first saved to the temporary file.
+                string readFile = m_fileName;
                 if (string.Compare(ext, ".csv", true) != 0)
                 {
-                    // For a CSV source this branch is skipped, yet the reader still opens the
-                    // temporary file rather than m_fileName.
+                    readFile = m_tempFileName;
                     OpenWorkbook();
                     if (!GetWorkSheet(s))
                     {
@@ -169,11 +170,11 @@ namespace Autodesk.ZenlaTro.Common
                 }
                 if (m_unicode)
                 {
-                    m_reader = new CsvReader(m_tempFileName, Encoding.Unicode, '\t');
+                    m_reader = new CsvReader(readFile, Encoding.Unicode, '\t');
                 }
                 else
                 {
-                    m_reader = new CsvReader(m_tempFileName, Encoding.Default, ',');
+                    m_reader = new CsvReader(readFile, Encoding.Default, ',');
                 }
                 m_reader.Open();
                 m_propertyNames = m_reader.FieldNames;
