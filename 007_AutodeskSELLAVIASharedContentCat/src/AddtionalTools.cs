@@ -7,10 +7,9 @@ using System.Windows;
 using Microsoft.Win32;
 
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Helper;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Vault;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Toolset.Models;
 using Autodesk.SELLAVIASharedContent.Constants;
 using Autodesk.SELLAVIASharedContent.JSONUtils;
+using Enumeration = Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 {
@@ -29,7 +28,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             if (CurrentCatalogTemplate.Template.IsModified) // choose to save Modified or not
             {
                 FileSaveStatus buildsavestatus = PromptModified();
-                if (buildsavestatus != FileSaveStatus.OK)
+                if (buildsavestatus != FileSaveStatus.eSave)
                     return;
                 else //save the changes first
                 {
@@ -216,7 +215,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                                     var exportstatus = CatalogExportToCivil3D.ExportPressureSelectionToCivil3D(validateBuildPublishDialog.PSettings, validateBuildPublishDialog.SelectedFamilyList, ref civilLogPath);
                                     // WarnConverter still counts as a successful post, but its log
                                     // is listed under warnings rather than errors.
-                                    bool civilPost = exportstatus == CivilExportStatus.Success || exportstatus == CivilExportStatus.WarnConverter;
+                                    bool civilPost = exportstatus == CivilExportStatus.OK || exportstatus == CivilExportStatus.WarnConverter;
                                     string civilErrorMsg = (civilPost ? "Post pressure pipes to Civil succeed!" : "Post pressure pipes to Civil failed!");
                                     results.Add(new CheckInDefinition()
                                     {

@@ -8,25 +8,14 @@ using System.Diagnostics;
 using System.Resources;
 using System.Reflection;
 using Autodesk.Infrastructure.ContentTools;
-using Autodesk.Infrastructure.ContentTools.Shapes;
-using Autodesk.Infrastructure.ContentTools.Shapes.Geometry;
 using Autodesk.SELLAVIASharedContent.Constants;
-using Autodesk.Infrastructure.ContentTools.PartAssy;
 using XmlNode = System.Xml.XmlNode;
-using LinqToXsd;
-using Autodesk.Infrastructure.ContentTools.Morpheus;
 using Autodesk.Infrastructure.ContentTools.Storage;
 using System.Windows.Controls;
 using System.Threading.Tasks.Schedulers;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.CER;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.SplashScr;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.ContentBrowser;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.ContentLibrary;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.PropertyList;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.PropertyList.Chunk;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.ContentList;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.CommPipingList;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Model;
+using SplashScreen = Autodesk.SELLAVIASharedContent.CatalogBuilder.SplashScr.SplashScreen;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Helper;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
@@ -308,7 +297,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             if (IsRunningRegress)
             {
                 System.IO.Directory.CreateDirectory(FilePathUtils.TestResultsPath);
-                using (var test = new Autodesk.ZenlaTro.TestDriver())
+                using (var test = new TestDriver())
                 {
                     test.Setup(FilePathUtils.TestDLLsPath);
                     test.Yield();
@@ -513,14 +502,14 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         {
             bool installPathFound = false;
 
-            if (AscSdkWrapper.Initialize(ProductConstants.kMainName_ReleaseYear) == AscSdkWrapper.AscHrResult.Success)
+            if (AscSdkWrapper.Initialize(ProductConstants.kMainName_ReleaseYear) == AscSdkWrapper.AscStatus.ASC_SUCCESS)
             {
                 // The 260-character buffer matches kMaxPath, and the same size is passed to
                 // GetInstalledPath.
                 System.Text.StringBuilder path = new System.Text.StringBuilder((int)260);
 
 
-                if (AscSdkWrapper.GetInstalledPath(path, 260) == AscSdkWrapper.AscHrResult.Success && path.Length > 0)
+                if (AscSdkWrapper.GetInstalledPath(path, 260) == AscSdkWrapper.AscStatus.ASC_SUCCESS && path.Length > 0)
                 {
                     // The ASC folder goes in front of PATH so its native libraries load first in
                     // this process and in child processes.

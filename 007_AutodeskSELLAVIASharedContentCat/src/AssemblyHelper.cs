@@ -11,6 +11,7 @@ using Autodesk.SELLAVIASharedContent.CatalogBuilder.Properties;
 using Autodesk.SELLAVIASharedContent.JSONUtils;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
 using Autodesk.SELLAVIASharedContent.JSONUtils.SELLAVIADictionary;
+using AssemblyPropertiesClassDefinition = Autodesk.SELLAVIASharedContent.JSONUtils.SELLAVIADictionary.SELLAVIADictionary<string, Autodesk.SELLAVIASharedContent.JSONUtils.Schema.AssemblyPropertyDefinition>;
 using Script = Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript.Script;
 using Connection = Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript.Script.Connection;
 using Param = Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript.Script.Param;
@@ -956,20 +957,20 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
             string tmpFieldName = paramType.ToUpper();
 
-            if (tmpFieldName.Equals("INT16") || tmpFieldName.Equals("INT") || tmpFieldName.Equals(HelperUtils.kTypeInt16Upper) || tmpFieldName.Equals("INT32") ||
-                tmpFieldName.Equals(HelperUtils.kTypeInt32Upper))
+            if (tmpFieldName.Equals("INT16") || tmpFieldName.Equals("INT") || tmpFieldName.Equals(JSONUtils.HelperUtils.kTypeInt16Upper) || tmpFieldName.Equals("INT32") ||
+                tmpFieldName.Equals(JSONUtils.HelperUtils.kTypeInt32Upper))
             {
                 retVal = "INT";
             }
-            else if (tmpFieldName.Equals("BOOL") || tmpFieldName.Equals("BOOLEAN") || tmpFieldName.Equals(HelperUtils.kTypeBooleanUpper))
+            else if (tmpFieldName.Equals("BOOL") || tmpFieldName.Equals("BOOLEAN") || tmpFieldName.Equals(JSONUtils.HelperUtils.kTypeBooleanUpper))
             {
                 retVal = "BOOL";
             }
-            else if (tmpFieldName.Equals("STRING") || tmpFieldName.Equals(HelperUtils.kTypeStringUpper) || tmpFieldName.Equals("CHAR") || (tmpFieldName.Equals(HelperUtils.kTypeCharUpper)))
+            else if (tmpFieldName.Equals("STRING") || tmpFieldName.Equals(JSONUtils.HelperUtils.kTypeStringUpper) || tmpFieldName.Equals("CHAR") || (tmpFieldName.Equals(JSONUtils.HelperUtils.kTypeCharUpper)))
             {
                 retVal = "STRING";
             }
-            else if (tmpFieldName.Equals("DOUBLE") || tmpFieldName.Equals("FLOAT") || tmpFieldName.Equals(HelperUtils.kTypeDoubleUpper))
+            else if (tmpFieldName.Equals("DOUBLE") || tmpFieldName.Equals("FLOAT") || tmpFieldName.Equals(JSONUtils.HelperUtils.kTypeDoubleUpper))
             {
                 // Floating types default to ANGLE and count as LENGTH only when the unit is
                 // exactly "mm" or "in". Unmapped types return null.

@@ -1,5 +1,4 @@
 using Autodesk.SELLAVIASharedContent.JSONUtils;
-using Autodesk.SELLAVIASharedContent.JSONUtils.JSON_2_0;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
 using System;
@@ -224,7 +223,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             else
             {
 
-                MessageBox_Enhanced.Show(string.Format("Directory Not Found at {0}", inputDirectory), "Directory Not Found");
+                MessageBox_Enhanced.Show(string.Format("Directory Not Found at {0}", inputDirectory), "Directory Not Found", MessageBoxButton.OK);
                 return -1;
             }
         }

@@ -19,6 +19,11 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
     /// </summary>
     public class FilePathUtils
     {
+        // Win32 error codes (the low word of an IO exception's HResult).
+        public const int ERROR_ACCESS_DENIED = 5;
+        public const int ERROR_SHARING_VIOLATION = 32;
+        public const int ERROR_LOCK_VIOLATION = 33;
+        public const int ERROR_NETWORK_ACCESS_DENIED = 65;
         public static string kCatalogBuilderBaseName = HelperUtils.GetCurrentExeFileName(false);
         public const string kSizeEditingPropertySettings = "SizeEditingPropertySettings.json";
         public static string CatalogIndexFileExtension = ".ACCat";

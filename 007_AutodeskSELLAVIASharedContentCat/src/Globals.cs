@@ -5,8 +5,6 @@ using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Config;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration.NominalDiameter;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
-using Utils;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Common.Helpers;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 {

@@ -2,7 +2,6 @@ using System.Configuration;
 using System.Windows;
 using System.Windows.Forms;
 using Autodesk.SELLAVIASharedContent.Constants;
-using QUADROC = Autodesk.Infrastructure.ContentTools.Data;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 {

@@ -1,6 +1,5 @@
 using Autodesk.SELLAVIASharedContent.Constants;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
-using Autodesk.Infrastructure.ContentTools.Data;
 using Autodesk.Infrastructure.ContentTools.Storage;
 using System;
 using System.Collections.Generic;
@@ -17,7 +16,6 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using ContentSource = Autodesk.SELLAVIASharedContent.Constants.ProductConstants.ContentSource;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 {

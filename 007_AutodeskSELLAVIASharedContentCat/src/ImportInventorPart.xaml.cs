@@ -1,4 +1,3 @@
-using Ctc = Autodesk.SELLAVIASharedContent.Constants.ProductConstants.ContentSource;
 using Autodesk.Infrastructure.ContentTools.Storage;
 using System;
 using System.Collections.Generic;

@@ -230,7 +230,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             ListCollectionView lcv = (ListCollectionView)CollectionViewSource.GetDefaultView(this.m_dataGrid.ItemsSource);
             if (lcv != null)
             {
-                string type = HelperUtils.kTypeString;
+                string type = JSONUtils.HelperUtils.kTypeString;
                 IComparer customSort = new DataGridCustomCompare(sortDirection, column.SortMemberPath, type, true);
                 lcv.CustomSort = customSort;
             }

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using AdBrowserControl;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder

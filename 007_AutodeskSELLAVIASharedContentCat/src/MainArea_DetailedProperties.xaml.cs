@@ -211,7 +211,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                             cb.SetBinding(System.Windows.Controls.ComboBox.TextProperty, bindToSource);
                             itemToAdd = cb;
                         }
-                        else if (pj.FieldType.Equals(HelperUtils.kTypeBoolean))
+                        else if (pj.FieldType.Equals(JSONUtils.HelperUtils.kTypeBoolean))
                         {
                             System.Windows.Controls.CheckBox cb = new System.Windows.Controls.CheckBox();
                             cb.SetValue(Grid.RowProperty, row);
@@ -542,7 +542,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
                     cb.SetBinding(System.Windows.Controls.ComboBox.TextProperty, bindToContent);
                 }
-                else if (pj.FieldType.Equals(HelperUtils.kTypeBoolean))
+                else if (pj.FieldType.Equals(JSONUtils.HelperUtils.kTypeBoolean))
                 {
                     System.Windows.Controls.CheckBox cb = new System.Windows.Controls.CheckBox();
                     cb.SetValue(Grid.RowProperty, row);

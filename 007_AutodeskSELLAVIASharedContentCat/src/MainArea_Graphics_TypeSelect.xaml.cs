@@ -54,7 +54,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         /// </summary>
         public void UpdateRadioSelection(FamilyGeometryType type)
         {
-            if (type == FamilyGeometryType.P3D)
+            if (type == FamilyGeometryType.eP3DGeometry)
             {
                 rbGraphicsTypeLibrary.IsChecked = true;
                 rbGraphicsTypeInventor.IsChecked = false;

@@ -5,16 +5,12 @@ using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
-using System.Web.Script.Serialization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using Autodesk.SELLAVIASharedContent.Assets.ResponseObjects;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
 using Autodesk.SELLAVIASharedContent.JSONUtils;
-using Autodesk.SELLAVIASharedContent.StorageHelpers;
-using Autodesk.SELLAVIASharedContent.StorageHelpers.Response;
 using Microsoft.Win32;
 
 
@@ -196,7 +192,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             if (null != lcv)
             {
                 // Values are always compared as strings, whatever the column holds.
-                var dataType = HelperUtils.kTypeString;
+                var dataType = JSONUtils.HelperUtils.kTypeString;
                 IComparer comparer = new DataGridCustomCompare(sortDirection, column.SortMemberPath, dataType, false);
 
                 // Assigning CustomSort re-sorts the view at once.

@@ -6,12 +6,9 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
-using System.Web.Script.Serialization;
 
-using Autodesk.SELLAVIASharedContent.usercontrols;
 using Autodesk.SELLAVIASharedContent.JSONUtils;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Controls;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 {
@@ -112,42 +109,42 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
       m_dataGrid.RowValidationRules.Clear();
       m_dataGrid.RowValidationRules.Add(new AppearanceRowValidationRule());
       DataGridTextColumn c;
-      var v = CreateColumn("Priority", "Priority", HelperUtils.kTypeInt32, "Priority", false);
+      var v = CreateColumn("Priority", "Priority", JSONUtils.HelperUtils.kTypeInt32, "Priority", false);
       v.IsReadOnly = true;
       c = v as DataGridTextColumn;
       c.Foreground = SystemColors.GrayTextBrush;
       m_dataGrid.Columns.Add(v);
-      v = CreateColumn("Name", "Name", HelperUtils.kTypeStringName, "Name", false);
+      v = CreateColumn("Name", "Name", JSONUtils.HelperUtils.kTypeStringName, "Name", false);
       v.IsReadOnly = true;
       c = v as DataGridTextColumn;
       c.Foreground = SystemColors.GrayTextBrush;
       m_dataGrid.Columns.Add(v);
-      v = CreateColumn("Label", "Label", HelperUtils.kTypeString, "Label", false);
+      v = CreateColumn("Label", "Label", JSONUtils.HelperUtils.kTypeString, "Label", false);
       v.IsReadOnly = false;
       v.MinWidth = 100;
       v.MaxWidth = 300;
       m_dataGrid.Columns.Add(v);
-      v = CreateColumn("Tooltip", "Tooltip", HelperUtils.kTypeString, "Tooltip", true);
+      v = CreateColumn("Tooltip", "Tooltip", JSONUtils.HelperUtils.kTypeString, "Tooltip", true);
       v.IsReadOnly = false;
       v.MinWidth = 300;
       v.MaxWidth = 600;
       m_dataGrid.Columns.Add(v);
-      v = CreateColumn("Visible", "Visible", HelperUtils.kTypeBoolean, "Visible", false);
+      v = CreateColumn("Visible", "Visible", JSONUtils.HelperUtils.kTypeBoolean, "Visible", false);
       v.IsReadOnly = false;
       m_dataGrid.Columns.Add(v);
-      v = CreateColumn("Editable", "Editable", HelperUtils.kTypeBoolean, "Editable", false);
+      v = CreateColumn("Editable", "Editable", JSONUtils.HelperUtils.kTypeBoolean, "Editable", false);
       v.IsReadOnly = false;
       m_dataGrid.Columns.Add(v);
-      v = CreateColumn("DataType", "Type", HelperUtils.kTypeVector, "Override type", true);
+      v = CreateColumn("DataType", "Type", JSONUtils.HelperUtils.kTypeVector, "Override type", true);
       v.IsReadOnly = false;
       m_dataGrid.Columns.Add(v);
-      v = CreateColumn("MinValue", "Min Value", HelperUtils.kTypeDouble, "Min Value", true);
+      v = CreateColumn("MinValue", "Min Value", JSONUtils.HelperUtils.kTypeDouble, "Min Value", true);
       v.IsReadOnly = false;
       m_dataGrid.Columns.Add(v);
-      v = CreateColumn("MaxValue", "Max Value", HelperUtils.kTypeDouble, "Max Value", true);
+      v = CreateColumn("MaxValue", "Max Value", JSONUtils.HelperUtils.kTypeDouble, "Max Value", true);
       v.IsReadOnly = false;
       m_dataGrid.Columns.Add(v);
-      v = CreateColumn("GroupName", "Group Name", HelperUtils.kTypeString, "Group Name", true);
+      v = CreateColumn("GroupName", "Group Name", JSONUtils.HelperUtils.kTypeString, "Group Name", true);
       v.IsReadOnly = false;
       m_dataGrid.Columns.Add(v);
       m_dataGrid.EndInit();
@@ -179,7 +176,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         UpdateSourceTrigger = UpdateSourceTrigger.LostFocus,
         TargetNullValue = allowNull ? "" : null
       };
-      if(paramType.Equals(HelperUtils.kTypeDouble))
+      if(paramType.Equals(JSONUtils.HelperUtils.kTypeDouble))
       {
         // Shows doubles with three decimals, for example 2.5 appears as 2.500.
         binding.StringFormat = "{0:0.000}";
@@ -190,7 +187,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         };
         ColumnAlignment(result, TextAlignment.Right);
       }
-      else if (paramType.Equals(HelperUtils.kTypeInt16) || paramType.Equals(HelperUtils.kTypeInt32))
+      else if (paramType.Equals(JSONUtils.HelperUtils.kTypeInt16) || paramType.Equals(JSONUtils.HelperUtils.kTypeInt32))
       {
         binding.StringFormat = "{0:d}";
         result = new DataGridTextColumn
@@ -200,7 +197,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         };
         ColumnAlignment(result, TextAlignment.Right);
       }
-      else if (paramType.Equals(HelperUtils.kTypeBoolean))
+      else if (paramType.Equals(JSONUtils.HelperUtils.kTypeBoolean))
       {
         result = new DataGridCheckBoxColumn
         {
@@ -209,7 +206,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         };
         ColumnAlignment(result, TextAlignment.Center);
       }
-      else if (paramType.Equals(HelperUtils.kTypeVector))
+      else if (paramType.Equals(JSONUtils.HelperUtils.kTypeVector))
       {
         result = new DataGridComboBoxColumn
         {

@@ -1,10 +1,8 @@
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Ribbon;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models.StructuralFraming;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Properties;
-using HelperUtils;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -14,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using AvalonDock.Layout;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models.SELLAVIASchema;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 {
@@ -161,7 +158,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
                 CatalogTemplate Template = CurrentCatalogTemplate.Template;
                 DataContext = Template;
-                Window.Title = string.Format("{0} - {1} ({2})", Resources.IDS_MAIN_WINDOW_TITLE, SchemaUtils.ConfigSchemaType, TemplateInfo.TemplateFilePath);
+                Window.Title = string.Format("{0} - {1} ({2})", Properties.Resources.IDS_MAIN_WINDOW_TITLE, SchemaUtils.ConfigSchemaType, TemplateInfo.TemplateFilePath);
                 maPartsOverview.ResetLastSearchBoxDefinition();
                 PartSelected4Operations = null;
                 IsReloading = true;
@@ -374,13 +371,13 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         /// </summary>
         public bool PromptToRemoveFamily()
         {
-            string Title = Resources.IDS_REMOVE_FAMILY_CAPTION;
+            string Title = Properties.Resources.IDS_REMOVE_FAMILY_CAPTION;
             
             PartFamilyTemplate partFamilyTemplate = PartSelected4Operations as PartFamilyTemplate ?? CurrentCatalogTemplate.Template.CurrentFamily;
             if (!PartFamilyTemplate.IsFamily(partFamilyTemplate))
                 return false;
             string familyName = partFamilyTemplate.PartFamilyLocalName;
-            string Message = string.Format(Resources.IDS_REMOVE_FAMILY_CONFIRM,
+            string Message = string.Format(Properties.Resources.IDS_REMOVE_FAMILY_CONFIRM,
                 familyName);
             MessageBoxResult choice = Autodesk.SELLAVIASharedContent.CatalogBuilder.MessageBox_Enhanced.Show(
                         App.Current.ToplevelWindow.Peek(),
@@ -590,8 +587,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         /// <returns>FileSaveStatus</returns>
         private FileSaveStatus PromptToSave(string FileName)
         {
-            string Title = Resources.IDS_MAIN_WINDOW_TITLE;
-            string Message = string.Format(Resources.IDS_SAVE_DLG_PROMPT, FileName);
+            string Title = Properties.Resources.IDS_MAIN_WINDOW_TITLE;
+            string Message = string.Format(Properties.Resources.IDS_SAVE_DLG_PROMPT, FileName);
 
             MessageBoxResult Choice = MessageBox.Show(Message, Title, MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
 
@@ -628,8 +625,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         /// <param name="FileName">Catalog file name</param>
         private void PromptCannotSave(string FileName)
         {
-            string Title = Resources.IDS_FILE_READONLY;
-            string Message = string.Format(Resources.IDS_FILE_READONLY_ALERT, FileName);
+            string Title = Properties.Resources.IDS_FILE_READONLY;
+            string Message = string.Format(Properties.Resources.IDS_FILE_READONLY_ALERT, FileName);
             MessageBox.Show(Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
         }
 

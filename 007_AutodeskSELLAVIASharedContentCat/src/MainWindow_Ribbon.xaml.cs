@@ -1,5 +1,4 @@
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Support;
 using Fluent;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder

@@ -43,7 +43,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                 schemaType = parameter.ToString();
             }
 
-            this.CurrentCatalogTemplate.NewTemplateCmd(this.CurrentCatalogTemplate.OwnerMainWindow, schemaType);
+            CurrentCatalogTemplate.NewTemplateCmd(CurrentCatalogTemplate.OwnerMainWindow, schemaType);
         }
     }
     // -------------------------
@@ -478,7 +478,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             if (CurrentCatalogTemplate.OwnerMainWindow.DuplicateFamily(null))
             {
                 // Outside the part list view the selection is cleared after duplicating.
-                if (CurrentCatalogTemplate.OwnerMainWindow.maPartsOverview.ViewState != Autodesk.SELLAVIASharedContent.CatalogBuilder.MainWindow.PartOverviewViewState.ePartList)
+                if (CurrentCatalogTemplate.OwnerMainWindow.maPartsOverview.ViewState != MainAreaType.eGroupListView)
                     CurrentCatalogTemplate.UnSelectFamily();
             }
         }
@@ -588,7 +588,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             if (action == FileSaveStatus.eCancel)
                 return;
 
-            this.CurrentCatalogTemplate.OpenCatalogCmd();
+            CurrentCatalogTemplate.OpenCatalogCmd();
         }
     }
 

@@ -10,7 +10,6 @@ using System.Windows.Input;
 
 using System.Diagnostics.CodeAnalysis;
 
-using AdiCtStorageHelpers;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
@@ -294,7 +293,7 @@ DependencyProperty.RegisterAttached("ContextMenuOpened", typeof(bool), typeof(Tr
                 if (hit is TreeViewItem || !(hit is FrameworkElement))
                     break;
                 var fe = (FrameworkElement)hit;
-                hit = fe.Parent ?? fe.TemplatedParent;
+                hit = (fe.Parent ?? fe.TemplatedParent) as IInputElement;
             }
             TreeViewItem item = hit as TreeViewItem;
             if (item != null)

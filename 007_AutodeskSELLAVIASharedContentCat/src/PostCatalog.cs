@@ -1,6 +1,6 @@
 using Autodesk.Infrastructure.ContentTools;
 using Autodesk.Infrastructure.ContentTools.Storage;
-using Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript;
+using static Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Helper;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Properties;
@@ -11,6 +11,7 @@ using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.GeometryParamValues;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.Port;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
+using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models.InfraWorks;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,7 +20,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using System.Xml;
-using static Autodesk.SELLAVIASharedContent.CatalogBuilder.BuildCatalog;
+using Autodesk.SELLAVIASharedContent.CatalogBuilder.BuildCatalog;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 {

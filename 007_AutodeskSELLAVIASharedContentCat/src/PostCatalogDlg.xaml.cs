@@ -10,7 +10,6 @@ using WF = System.Windows.Forms;
 using Autodesk.SELLAVIASharedContent.JSONUtils;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models.InfraWorks;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Toolset.Models;
 
 
 

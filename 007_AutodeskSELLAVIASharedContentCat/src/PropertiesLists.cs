@@ -8,7 +8,6 @@ using Autodesk.Infrastructure.ContentTools.Storage;
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 {
     using Autodesk.SELLAVIASharedContent.CatalogBuilder.Properties;
-    using Autodesk.SELLAVIASharedContent.CatalogBuilder.Catalogs;
     using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
     /// <summary>
     /// List of properties used to further filter components.

@@ -203,7 +203,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                     matchColumns.Add(current.Key);
                     // Only string-typed fields are checked by default, since the search compares
                     // text.
-                    if (current.Value.FieldType.Equals(HelperUtils.kTypeString))
+                    if (current.Value.FieldType.Equals(JSONUtils.HelperUtils.kTypeString))
                     {
                         defaultSelection.Add(current.Key);
                     }
@@ -219,7 +219,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                 if (!matchColumns.Contains(current2.Key))
                 {
                     matchColumns.Add(current2.Key);
-                    if (current2.Value.FieldType.Equals(HelperUtils.kTypeString))
+                    if (current2.Value.FieldType.Equals(JSONUtils.HelperUtils.kTypeString))
                     {
                         defaultSelection.Add(current2.Key);
                     }

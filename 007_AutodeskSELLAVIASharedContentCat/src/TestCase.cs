@@ -15,29 +15,6 @@ using Autodesk.Infrastructure.ContentTools.Storage;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 {
-    public interface ITestCase
-    {
-        /// <summary>
-        /// Only to be called by test cases. You should call Pass() from a T-case if it has passed
-        /// </summary>
-        /// <returns></returns>
-        bool Pass();
-
-        /// <summary>
-        /// Only to be called by test cases. You should call Fail() from a T-case if it has failed
-        /// </summary>
-        /// <param name="reason"></param>
-        /// <returns></returns>
-        bool Fail(string reason);
-        
-        void Assert(bool condition);
-        
-        bool Run(params object[] args);
-
-        string Name { get; set; }
-        TestDriver Driver { get; set; }
-    }
-
     public abstract class TestCase : ITestCase
     {
         public abstract bool Run(params object[] args);

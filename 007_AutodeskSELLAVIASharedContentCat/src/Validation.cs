@@ -1,4 +1,3 @@
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.PropertyParamParser;
 using Autodesk.Infrastructure.ContentTools.Storage;
 using System;
 using System.Collections.Generic;

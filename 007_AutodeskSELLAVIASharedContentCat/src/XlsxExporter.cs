@@ -10,12 +10,10 @@ using System.Windows.Input;
 using System.Windows.Markup;
 
 using Autodesk.Infrastructure.ContentTools.Storage;
-using Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.JsonGlue;
+using static Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.XLSXWrapper;
 using Autodesk.SELLAVIASharedContent.JSONUtils;
-using Autodesk.SELLAVIASharedContent.JSONUtils.CatalogJSON;
 using Autodesk.SELLAVIASharedContent.JSONUtils.SELLAVIADictionary;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration.NominalDiameter;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration;
@@ -609,7 +607,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         //
         //Creates meta data for the sheet: graphic columns, port property columns and part property columns.
         //
-        public void setXlsFileHeader(PartFamilyTemplate Ft, string xlsDir, ICPSCExcelWrapper xlsxWrapper, out string partGeometryDomain, out PartClassSchema cpart, out string geoParms, out ICPSCExcelSheetDescriptionData sheetDecoration, out Dictionary<string, ICPSCExcelExportViewColumnDsc> columnDscs, out Script scriptMetadata)
+        public void setXlsFileHeader(PartFamilyTemplate Ft, string xlsDir, ICPSCExcelWrapper xlsxWrapper, out string partGeometryDomain, out PartClassSchema cpart, out string partType, out string geoParms, out ICPSCExcelSheetDescriptionData sheetDecoration, out Dictionary<string, ICPSCExcelExportViewColumnDsc> columnDscs, out Script scriptMetadata)
         {
             // Columns are defined in this order: graphic and size columns, port columns, part
             // class columns, then two hidden read-only marker columns.
@@ -619,7 +617,6 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             cpart = null;
             geoParms = null;
             partGeometryDomain = null;
-            string partType;
             bool bAllSame;
             int portCnt;
 

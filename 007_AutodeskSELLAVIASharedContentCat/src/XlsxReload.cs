@@ -10,7 +10,6 @@ using System.Collections;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.Port;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
-using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamilyStructure;
 using Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.GeometryParamValues;
@@ -18,11 +17,9 @@ using Autodesk.SELLAVIASharedContent.JSONUtils.SELLAVIADictionary;
 
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.XLSXWrapper;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Enums;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Values;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Properties;
 
-using TaskDialog_Enhanced;
+using static Autodesk.SELLAVIASharedContent.CatalogBuilder.TaskDialog_Enhanced;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 {
@@ -80,7 +77,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             {
                 // With no catalog path given, the path is built from the template's drafts folder,
                 // catalog name and schema type.
-                CatalogFile = FilePathUtils.getACCatFileName(actTemplate.DraftsFolder, actTemplate.CatalogName, schemaType: actTemplate.Settings.SchemaType);
+                CatalogFile = FilePathUtils.getACCatFileName(actTemplate.DraftsFolder, actTemplate.CatalogName, contentDomain: actTemplate.Settings.SchemaType);
             }
 
             using (ICPSCExcelWrapper wrapper = new ICPSCExcelWrapper(ExcelFile, true))

@@ -108,7 +108,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                        
                         urlsForShared.Add(logDef);
                     }
-                    else if (checkInItem.LibType == FilePathUtils.ContentLibType.InfraworksLibrary)//IW
+                    else if (checkInItem.LibType == FilePathUtils.ContentLibType.ModelLibrary)//IW
                     {
                         urlsForModels.Add(logDef);
                     }

@@ -49,14 +49,6 @@ namespace AvalonDock
     {
         public LayoutDocument Document { get; set; }
     }
-
-    public interface ILayoutUpdateStrategy
-    {
-        bool BeforeInsertAnchorable(LayoutRoot layout, LayoutAnchorable anchorableToShow, ILayoutContainer destinationContainer);
-        void AfterInsertAnchorable(LayoutRoot layout, LayoutAnchorable anchorableShown);
-        bool BeforeInsertDocument(LayoutRoot layout, LayoutDocument anchorableToShow, ILayoutContainer destinationContainer);
-        void AfterInsertDocument(LayoutRoot layout, LayoutDocument anchorableShown);
-    }
 }
 
 namespace AvalonDock.Controls
@@ -81,6 +73,14 @@ namespace AvalonDock.Layout
     public interface ILayoutGroup : ILayoutContainer
     {
         void InsertChildAt(int index, object element);
+    }
+
+    public interface ILayoutUpdateStrategy
+    {
+        bool BeforeInsertAnchorable(LayoutRoot layout, LayoutAnchorable anchorableToShow, ILayoutContainer destinationContainer);
+        void AfterInsertAnchorable(LayoutRoot layout, LayoutAnchorable anchorableShown);
+        bool BeforeInsertDocument(LayoutRoot layout, LayoutDocument anchorableToShow, ILayoutContainer destinationContainer);
+        void AfterInsertDocument(LayoutRoot layout, LayoutDocument anchorableShown);
     }
 
     public class LayoutRoot : ContentControl { }

@@ -24,7 +24,13 @@ namespace Fluent
         public bool IsInQuickAccessToolBar(UIElement element) => QuickAccessItems.Any(i => i.Target == element);
     }
 
-    public class RibbonTabItem : TabItem { }
+    [ContentProperty("Groups")]
+    public class RibbonTabItem : TabItem
+    {
+        private readonly StackPanel m_Groups = new StackPanel { Orientation = Orientation.Horizontal };
+        public RibbonTabItem() { Content = m_Groups; }
+        public UIElementCollection Groups => m_Groups.Children;
+    }
 
     public class RibbonGroupBox : HeaderedItemsControl { }
 

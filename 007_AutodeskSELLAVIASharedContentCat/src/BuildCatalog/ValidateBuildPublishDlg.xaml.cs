@@ -394,7 +394,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.BuildCatalog
             PSettings.ModelPath = modelPath;
 
             var models = IWHelper.GetLocalModels();
-            models.Add(new IWModel(isNewModelItem: true)); // add NewModel item
+            models.Add(new IWModel(isSelector: true)); // add NewModel item
             lv_Model.ModelContainer = PSettings.ModelContainer = new IWModelContainer(models);
 
             lv_Model.ShowViewSelector = false; // do not show view selector

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.CER;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Utility;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.CER
 {

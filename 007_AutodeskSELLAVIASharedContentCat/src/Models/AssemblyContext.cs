@@ -7,6 +7,7 @@ using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
 using Autodesk.Infrastructure.ContentTools.Storage;
+using Script = Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript.Script;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
 {

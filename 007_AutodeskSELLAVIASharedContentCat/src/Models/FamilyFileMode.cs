@@ -1,7 +1,5 @@
 using Autodesk.Infrastructure.ContentTools;
 using Autodesk.Infrastructure.ContentTools.Storage;
-using Impress.Shared.AdiPathUtils.Mgd;
-using Impress.Shared.Autodesk.ContentTools.Common.FileUtils.Mgd;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

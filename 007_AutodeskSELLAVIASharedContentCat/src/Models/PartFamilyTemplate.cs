@@ -14,14 +14,13 @@ using System.Collections.Specialized;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Linq;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Properties;
-using Autodesk.Infrastructure.ContentTools.Utilities;
 using Autodesk.Infrastructure.ContentTools.Storage;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily;
-using AdiCtStorageHelpers;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration;
-using Autodesk.Preview;
+using NominalDiameter = Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration.NominalDiameter;
 using Autodesk.SELLAVIASharedContent.JSONUtils.SELLAVIADictionary;
+using SizeContext = Autodesk.SELLAVIASharedContent.JSONUtils.SELLAVIADictionary.SELLAVIADictionary<Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration.NominalDiameter.NominalDiameter, object>;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.Port;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Config;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord;
@@ -30,7 +29,7 @@ using System.Threading.Tasks;
 using System.Threading;
 using System.Runtime.Serialization.Json;
 using System.Drawing;
-using Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript;
+using static Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript;
 using System.Dynamic;
 
 
@@ -262,7 +261,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
             // last for "to".
             sizeFrom = getMatchingSizeRangeDefString(sizeFrom);
             sizeTo = getMatchingSizeRangeDefString(sizeTo, default(NominalDiameter.NominalDiameter), false);
-            SizeRange = new FamilySizeRange(this, unit, sizeFrom, sizeTo, SizeType);
+            SizeRange = new FamilySizeRange(this, unit, sizeFrom, sizeTo, SizeType, BUseCustomSize);
 
             LengthUnit = SizeRange.Unit;
             m_FamilyJSON.SetValue("LengthUnit", LengthUnit);
@@ -3096,7 +3095,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
                     // upgrade sizes
                     this.DisplaySizeFrom = getMatchingSizeRangeDefString(this.DisplaySizeFrom, fromND);
                     this.DisplaySizeTo = getMatchingSizeRangeDefString(this.DisplaySizeTo, toND, false);
-                    this.SizeRange = new FamilySizeRange(this, CurrentCatalogTemplate.Template.Settings.Unit, this.DisplaySizeFrom, this.DisplaySizeTo, this.SizeType);
+                    this.SizeRange = new FamilySizeRange(this, CurrentCatalogTemplate.Template.Settings.Unit, this.DisplaySizeFrom, this.DisplaySizeTo, this.SizeType, BUseCustomSize);
                     sizeChange = true;
                 }
                 PrimaryEndType = value;

@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.Port;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
-using Autodesk.RawFamilyEditSaveLoad;
 using System.Xml.Serialization;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
@@ -47,7 +46,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
                         // definition is used instead.
                         try
                         {
-                            className = CatalogTemplate.CurrentCatalogTemplate.CurrentFamily.FamilyJSON.FamilyClassDefinition.PortDefinitionName;
+                            className = CurrentCatalogTemplate.CurrentFamily.FamilyJSON.FamilyClassDefinition.PortDefinitionName;
                         }
                         catch (Exception)
                         {

@@ -1,11 +1,5 @@
 using System;
 
-using AcEditorWrapper;
-using AcExtensions;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Utility;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.ViewModels.CommandTasks;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
 {

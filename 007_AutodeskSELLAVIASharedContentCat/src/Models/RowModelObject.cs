@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using Autodesk.SELLAVIASharedContent.CatalogBuilder.Views;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.DetailRecord;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.GeometryParamValues;

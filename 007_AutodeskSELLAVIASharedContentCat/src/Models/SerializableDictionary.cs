@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.Port;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
-using Autodesk.RawFamilyEditSaveLoad;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
 {

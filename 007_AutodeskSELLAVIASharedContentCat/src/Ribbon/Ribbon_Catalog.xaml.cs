@@ -1,6 +1,4 @@
-using Autodesk.SELLAVIASharedContent.RibbonFramework;
 using Fluent;
-using ION;
 using Newtonsoft.Json;
 using System.Linq;
 using System.Windows;

@@ -1,4 +1,3 @@
-using Autodesk.SELLAVIASharedContent.RibbonFramework;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -47,7 +47,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Ribbon
                     // the same instance; otherwise a new one is created.
                     if ((RefreshSwitch) && (m_OpenModelTemplates != null)) { m_OpenModelTemplates.Clear(); } 
                     else m_OpenModelTemplates = new ObservableCollection<OpenByModel_ModelDataSource>();
-                    foreach (string modelSelector in m_OpenDefinition.Models)
+                    foreach (string modelSelector in (System.Collections.Generic.List<string>)m_OpenDefinition.Models)
                     {
                         IWModel openModel = m_OpenDefinition.Models[modelSelector];
                         OpenByModel_ModelDataSource tb = new OpenByModel_ModelDataSource(m_OpenDefinition, openModel);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder.Models;
 using System.Windows;
-using Fluent;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using System.Windows.Media;

@@ -1,6 +1,5 @@
 using Autodesk.SELLAVIASharedContent.JSONUtils;
 using Autodesk.Infrastructure.ContentTools;
-using ION;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
