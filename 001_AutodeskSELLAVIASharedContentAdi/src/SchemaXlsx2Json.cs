@@ -65,13 +65,13 @@ namespace Autodesk.SELLAVIASharedContent.AdiCtSchemaXlsx2Json
             string tagName = null;
             do
             {
-                // Next hands back the current index and then advances the shared cursor, so every
-                // recursion level consumes cells from one common stream.
-                string cellValue = m_CellData[Next].Trim();
                 if (m_CellCnt >= m_CellData.Count)
                 {
                     break;
                 }
+                // Next hands back the current index and then advances the shared cursor, so every
+                // recursion level consumes cells from one common stream.
+                string cellValue = m_CellData[Next].Trim();
 
                 if (string.IsNullOrEmpty(cellValue) || skipList.Contains(cellValue))
                 {
