@@ -17,7 +17,7 @@ INSERT INTO AttributeDefinition VALUES
   ('WA', 'Part', '', 'PART_FAMILY_ID', 'string'), ('WA', 'Part', '', 'PART_FAMILY_NAME', 'string'),
   ('WA', 'Part', '', 'PART_SIZE_ID', 'string'), ('WA', 'Part', '', 'PART_DESCRIPTION', 'string'),
   ('WA', 'Part', '', 'SIZE_NAME', 'string'), ('WA', 'Part', '', 'ID_MATERIAL', 'enum'),
-  ('WA', 'Part', '', 'NOMINAL_DIAMETER', 'double'), ('WA', 'Part', '', 'ID_TYPE', 'enum'),
+  ('WA', 'Part', '', 'NOMINAL_DIAMETER', 'double'), ('WA', 'Part', '', 'ID_TYPE', 'enum'), ('WA', 'Part', '', 'ID_UNIT', 'enum'),
   ('WA', 'Part', 'Pipe', 'LENGTH', 'double'), ('WA', 'Part', 'Elbow', 'BEND_ANGLE', 'double'),
   ('WA', 'Port', '', 'NAME', 'string'), ('WA', 'Port', '', 'NOMINAL_DIAMETER', 'double'),
   ('WA', 'Port', '', 'POSITION_X', 'double'), ('WA', 'Port', '', 'POSITION_Y', 'double'), ('WA', 'Port', '', 'POSITION_Z', 'double'),
@@ -25,5 +25,6 @@ INSERT INTO AttributeDefinition VALUES
   ('WA', 'Port', '', 'ID_JOINT_END_TYPE', 'enum');
 INSERT INTO EnumValue VALUES
   ('ID_MATERIAL', 1, 'Asbestos Cement'), ('ID_MATERIAL', 2, 'Ductile Iron'), ('ID_MATERIAL', 3, 'PVC'), ('ID_MATERIAL', 4, 'Steel'),
+  ('ID_UNIT', 1, 'mm'), ('ID_UNIT', 2, 'in'),
   ('ID_TYPE', 1, 'pipe'), ('ID_TYPE', 2, 'elbow'), ('ID_TYPE', 3, 'tee'), ('ID_TYPE', 4, 'wye'),
   ('ID_JOINT_END_TYPE', 1, 'Plain End'), ('ID_JOINT_END_TYPE', 2, 'Flange'), ('ID_JOINT_END_TYPE', 3, 'Bell'), ('ID_JOINT_END_TYPE', 4, 'Mechanical Joint');
