@@ -75,7 +75,7 @@ namespace Autodesk.Aec.Content
             using (var reader = Command("SELECT SizeId FROM Part WHERE Industry = @p0 AND PartType = @p1 AND FamilyId = @p2", industry, partType, familyId).ExecuteReader())
             {
                 while (reader.Read())
-                    ids.Add(reader.GetString(0));
+                    ids.Add(reader[0] as string);
             }
             return ids;
         }
