@@ -9,11 +9,9 @@ using System.IO;
 using System.Text;
 using System.Runtime.ExceptionServices;
 
-using Autodesk.ZenlaTro;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.DataObjects.DataTypes;
 using Autodesk.ZenlaTro.DataObjects.Expression;
-using Autodesk.ZenlaTro.DataObjects.PnPSecurity;
 
 using System.Data.SQLite;
 
@@ -92,8 +90,7 @@ namespace Autodesk.ZenlaTro.DataObjects.DbEngine
 			//  Create the sqlite database
 			SQLiteConnection.CreateFile(dbfilename);
 			
-			// The file is created here, but the method always returns false.
-			return false;
+			return true;
 		}
 
 		/// <summary>
@@ -164,6 +161,7 @@ namespace Autodesk.ZenlaTro.DataObjects.DbEngine
 			}
 			catch(SQLiteException sqlex)
 			{
+				NoteCorrupt(sqlex);
 				if (bexcepted == true && odbcconn != null)
 				{
 					odbcconn.Close();
@@ -1245,6 +1243,23 @@ namespace Autodesk.ZenlaTro.DataObjects.DbEngine
 			get
 			{
 				return true;
+			}
+		}
+
+		/// <summary>
+		/// Marks the engine corrupt when SQLite reports a corrupt file or one that is no database.
+		/// </summary>
+		public override void HandleException(Exception ex)
+		{
+			NoteCorrupt(ex as SQLiteException);
+			base.HandleException(ex);
+		}
+
+		private void NoteCorrupt(SQLiteException sqlex)
+		{
+			if (sqlex != null && (sqlex.ResultCode == SQLiteErrorCode.Corrupt || sqlex.ResultCode == SQLiteErrorCode.NotADb))
+			{
+				m_sqliteCorrupt = true;
 			}
 		}
 
