@@ -472,7 +472,7 @@ namespace SyneLor.Data
                             break;
                         case Inventor.WorkPointDefinitionEnum.kLineAndFaceWorkPoint:
                             Inventor.LineAndFaceWorkPointDef lafwpDef = origPoint.Definition as Inventor.LineAndFaceWorkPointDef;
-                            wPoint = workPoints.AddByCurveAndEntity(lafwpDef.Line, lafwpDef.Face, isVolatile);
+                            wPoint = workPoints.AddByCurveAndEntity(lafwpDef.Line, lafwpDef.Face, Type.Missing, isVolatile);
                             break;
                         case Inventor.WorkPointDefinitionEnum.kMidPointWorkPoint:
                             Inventor.MidPointWorkPointDef mpwpDef = origPoint.Definition as Inventor.MidPointWorkPointDef;

@@ -14,7 +14,7 @@ namespace SyneLor.Globals
         /// <summary>
         /// Stored as dynamic so ActiveDocument can call into the host late-bound.
         /// </summary>
-        public static object Application { get => m_Application; set => m_Application = value; }
+        public static Inventor.InventorServer Application { get => m_Application; set => m_Application = value; }
         public static dynamic ActiveDocument
         {
             get

@@ -53,6 +53,7 @@ namespace MinoVia.AutoGenerate
         private void InitAssemblyAutoGenerate(string defFileName, string outFile = null, bool copyOc = true)
         {
             m_defFileName = defFileName;
+            m_copyOc = copyOc;
             Console.WriteLine($"DefFile: \"{defFileName}\"");
 
             try
@@ -1007,11 +1008,12 @@ namespace MinoVia.AutoGenerate
                                 erg = defaultUnit;
                                 try
                                 {
-                                    defVal = double.Parse(csvStringValue, CultureInfo.InvariantCulture);
+                                    // Parameters take values in database units (cm).
+                                    defVal = CaAddInGlobals.ActiveDocument.UnitsOfMeasure.ConvertUnits(double.Parse(csvStringValue, CultureInfo.InvariantCulture), defaultUnit, "cm");
 
                                     // Only the first length that parses sets the spacing between
                                     // placed parts: 1.5 times that length, so a 100 mm default
-                                    // gives 150.
+                                    // gives 15 cm.
                                     if (m_oMove <= 0)
                                         m_oMove = (double)defVal * 1.5;
                                 }

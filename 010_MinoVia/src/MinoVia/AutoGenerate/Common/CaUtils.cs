@@ -3,8 +3,6 @@ using Inventor;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using QuateVo.Common;
-using QuateVo.Common.Logging;
 using SyneLor;
 using SyneLor.Data;
 using SyneLor.Globals;
@@ -468,7 +466,7 @@ namespace MinoVia.AutoGenerate.Common
                     return "micron";
                 case UnitsTypeEnum.kMileLengthUnits:
                     return "mi";
-                case UnitsTypeEnum.kMegaPascalPressureUnits:
+                case UnitsTypeEnum.kNauticalMileLengthUnits:
                     return "nauticalMile";
                 default:
                     // All other types are named through the active document's units of measure.
@@ -572,9 +570,9 @@ namespace MinoVia.AutoGenerate.Common
                 case "fl_oz":
                 case "gal":
                     return "VOLUME";
-                // Matching is case-sensitive, so "Boolean" from Inventor is not matched and comes
-                // back unchanged.
+                // Matching is case-sensitive, so the host's "Boolean" is listed as well.
                 case "boolean":
+                case "Boolean":
                     return "BOOL";
                 case "text":
                 case "Text":

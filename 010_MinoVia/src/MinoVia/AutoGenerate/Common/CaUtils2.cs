@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 
 using System.Drawing;
-using QuateVo.Common.Logging;
 using Inventor;
 using System.IO;
 using SyneLor.Globals;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using LanraLin;
 using SyneLor.Data;
 using SyneLor.Common;
 using SyneLor.Globals;

@@ -4,6 +4,7 @@ using Inventor;
 using MinoVia.AutoGenerate.Processor.Request;
 using SyneLor.Globals;
 using SyneLor.Common;
+using CaTransactionType = SyneLor.Processor.CaTransactionType;
 
 namespace MinoVia.AutoGenerate.Processor
 {
