@@ -167,6 +167,18 @@ namespace Tests
             Assert.Equal("(X and ((\"Name\" = 'O''Neil') or (\"Id\" = @P)))", n.ToSQLString(new EqFormatter()));
         }
 
+        [Fact]
+        public void RenderedSqlParsesBack()
+        {
+            Guid g = Guid.NewGuid();
+            string sql = new PnPQryParser().ParseCondition("G = " + PnPDatabase.ToSQLLiteral(g) + " and B = true and Id = :P").ToSQLString(null);
+            PnPQryParser p = new PnPQryParser();
+            PnPQryNode n = p.ParseCondition(sql);
+            Assert.Equal(sql, n.ToSQLString(null));
+            Assert.Equal(g, ((PnPQryLiteral)((PnPQryEq)((PnPQryAnd)((PnPQryAnd)n).Left).Left).Right).Data);
+            Assert.Equal("P", p.Parameters[0].ParamName);
+        }
+
         private class EqFormatter : PnPSQLFormatter
         {
             public override string ToSQLString(PnPQryNode node) => node.Type() == EQryNodeType.EQryEq && ((PnPQryEq)node).Right is PnPQryLiteral l && 2.Equals(l.Data) ? "X" : null;

@@ -277,7 +277,7 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
     /// <summary>
     /// Parses SQL-like conditions: or, and, not, = &lt;&gt; != &lt; &gt; &lt;= &gt;=, like, is [not] null,
     /// [not] in (...), || concatenation, function calls, names (qualified as S1.Name, "quoted" allowed),
-    /// 'strings', numbers, {guids}, true/false, null and :PARAMETERS.
+    /// 'strings', numbers, {guids} or X'..' (16 bytes), true/false, null and :PARAMETERS (or @PARAMETERS).
     /// </summary>
     public class PnPQryParser
     {
@@ -376,7 +376,12 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
             }
             if (t[0] == '\'') return new PnPQryLiteral(t.Substring(1, t.Length - 2).Replace("''", "'"));
             if (t[0] == '{') return new PnPQryLiteral(new Guid(t));
-            if (t[0] == ':')
+            if ((t[0] == 'X' || t[0] == 'x') && t.Length > 1 && t[1] == '\'')
+            {
+                byte[] b = Enumerable.Range(0, (t.Length - 3) / 2).Select(k => Convert.ToByte(t.Substring(2 + 2 * k, 2), 16)).ToArray();
+                return new PnPQryLiteral(b.Length == 16 ? (object)new Guid(b) : b);
+            }
+            if (t[0] == ':' || t[0] == '@')
             {
                 PnPQryParameter p = new PnPQryParameter { ParamName = t.Substring(1) };
                 Parameters.Add(p);
@@ -430,7 +435,13 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
                 char c = s[i];
                 if (char.IsWhiteSpace(c)) { i++; continue; }
                 int st = i;
-                if (c == '\'' || c == '"')
+                if ((c == 'X' || c == 'x') && i + 1 < s.Length && s[i + 1] == '\'')
+                {
+                    int e = s.IndexOf('\'', i + 2);
+                    if (e < 0) { m_pos.Add(st); m_i = m_pos.Count - 1; Fail("Unterminated quote"); }
+                    i = e + 1;
+                }
+                else if (c == '\'' || c == '"')
                 {
                     i++;
                     while (true)
@@ -446,7 +457,7 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
                     if (e < 0) { m_pos.Add(st); m_i = m_pos.Count - 1; Fail("Unterminated " + c); }
                     i = e + 1;
                 }
-                else if (char.IsLetterOrDigit(c) || c == '_' || c == ':' || (c == '.' && i + 1 < s.Length && char.IsDigit(s[i + 1]) && (m_tok.Count == 0 || !IsOperand(m_tok[m_tok.Count - 1]))))
+                else if (char.IsLetterOrDigit(c) || c == '_' || c == ':' || c == '@' || (c == '.' && i + 1 < s.Length && char.IsDigit(s[i + 1]) && (m_tok.Count == 0 || !IsOperand(m_tok[m_tok.Count - 1]))))
                 {
                     bool num = char.IsDigit(c) || c == '.';
                     i++;

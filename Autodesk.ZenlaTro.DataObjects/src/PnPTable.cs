@@ -340,7 +340,10 @@ namespace Autodesk.ZenlaTro.DataObjects
             set => m_values[name] = value ?? DBNull.Value;
         }
 
-        public bool IsNull(string name) => PnPQryNode.IsNull(this[name]);
+        /// <summary>True when the value is null, or the row has no such column.</summary>
+        public bool IsNull(string name) => !Has(name) || PnPQryNode.IsNull(this[name]);
+
+        internal virtual bool Has(string name) => m_values.ContainsKey(name);
     }
 
     /// <summary>A row of a table; once added, each value set is stored at once and tracked.</summary>
@@ -373,6 +376,8 @@ namespace Autodesk.ZenlaTro.DataObjects
                 Table.Database.Apply(RowId, Table, img, this);
             }
         }
+
+        internal override bool Has(string name) => Table.AllColumns.Contains(name) || m_values.ContainsKey(name);
 
         /// <summary>Deletes the stored row.</summary>
         public void Delete()
