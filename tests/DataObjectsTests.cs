@@ -93,7 +93,25 @@ namespace Tests
         }
 
         [Fact]
-        public void EditsCancelToTheirStartAndCloseRejects()
+        public void CopyAndStreamOpenReadTheSameRows()
+        {
+            PnPDatabase db = NewDb(out PnPRow a, out PnPRow b);
+            db.AcceptChanges();
+            string copy = Path.Combine(m_dir, "c.db");
+            PnPDatabase c = PnPDatabase.CreateCopy(Link(copy), db);
+            db.Close();
+            Assert.Equal("elbow", c.GetRow(a.RowId)["Name"]);
+            c.Close();
+            using (FileStream fs = File.OpenRead(copy))
+            {
+                PnPDatabase s = PnPDatabase.Open("part.db", fs);
+                Assert.Equal(2, s.Tables["Part"].Select().Length);
+                s.Close();
+            }
+        }
+
+        [Fact]
+        public void EditsCancelAndCloseRejectsWhatWasNotAccepted()
         {
             PnPDatabase db = NewDb(out PnPRow a, out PnPRow b);
             db.AcceptChanges();
@@ -103,10 +121,14 @@ namespace Tests
             b.Delete();
             db.CancelEdits();
             Assert.Equal("one", a["Name"]);
-            Assert.Equal("flange", db.GetRow(b.RowId)["Name"]);
+            PnPRow b2 = db.GetRow(b.RowId);
+            Assert.Equal("flange", b2["Name"]);
+            b2["Name"] = "kept";
+            db.AcceptChanges(new PnPRowIdArray(new[] { b.RowId }));
             db.Close();
             db = PnPDatabase.Open(Path.Combine(m_dir, "t.db"));
             Assert.Equal("elbow", db.GetRow(a.RowId)["Name"]);
+            Assert.Equal("kept", db.GetRow(b.RowId)["Name"]);
             db.Close();
         }
 
