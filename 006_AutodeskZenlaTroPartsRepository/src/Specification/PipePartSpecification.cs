@@ -8,10 +8,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using Microsoft.Win32;
-using Autodesk.ZenlaTro.PnPWrappers;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
 using Autodesk.ZenlaTro.Common;
-using Autodesk.ZenlaTro.Common.WebContent;
 
 namespace Autodesk.ZenlaTro.PartsRepository.Specification
 {
