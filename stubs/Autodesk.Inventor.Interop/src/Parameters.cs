@@ -10,8 +10,8 @@ namespace Inventor
 {
     public class UnitsOfMeasure
     {
-        static readonly Dictionary<string, double> Length = new Dictionary<string, double> { ["cm"] = 1, ["mm"] = 0.1, ["m"] = 100, ["km"] = 1e5, ["micron"] = 1e-4, ["in"] = 2.54, ["ft"] = 30.48, ["mi"] = 160934.4, ["nauticalMile"] = 185200 };
-        static readonly Dictionary<string, double> Angle = new Dictionary<string, double> { ["rad"] = 1, ["deg"] = Math.PI / 180, ["grad"] = Math.PI / 200 };
+        internal static readonly Dictionary<string, double> Length = new Dictionary<string, double> { ["cm"] = 1, ["mm"] = 0.1, ["m"] = 100, ["km"] = 1e5, ["micron"] = 1e-4, ["in"] = 2.54, ["ft"] = 30.48, ["mi"] = 160934.4, ["nauticalMile"] = 185200 };
+        internal static readonly Dictionary<string, double> Angle = new Dictionary<string, double> { ["rad"] = 1, ["deg"] = Math.PI / 180, ["grad"] = Math.PI / 200 };
         static readonly Dictionary<UnitsTypeEnum, string> Names = new Dictionary<UnitsTypeEnum, string>
         {
             [UnitsTypeEnum.kMillimeterLengthUnits] = "mm", [UnitsTypeEnum.kCentimeterLengthUnits] = "cm", [UnitsTypeEnum.kKilometerLengthUnits] = "km",
@@ -64,7 +64,8 @@ namespace Inventor
                 if (Units == "Text") { Value = value.Trim('"'); expression = value; return; }
                 if (Units == "Boolean") { Value = bool.Parse(value); expression = (bool)Value ? "True" : "False"; return; }
                 var used = new List<Parameter>();
-                string text = Regex.Replace(value, @"\s+(" + string.Join("|", new[] { "mm", "cm", "m", "in", "ft", "deg", "rad", "ul" }) + @")\b", "");
+                var (Length, Angle) = (UnitsOfMeasure.Length, UnitsOfMeasure.Angle);
+                string text = Regex.Replace(value, @"\s+(" + string.Join("|", Length.Keys.Concat(Angle.Keys)) + @"|ul)\b", "");
                 double v = new Eval(text, n =>
                 {
                     var p = Owner.Find(n) ?? throw new ArgumentException("Unknown parameter " + n);
@@ -105,7 +106,7 @@ namespace Inventor
             else
             {
                 double db = Convert.ToDouble(Value, CultureInfo.InvariantCulture);
-                p.Expression = uom.ConvertUnits(db, uom.GetDatabaseUnitsFromExpression(null, p.Units), p.Units).ToString("R", CultureInfo.InvariantCulture) + " " + p.Units;
+                p.Expression = uom.ConvertUnits(db, uom.GetDatabaseUnitsFromExpression(null, p.Units), p.Units).ToString("G15", CultureInfo.InvariantCulture) + " " + p.Units;
             }
             List.Add(p);
             return p;
