@@ -4,6 +4,9 @@ using System.Linq;
 using Inventor;
 using MinoVia.AutoGenerate;
 using MinoVia.AutoGenerate.Common;
+using MinoVia.AutoGenerate.Data;
+using SyneLor.Common;
+using SyneLor.Data;
 using SyneLor.Globals;
 using Xunit;
 
@@ -93,6 +96,29 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(dst, "Base_Base.ipt")));
             var oc = ((AssemblyDocument)CaAddInGlobals.ActiveDocument).ComponentDefinition.Occurrences.Cast<ComponentOccurrence>().First();
             Assert.Equal(Path.Combine(src, "Base.ipt"), oc.ReferencedDocumentDescriptor.FullDocumentName);
+        }
+
+        [Fact]
+        public void Part010_DocumentManager_KeepsConnectorsInTheDocument_AndLocksThoseWhoseEntityIsGone()
+        {
+            var s = Host();
+            var part = Part014SyneLorTests.NewPart(s);
+            var wps = part.ComponentDefinition.WorkPoints;
+            var cm = CaDocumentManager.Instance[part].ConnectorManager;
+            for (int i = 1; i <= 2; i++)
+            {
+                var c = new CaPointConnector(i, ConnectorType.PipeConnector) { ConnectorName = "P" + i };
+                c.RefreshGeometry(wps.AddFixed(s.TransientGeometry.CreatePoint(i, 0, 0)));
+                cm[c.ConnectorId] = c;
+            }
+            CaDocumentManager.Instance.UpdateDocument(part);
+            wps[3].Delete(true);
+            CaDocumentManager.Instance.RefreshDocument(part);
+
+            var back = CaDocumentManager.Instance[part].ConnectorManager;
+            Assert.Equal(BrowserNodeDisplayStateEnum.kDefaultDisplayState, back["ConnectionPoint1"].DisplayState);
+            Assert.Equal(1, back["ConnectionPoint1"].CenterPoint.X);
+            Assert.Equal(BrowserNodeDisplayStateEnum.kLocked, back["ConnectionPoint2"].DisplayState);
         }
 
         [Fact]
