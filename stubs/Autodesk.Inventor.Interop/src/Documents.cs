@@ -270,9 +270,9 @@ namespace Inventor
         }
     }
 
-    public class AssemblyConstraint { public object Entity1, Entity2; public double Value; }
+    public class AssemblyConstraint { internal object Entity1, Entity2; internal double Value; }
     public class MateConstraint : AssemblyConstraint { }
-    public class AngleConstraint : AssemblyConstraint { public object ReferenceVectorEntity; }
+    public class AngleConstraint : AssemblyConstraint { internal object ReferenceVectorEntity; }
 
     public class AssemblyConstraints : Items<AssemblyConstraint>
     {
@@ -344,7 +344,7 @@ namespace Inventor
 
     public class Light
     {
-        public LightTypeEnum Type { get; internal set; }
+        internal LightTypeEnum Type;
         public LightDefinitionTypeEnum LightDefinitionType { get; set; }
         public double ConstantAttenuation { get; set; }
         public double Intensity { get; set; }
@@ -386,7 +386,7 @@ namespace Inventor
         }
     }
 
-    public class AssetLibrary { public string InternalName { get; set; } public string FullFileName { get; set; } }
+    public class AssetLibrary { public string InternalName { get; internal set; } public string FullFileName { get; internal set; } }
     public class AssetLibraries : Items<AssetLibrary> { }
     public class AssetValue { public AssetValueTypeEnum ValueType { get; internal set; } public string Name { get; internal set; } }
     public class ColorAssetValue : AssetValue { public AssetTexture ConnectedTexture { get; internal set; } }

@@ -223,13 +223,13 @@ namespace Inventor
         public ObjectTypeEnum Type { get; }
         public void Delete() => Owner.Remove(this);
     }
-    public class MateiMateDefinition : iMateDefinition { internal MateiMateDefinition(string n) : base(ObjectTypeEnum.kMateiMateDefinitionObject, n) { } public object Entity; }
-    public class AngleiMateDefinition : iMateDefinition { internal AngleiMateDefinition(string n) : base(ObjectTypeEnum.kAngleiMateDefinitionObject, n) { } public object Entity; }
+    public class MateiMateDefinition : iMateDefinition { internal MateiMateDefinition(string n) : base(ObjectTypeEnum.kMateiMateDefinitionObject, n) { } internal object Entity; }
+    public class AngleiMateDefinition : iMateDefinition { internal AngleiMateDefinition(string n) : base(ObjectTypeEnum.kAngleiMateDefinitionObject, n) { } internal object Entity; }
     public class CompositeiMateDefinition : iMateDefinition, IEnumerable
     {
         internal CompositeiMateDefinition(string n) : base(ObjectTypeEnum.kCompositeiMateDefinitionObject, n) { }
         internal List<iMateDefinition> Members = new List<iMateDefinition>();
-        public string[] MatchList;
+        internal string[] MatchList;
         public IEnumerator GetEnumerator() => Members.GetEnumerator();
     }
 

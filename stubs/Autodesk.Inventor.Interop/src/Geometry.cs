@@ -79,7 +79,7 @@ namespace Inventor
     public class EllipticalArc { public Point Center { get; set; } }
     public class Sphere { public Point CenterPoint { get; set; } }
     public class Torus { public Point CenterPoint { get; set; } }
-    public class Color { public Color(byte r, byte g, byte b) { Red = r; Green = g; Blue = b; } public byte Red, Green, Blue; }
+    public class Color { public Color(byte r, byte g, byte b) { Red = r; Green = g; Blue = b; } internal byte Red, Green, Blue; }
     public class NameValueMap : Dictionary<string, object> { }
 
     public class TransientGeometry

@@ -12,7 +12,7 @@ namespace Inventor
     public class Transaction
     {
         internal TransactionManager Tm; internal int Mark;
-        public string DisplayName { get; internal set; }
+        internal string DisplayName;
         public bool MergeWithPrevious { get; set; }
         public void End() => Tm.CommittedTransactions.count++;
         public void Abort() => Tm.UndoTo(Mark);
@@ -67,7 +67,7 @@ namespace Inventor
         internal ChangeDefinitions Owner;
         public event ChangeDefinitionSink_OnReplayEventHandler OnReplay;
         public string InternalName { get; internal set; }
-        public string DisplayName { get; internal set; }
+        internal string DisplayName;
         public ChangeProcessor CreateChangeProcessor() => new ChangeProcessor { Tm = Owner.Tm };
         public void Delete() => Owner.List.Remove(this);
     }

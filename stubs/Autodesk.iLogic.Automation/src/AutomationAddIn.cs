@@ -11,7 +11,7 @@ namespace Autodesk.iLogic.Automation.Inventor
     public class iLogicRule
     {
         public string Name { get; internal set; }
-        public string Text { get; set; }
+        public string Text { get; internal set; }
         public bool SilentOperation { get; set; }
         public bool AutomaticOnParamChange { get; set; }
         public int RunCount { get; internal set; }
@@ -36,7 +36,7 @@ namespace Autodesk.iLogic.Automation.Inventor
             return rule;
         }
 
-        public IEnumerable<iLogicRule> get_Rules(object Document) => rules.TryGetValue(Document, out var list) ? list : new List<iLogicRule>();
+        IEnumerable<iLogicRule> get_Rules(object Document) => rules.TryGetValue(Document, out var list) ? list : new List<iLogicRule>();
 
         public bool HasRules(object Document) => get_Rules(Document).Any();
 
