@@ -154,11 +154,11 @@ namespace Autodesk.ZenlaTro.PartsRepository
         public override Object executeSExpr(Object o)
         {
             Object p1 = m_pLeft.executeSExpr(o);
-            if (p1.GetType() == null)
+            if (p1 == null)
                 p1 = string.Empty;
 
             Object p2 = m_pRight.executeSExpr(o);
-            if (p2.GetType() == null)
+            if (p2 == null)
                 p2 = string.Empty;
 
             return Convert.ToString(p1) + Convert.ToString(p2);

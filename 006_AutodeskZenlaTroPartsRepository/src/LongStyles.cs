@@ -44,9 +44,9 @@ namespace Autodesk.ZenlaTro.PartsRepository
         /// <returns>Copy of this style</returns>
         public object Clone()
         {
-            // The clone gets new formula objects with the same names and text but no prepared
-            // trees. The parameterless constructor is used, so the style name is not carried over.
-            LongDescriptionStyle clone = new LongDescriptionStyle();
+            // The clone gets the style name and new formula objects with the same names and text
+            // but no prepared trees.
+            LongDescriptionStyle clone = new LongDescriptionStyle(Name);
 
             foreach (LongDescriptionFormula f in Formulas)
                 clone.AddFormula(f.Name, f.FormulaText);

@@ -164,19 +164,15 @@ namespace Autodesk.ZenlaTro.PartsRepository
         {
             Prepare();
 
-            // This stays null when no port filter was given, or when the port query returns no
-            // rows. Either way PartQueryResultsSingle then keeps every row, so a port filter that
-            // matches nothing does not exclude any part.
+            // This stays null only when no port filter was given, so PartQueryResultsSingle keeps
+            // every row; a port filter that matches nothing gives an empty set and no part.
             Dictionary<int, int> portIds = null;
             if (m_sportFilter != null)
             {
                 PnPRow[] prows = m_sportFilter.Execute(null,false);
+                portIds = new Dictionary<int, int>();
                 foreach (PnPRow prow in prows)
                 {
-                    if (portIds == null)
-                    {
-                        portIds = new Dictionary<int, int>();
-                    }
                     // Add throws on a duplicate key, so each port row id is expected to appear
                     // once in the result.
                     portIds.Add(prow.RowId,0);

@@ -441,7 +441,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
                 IComparable c1 = v1 as IComparable;
                 IComparable c2 = v2 as IComparable;
 
-                if (c1 != null || c2 != null)
+                if (c1 != null && c2 != null)
                 {
                     if (c1.CompareTo(c2) != 0)
                     {

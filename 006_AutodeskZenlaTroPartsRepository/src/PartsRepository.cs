@@ -795,7 +795,8 @@ namespace Autodesk.ZenlaTro.PartsRepository
             columns.Add(BoltCompatibleStd);
             columns.Add(LengthUnit);
             DataTable dt = tab.SelectDistinct(columns, null, null as PnPRowIdArray);
-            return dt;
+            dt.DefaultView.Sort = string.Join(",", sitems.ConvertAll(s => s.SortColumn + (s.SortDirection == ListSortDirection.Descending ? " DESC" : "")).ToArray());
+            return dt.DefaultView.ToTable();
         }
 
         public PnPRow[] GetStandardBoltLengthEntrys(string bStd, string blUnit)

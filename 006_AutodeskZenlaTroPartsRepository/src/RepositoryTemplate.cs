@@ -11,12 +11,12 @@ namespace Autodesk.ZenlaTro.PartsRepository
     /// </summary>
     public static class RepositoryTemplate
     {
-        // table, base table, columns ("name:type[:PORTNAME]"; type s=string, d=double, g=Guid, e=expression string)
+        // table, base table (or "+spec": more columns for specifications), columns ("name:type[:PORTNAME]"; type s=string, d=double, g=Guid, e=expression string)
         private static readonly string[][] s_schema =
         {
             new[] { "RepositoryDescriptor", null, "Name:s", "RepositoryID:s", "Description:s", "Type:s", "ContentType:s", "Version:s", "OriginalVersion:s" },
             new[] { "EngineeringItems", null, "PartFamilyLongDesc:s", "PartFamilyId:g", "SizeRecordId:g", "NominalDiameter:d:S1", "NominalUnit:s:S1", "EndType:s:S1",
-                    "PartSizeLongDesc:s", "ShortDescription:s", "Version:s", "CatalogId:s", "CatalogPartFamilyId:s",
+                    "PartSizeLongDesc:s", "ShortDescription:s", "Version:s",
                     "ContentDomain:s", "ContentGeometryTemplate:s", "ContentGeometryParamDefinition:s", "Size:e" },
             new[] { "PipeRunComponent", "EngineeringItems", "Position Z:d", "MatchingPipeOd:d", "TOP:e", "BOP:e" },
             new[] { "Pipe", "PipeRunComponent" },
@@ -26,6 +26,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
             new[] { "ValveActuator", "PipeRunComponent", "ActuatorType:s", "OperatorType:s", "ActuatorHeight:d", "ActuatorWidth:d", "ControlValve:s" },
             new[] { "Valve", "PipeRunComponent", "ValveBodyType:s", "ValveAlignment:s", "ActuatorType:s", "OperatorType:s", "ActuatorHeight:d", "ActuatorWidth:d",
                     "ControlValve:s", "ActuatorFamilyName:s", "ActuatorFamilyId:g", "ActuatorPartSizeId:g", "ValveBodyFamilyId:g", "ValveBodyPartSizeId:g" },
+            new[] { "EngineeringItems", "+spec", "CatalogId:s", "CatalogPartFamilyId:s" },
             new[] { "Port", null, "PortName:s", "NominalDiameter:d", "NominalUnit:s", "EndType:s", "SizeRecordId:g" },
             new[] { "StandardBoltLength", null, "BoltCompatibleStd:s", "BoltSize:s", "StandardLength:d", "LengthUnit:s" },
             new[] { "ValveActuatorMap", null, "ValvePartFamilyId:g", "ActuatorPartSizeId:g", "NominalUnit:s", "ValveNominalDiameterFrom:d", "ValveNominalDiameterTo:d" },
@@ -47,7 +48,9 @@ namespace Autodesk.ZenlaTro.PartsRepository
             {
                 foreach (string[] t in s_schema)
                 {
-                    PnPTable tab = db.CreateTable(t[0], t[1]);
+                    if (t[1] == "+spec" && !typeof(Specification.PipePartSpecification).IsAssignableFrom(repositoryType))
+                        continue;
+                    PnPTable tab = t[1] == "+spec" ? db.Tables[t[0]] : db.CreateTable(t[0], t[1]);
                     for (int i = 2; i < t.Length; i++)
                     {
                         string[] c = t[i].Split(':');

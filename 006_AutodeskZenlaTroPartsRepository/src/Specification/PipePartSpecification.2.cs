@@ -120,8 +120,8 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         /// <param name="name">The name for the new repository, if null a unique name is generated for you</param>
         public static PipePartSpecification CreateSpecification(string name, PnPDatabaseLink dblink, string template)
         {
-            // Unlike CreateSpecificationData, this locks immediately. m_packagefilename is still
-            // empty here, so the lock path is built from an empty name.
+            // Unlike CreateSpecificationData, this tries to lock at once; with no package file name
+            // yet there is nothing to lock, so the specification stays read-only.
             PnPDatabase db = CreateRepositoryDatabase(name, dblink, template,typeof(PipePartSpecification));
             PipePartSpecification spec = new PipePartSpecification();
             spec.InitizeRepository(db, name, typeof(PipePartSpecification).ToString());
@@ -250,6 +250,8 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         internal void LockSpec()
         {
             string packagefilename = m_packagefilename;
+            if (string.IsNullOrEmpty(packagefilename))
+                return;
             string folder = Path.GetDirectoryName(packagefilename);
             string filename = Path.GetFileNameWithoutExtension(packagefilename);
             string lcking = Path.Combine(folder, string.Format(@"{0}.{1}", filename, "lck"));
@@ -842,7 +844,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
                     //First remove the ones that exist in specification
                     while((p = results.NextPart()) != null)
                     {
-                        Guid id = (Guid)p[PartFamilyGuid];
+                        Guid id = (Guid)p[PartGuid];
                         if(actuatorSizes.ContainsKey(id))
                         {
                             actuatorSizes.Remove(id);

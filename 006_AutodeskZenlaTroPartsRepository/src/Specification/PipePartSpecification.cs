@@ -614,8 +614,8 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         #region Utility Functions
 
         /// <summary>
-        /// The class order, alias and hidden collections are shared by reference with other and not
-        /// copied. Wall thickness criteria are not copied at all.
+        /// The class order, alias, hidden and wall thickness collections are shared by reference
+        /// with other and not copied.
         /// </summary>
         internal void CopyFrom(SpecSheetSettings other)
         {
@@ -627,6 +627,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             this.m_ClassOrder = other.ClassOrder;
             this.m_AliasNames = other.AliasNames;
             this.m_HiddenNames = other.HiddenNames;
+            this.m_WallThicknessCriteria = other.WallThicknessMatchProperties;
 
             this.m_LongDescPartFamilyStyle = other.LongDescPartFamilyStyle;
             this.m_LongDescPartSizeStyle = other.LongDescPartSizeStyle;
@@ -741,11 +742,10 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         {
             this.CopyFrom(FromXmlStream(stream));
 
-            // WallThicknessMatchProperties is neither copied nor relinked, so it keeps the
-            // instance created in Construct.
             AliasNames.Specification = m_spec;
             ClassOrder.Specification = m_spec;
             HiddenNames.Specification = m_spec;
+            WallThicknessMatchProperties.Specification = m_spec;
         }
         #endregion
     }
@@ -847,9 +847,9 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         /// <returns>true if removed else false</returns>
         public virtual bool Remove(SpecSheetClassOrderItem Item)
         {
-            // Removing while counting upward skips the item that follows each removal. Adjacent
-            // duplicates may therefore survive one call, and the method always returns true.
-            for (int i = 0; i < Count; i++)
+            // Removing while counting downward visits every item, so all duplicates go; the
+            // method always returns true.
+            for (int i = Count - 1; i >= 0; i--)
             {
                 SpecSheetClassOrderItem columninfo = m_Items[i] as SpecSheetClassOrderItem;
                 if (columninfo != null)
