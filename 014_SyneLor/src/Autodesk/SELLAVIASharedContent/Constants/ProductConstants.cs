@@ -168,6 +168,6 @@ namespace Autodesk.SELLAVIASharedContent.Constants
         /// Computed once at type initialization from the user's Documents folder; unlike the
         /// properties above it is never refreshed.
         /// </summary>
-        public static string kFolderDef_TemplatesSrcBase = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), kMainName_Company, kMainName_Product, "Templates.Src");
+        public static string kFolderDef_TemplatesSrcBase = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), kMainName_Company, kMainName_Toolset, "Templates.Src");
     }
 }
