@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.IO.Packaging;
 using System.Linq;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PartsRepository;
@@ -304,6 +305,25 @@ namespace Tests
             order.Add(new SpecSheetClassOrderItem("Valves", "Ball"));
             order.Remove(new SpecSheetClassOrderItem("Valves", "Gate"));
             Assert.Equal(new[] { "Ball" }, order.Select(i => i.Value));
+        }
+
+        [Fact]
+        public void SpecificationFromDcfxTemplateAndWrongTemplateType()
+        {
+            RepositoryTemplate.Create(PathOf("spec.tpl"), typeof(PipePartSpecification));
+            RepositoryTemplate.Create(PathOf("rep.tpl"), typeof(PartsRepository));
+            using (Package pkg = Package.Open(PathOf("t.dcfx"), FileMode.Create))
+            {
+                Uri uri = new Uri("/data/t.dcf", UriKind.Relative);
+                using (Stream s = pkg.CreatePart(uri, "application/octet-stream").GetStream()) using (FileStream fs = File.OpenRead(PathOf("spec.tpl"))) fs.CopyTo(s);
+                pkg.DeleteRelationship("DataCacheFile");   // Mono needs this before the first CreateRelationship
+                pkg.CreateRelationship(uri, TargetMode.Internal, "http://schemas.autodesk.com/opc/2006/Project/DataCache", "DataCacheFile");
+            }
+            PipePartSpecification spec = PipePartSpecification.CreateSpecificationPackage("D", PathOf("d.pspx"), PathOf("t.dcfx"));
+            m_open.Add(spec);
+            Assert.Equal("D", spec.Name);
+            Assert.Equal(ErrorStatus.InvalidDatabaseTemplate, Assert.Throws<PartRepositoryException>(
+                () => PipePartSpecification.CreateSpecificationPackage("E", PathOf("e.pspx"), PathOf("rep.tpl"))).ErrorCode);
         }
 
         [Fact]
