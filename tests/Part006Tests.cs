@@ -42,9 +42,12 @@ namespace Tests
             p[PartsRepository.PartFamilyName] = famName;
             p[PartsRepository.LongDescription] = desc;
             p.PartGuid = Guid.NewGuid().ToString();
+            foreach (string[] kv in ports.Where(x => x.Contains("=")).Select(x => x.Split('=')))
+                p[kv[0]] = kv[1];
+            ports = ports.Where(x => !x.Contains("=")).ToArray();
             for (int i = 0; i < ports.Length; i++)
             {
-                string[] s = ports[i].Split(' ');   // "2in FL"
+                string[] s = ports[i].Split(' ');   // "2in FL" (or "Property=value")
                 NominalDiameter nd = NominalDiameter.FromDisplayString(null, s[0]);
                 if (i == 0) { nd.ToPnPRow(p.Row); p[PartsRepository.EndCondition] = s[1]; }
                 Port port = p.NewPort("S" + (i + 1));
@@ -170,6 +173,26 @@ namespace Tests
         }
 
         [Fact]
+        public void BendGroupAggregatesRelatedParts()
+        {
+            PartsRepository rep = Sample();
+            PnPRow[] pipes = rep.GetPartTable("Pipe").Select();
+            PnPTable bg = rep.GetPartTable(PartsRepository.PipeBendGroupTableName);
+            PnPRow g = bg.NewRow();
+            bg.Rows.Add(g);
+            for (int i = 0; i < 2; i++)
+            {
+                pipes[i]["CutLength"] = 1.5 + i;
+                pipes[i]["Position Z"] = 10.0 * i;
+                pipes[i]["MatchingPipeOd"] = 2.0;
+                rep.Database.RelationshipTypes[PartsRepository.PipeBendGroupRelationship].CreateRelationship(g.RowId, pipes[i].RowId);
+            }
+            Assert.Equal(4.0, g["CutLength"]);
+            Assert.Equal(11.0, g["TOP"]);
+            Assert.Equal(-1.0, g["BOP"]);
+        }
+
+        [Fact]
         public void BoltLengthsAreSortedByStandard()
         {
             PartsRepository rep = NewRepository("bolt.dcf");
@@ -234,7 +257,7 @@ namespace Tests
             cat.Name = "Catalog1";
             CatalogPart body = (CatalogPart)Add(cat, "ValveBody", FamA, "Gate", "Gate, Flanged, MANUAL", "2in FL", "2in FL");
             body = (CatalogPart)cat.FindPart(body.PartId);
-            CatalogPart act = (CatalogPart)cat.FindPart(Add(cat, "ValveActuator", FamB, "Gear", "Gear").PartId);
+            CatalogPart act = (CatalogPart)cat.FindPart(Add(cat, "ValveActuator", FamB, "Gear", "Gear", "ActuatorType=manual", "ShortDescription=Gear op").PartId);
             PnPTable map = cat.GetPartTable(PartsRepository.ValveActuatorMapTable);
             PnPRow mr = map.NewRow();
             mr[PartsRepository.ValvePartFamilyId] = new Guid(FamA);
@@ -252,6 +275,7 @@ namespace Tests
             spec.AddPart(spec.NewPartFromCatalogPart(act));   // the actuator is in the spec before the valve
             SpecPart valve = spec.CreateValveFromValveBobyActuator(body, act);
             Assert.Equal("Gear", valve[PartsRepository.ActuatorFamilyName]);
+            Assert.Equal("Gate, Flanged, Gear op, H=, W=", valve[PartsRepository.LongDescription]);
             Assert.Equal(1, Count(spec.SelectParts(PartsRepository.ValveActuator, null)));
             Assert.Equal(new[] { "Catalog1" }, spec.ReferencedCatalogs.Cast<string>().Distinct());
 
@@ -287,6 +311,47 @@ namespace Tests
             m_open.Add(copy);
             Assert.Equal("Schedule", copy.SpecSettings.WallThicknessMatchProperties[0]);
             Assert.Equal(3, Count(copy.SelectParts("EngineeringItems", null)));
+        }
+
+        [Fact]
+        public void SpecificationSortsByUsePriorityAndKeepsItsParts()
+        {
+            RepositoryTemplate.Create(PathOf("spec.tpl"), typeof(PipePartSpecification));
+            PipePartSpecification spec = PipePartSpecification.CreateSpecificationPackage("S", PathOf("s.pspx"), PathOf("spec.tpl"));
+            m_open.Add(spec);
+            NominalDiameter two = new NominalDiameter("in", 2);
+            Add(spec, "Flange", FamA, "Flange A", "A", "2in FL");
+            Add(spec, "Flange", FamB, "Flange B", "B", "2in FL");
+            Assert.Equal("A", spec.SelectParts("Flange", null).NextPart()[PartsRepository.LongDescription]);
+            PartTypeUsePriority prio = new PartTypeUsePriority("Flange", two);
+            prio.PartFamilyUseOrder.Add(new SpecPartReference("Flange", "Flange B", FamB));
+            spec.PartPriorities.PartUsePriorites.Add(prio);
+            Assert.Equal("B", spec.SelectParts("Flange", null).NextPart()[PartsRepository.LongDescription]);
+            Add(spec, "Flange", Guid.NewGuid().ToString(), "Flange C", "C", "CatalogPartFamilyId=x", "2in FL");
+            Assert.Equal(2, prio.PartFamilyUseOrder.Count);
+
+            spec.BranchTable.Branches.Add(new BranchTableItem(two, two));
+            spec.BranchTable.Branches.Add(new BranchTableItem(new NominalDiameter("in", 8), two));
+            spec.BranchTable.Purge();
+            Assert.Single(spec.BranchTable.Branches);
+
+            SpecSheetClassOrder order = spec.SpecSettings.ClassOrder;
+            spec.SpecSettings.SpecSheetGrouping = 2;
+            order.Add(new SpecSheetClassOrderItem("Valves", "Gate"));
+            order.Add(new SpecSheetClassOrderItem("Valves", "Ball"));
+            order.MoveUp("Valves", "Ball");
+            Assert.True(order.CompareClasses("Valves", "Ball", "Gate") < 0);
+
+            spec.AcceptChanges();
+            spec.SpecSettings.AliasNames.Add(new AliasName("Flange", "Flg"));
+            spec.RejectChanges();
+            Assert.False(spec.SpecSettings.AliasNames.Contains("Flange"));
+            SpecNotes extra = new SpecNotes();
+            extra.Add(new GroupNote("X", "y"));
+            spec.SaveXPackagePart("Extra", "Plant/Extra", @"content\extra.xml", extra);
+            SpecNotes back = new SpecNotes();
+            spec.LoadXPackagePart("Extra", "Plant/Extra", @"content\extra.xml", back);
+            Assert.Equal("y", back["X"].Note);
         }
 
         [Fact]

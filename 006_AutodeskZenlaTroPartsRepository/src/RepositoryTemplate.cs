@@ -6,8 +6,9 @@ namespace Autodesk.ZenlaTro.PartsRepository
     /// <summary>
     /// Makes a parts repository template database through the data layer: the repository
     /// descriptor (naming the repository class), the part tables, the port table, the bolt length
-    /// and valve-actuator tables and the PartPort relationship, with the columns the repository
-    /// code reads. CreateRepositoryDatabase and Open take such a file.
+    /// and valve-actuator tables, the pipe bend group, the PartPort and bend group relationships,
+    /// with the columns the repository code reads. CreateRepositoryDatabase and Open take such a
+    /// file.
     /// </summary>
     public static class RepositoryTemplate
     {
@@ -18,7 +19,8 @@ namespace Autodesk.ZenlaTro.PartsRepository
             new[] { "EngineeringItems", null, "PartFamilyLongDesc:s", "PartFamilyId:g", "SizeRecordId:g", "NominalDiameter:d:S1", "NominalUnit:s:S1", "EndType:s:S1",
                     "PartSizeLongDesc:s", "ShortDescription:s", "Version:s",
                     "ContentDomain:s", "ContentGeometryTemplate:s", "ContentGeometryParamDefinition:s", "Size:e" },
-            new[] { "PipeRunComponent", "EngineeringItems", "Position Z:d", "MatchingPipeOd:d", "TOP:e", "BOP:e" },
+            new[] { "PipeRunComponent", "EngineeringItems", "Position Z:d", "MatchingPipeOd:d", "CutLength:d", "Weight:d", "TOP:e", "BOP:e" },
+            new[] { "PipeBendGroup", "EngineeringItems", "CutLength:e", "Weight:e", "TOP:e", "BOP:e" },
             new[] { "Pipe", "PipeRunComponent" },
             new[] { "Flange", "PipeRunComponent", "FlangeType:s" },
             new[] { "Reducer", "PipeRunComponent" },
@@ -62,6 +64,8 @@ namespace Autodesk.ZenlaTro.PartsRepository
                 }
                 db.CreateRelationshipType(PartsRepository.PartPortRelationship, PartsRepository.PartRole, PartsRepository.EngineeringItemsTableName,
                     PartsRepository.PortRole, PartsRepository.PortTableName);
+                db.CreateRelationshipType(PartsRepository.PipeBendGroupRelationship, PartsRepository.PipeBendGroupRole, PartsRepository.PipeBendGroupTableName,
+                    PartsRepository.PipeBendPartRole, PartsRepository.EngineeringItemsTableName);
                 PnPTable desc = db.Tables[PartsRepository.RepositoryDescriptorTableName];
                 PnPRow row = desc.NewRow();
                 row[PartsRepository.RepositoryDescriptorName] = "Template";
