@@ -133,8 +133,9 @@ namespace Tests
             Assert.Contains("EndType", rep.GetPortPropertyNames("Pipe").Cast<string>());
             rep.AddPartProperty("Pipe", new PartProperty("Schedule", typeof(string), 20, "40"));
             Assert.Equal("40", rep.SelectParts("Pipe", null).NextPart()["Schedule"]);
-            Assert.Equal(ErrorStatus.PropertyAlreadyDefinedInDerivedClass,
-                Assert.Throws<PartRepositoryException>(() => rep.AddPartProperty("PipeRunComponent", new PartProperty("Schedule", typeof(string), 20, null))).ErrorCode);
+            PartRepositoryException ex = Assert.Throws<PartRepositoryException>(() => rep.AddPartProperty("PipeRunComponent", new PartProperty("Schedule", typeof(string), 20, null)));
+            Assert.Equal(ErrorStatus.PropertyAlreadyDefinedInDerivedClass, ex.ErrorCode);
+            Assert.Equal("The property is already defined in a derived part type.", ex.Message);
             rep.RemovePartProperty("Pipe", "Schedule");
             Assert.DoesNotContain("Schedule", rep.GetPartPropertyNames("Pipe", true).Cast<string>());
             Part red = rep.SelectParts("Reducer", null).NextPart();
