@@ -230,8 +230,8 @@ namespace Tests
             Assert.False(PathUtilities.HasDxfExtension("a.dwg"));
             var dir = NewDir();
             File.WriteAllText(Path.Combine(dir, "f"), "");
-            Assert.True(FileExistsChecker.FileExists(Path.Combine(dir, "f")));
-            Assert.False(FileExistsChecker.DirectoryExists(Path.Combine(dir, "f")));
+            Assert.True(FileExistsChecker.FileExists(Path.Combine(dir, "f"), 60000));
+            Assert.False(FileExistsChecker.DirectoryExists(Path.Combine(dir, "f"), 60000));
             PathUtilities.DeleteFolderRecursive(dir);
             Assert.False(Directory.Exists(dir));
         }
