@@ -206,7 +206,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils
 
         public void SetPropertyValue<T>(string name, T value)
         {
-            SetPropertyValue(name, (object)value);
+            SetPropertyValue(name, (object)value, false);
         }
 
         /// <summary>
