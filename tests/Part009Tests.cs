@@ -47,8 +47,6 @@ namespace Tests
             return schema;
         }
 
-        static string Write(string dir, string name, string json) { var p = Path.Combine(dir, name); File.WriteAllText(p, json.Replace('\'', '"')); return p; }
-
         [Fact]
         public void Part009_BaseJson_ReadGetSetWrite()
         {
@@ -69,14 +67,13 @@ namespace Tests
         [Fact]
         public void Part009_Configuration_TypesAndSchema()
         {
-            var schema = LoadSchema(out var dir);
+            LoadSchema(out var dir);
             var config = new ConfigurationDefinition(Path.Combine(dir, "Editor.json"));
             config.ReadFromFile(Path.Combine(dir, "Editor.json"));
             var type = config.GetTypes().Single().Value;
             Assert.Equal("Pipe", type.Description);        // no description: the key
             Assert.Equal("NominalDiameter", type.SizeDefinition);
             Assert.Equal("Fittings", type.Schema.DefaultCategoryName);
-            Assert.Same(type.Schema, type.Schema);
         }
 
         // The schema has no "*" wildcard class: such a schema failed to load before.
