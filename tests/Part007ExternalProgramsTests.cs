@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Autodesk.SELLAVIASharedContent.JSONUtils;
+using Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex;
+using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily;
+using LanraLin;
+using Xunit;
+
+namespace Tests
+{
+    // The external programs part 007 starts for the exports (CatalogExportToCivil3D.cs), run with
+    // the command lines it builds on a catalog written with part 009's classes.
+    public class Part007ExternalProgramsTests
+    {
+        const string Pit = "11111111-1111-1111-1111-111111111111", Lid = "22222222-2222-2222-2222-222222222222",
+            Chamber = "33333333-3333-3333-3333-333333333333";
+
+        static Dictionary<string, object> Size(string id, string key, int v) =>
+            new Dictionary<string, object> { ["PartSizeId"] = id, ["PartSizeLocalName"] = id, [key] = v };
+
+        // <root>/Cat/Parts/<domain>/<class>/<id>.ACItem and <root>/Cat/Parts/<domain>/Cat.ACCat, as the program lays them out.
+        static string MakeCatalog(string domain)
+        {
+            string cat = Path.Combine(Path.GetTempPath(), "part007_" + Guid.NewGuid().ToString("N"), "Cat");
+            var index = new CatalogIndex { Name = "Cat", ContentDomain = domain, LengthUnit = "mm" };
+            void Family(string id, string cls, string key, object body)
+            {
+                var data = new Dictionary<string, object> { ["PartFamilyId"] = id, ["PartFamilyClassName"] = cls, ["PartFamilyGlobalName"] = cls + " family", ["PartContentDomain"] = domain, [key] = body };
+                var item = new Dictionary<string, object> { ["GlobalName"] = cls + " family", ["EmbeddedData"] = data };
+                Assert.True(new SELLAVIABaseJSON(item).WriteToFile(cat + index.Add(id, cls + " family", cls, domain).Uri, item));
+            }
+            Family(Pit, "Pit", "PartRecords", new[] { Size("p1", "SW", 600), Size("p2", "SW", 900) });
+            Family(Lid, "Lid", "PartRecords", new[] { Size("l1", "W", 600), Size("l2", "W", 900), Size("l3", "W", 1200) });
+            Family(Chamber, "Chamber", "Geometry", new Dictionary<string, object> {
+                ["Pit:1"] = new Dictionary<string, object> { ["PartFamilyId"] = Pit },
+                ["Lid:1"] = new Dictionary<string, object> { ["PartFamilyId"] = Lid, ["AssemblyProperties"] = new Dictionary<string, object> { ["W"] = "SW" } } });
+            index.WriteToFile(Path.Combine(cat, "Parts", domain, index.IndexFileName));
+            return cat;
+        }
+
+        static string Scripts()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "007_AutodeskSELLAVIASharedContentCat"))) dir = dir.Parent;
+            return Path.Combine(dir.FullName, "007_AutodeskSELLAVIASharedContentCat", "Scripts");
+        }
+
+        static int RunPython(string args)
+        {
+            var psi = new ProcessStartInfo(Path.Combine(Scripts(), "Python.exe"), "\"" + Path.Combine(Scripts(), "buildPartFamilyDWG2.py") + "\" " + args) { UseShellExecute = false };
+            using (var p = Process.Start(psi)) { p.WaitForExit(); return p.ExitCode; }
+        }
+
+        [Fact]
+        public void Part007_PressureExportScriptWritesFamilyFilesDrawingAndImage()
+        {
+            string cat = MakeCatalog("Piping"), pk = cat + ".Exports/Cat.PK";
+            Assert.Equal(0, RunPython($"-m -o \"{pk}\" -p \"{cat}/Parts\" -n \"{cat}\" -f \"{Pit},{Lid}\""));
+            var fam = new JSONPartFamily();
+            fam.ReadFromFile(Path.Combine(pk, Lid + ".ACItem"));
+            Assert.Equal(new Guid(Lid), fam.PartFamilyId);
+            Assert.Equal(3, fam.PartRecords.Count);
+            Assert.Equal("/Parts/Piping/Lid/" + Lid + ".ACItem", fam.Properties[ACItem.kUri]);
+            Assert.True(File.Exists(Path.Combine(pk, Pit + ".dwg")) && File.Exists(Path.Combine(pk, Pit + ".png")));
+            Assert.Equal(1, RunPython($"-m -o \"{pk}\" -p \"{cat}/Parts\" -f missing"));
+            Directory.Delete(Path.GetDirectoryName(cat), true);
+        }
+
+        [Fact]
+        public void Part007_GravityExportWritesPartTablesWithReferencedFamiliesAndIndex()
+        {
+            string cat = MakeCatalog("Gravity"), outDir = cat + ".C3D";
+            Assert.Equal(0, RenroTro.Program.Main(new[] { $"-catroot:{cat}", $"-o:{outDir}", $"-ot:{cat}", $"-pf:{Chamber}" }));
+            var lid = XmlUtility<AeccPartFamily>.Deserialize(Path.Combine(outDir, Lid + ".xml"));
+            Assert.Equal(new[] { "600", "900", "1200" }, lid.Column.Single(c => c.name == "W").Row.Select(r => r.value));
+            // Only the lid sizes whose W equals the pit's SW are kept: two rows.
+            var chamber = XmlUtility<AeccPartFamily>.Deserialize(Path.Combine(outDir, Chamber + ".xml"));
+            Assert.Equal(new[] { "600", "900" }, chamber.Column.Single(c => c.name == "Lid:1_W").Row.Select(r => r.value));
+            var index = new Structures();
+            Assert.True(index.LoadXml(Path.Combine(outDir, "Cat.xml")));
+            Assert.Equal(new[] { Pit, Lid, Chamber }.OrderBy(s => s), index.Chapters.SelectMany(c => c.Part).Select(p => p.id).OrderBy(s => s));
+            Assert.Equal(2, RenroTro.Program.Main(new[] { $"-catroot:{cat}", $"-o:{outDir}", "-pf:missing" }));
+            Directory.Delete(Path.GetDirectoryName(cat), true);
+        }
+    }
+}
