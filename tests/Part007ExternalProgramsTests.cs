@@ -6,6 +6,9 @@ using System.Linq;
 using Autodesk.SELLAVIASharedContent.JSONUtils;
 using Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily;
+using Autodesk.ZenlaTro.PartsRepository;
+using Autodesk.ZenlaTro.PartsRepository.Catalog;
+using Autodesk.ZenlaTro.PartsRepository.Specification;
 using LanraLin;
 using Xunit;
 
@@ -84,6 +87,45 @@ namespace Tests
             Assert.Equal(new[] { Pit, Lid, Chamber }.OrderBy(s => s), index.Chapters.SelectMany(c => c.Part).Select(p => p.id).OrderBy(s => s));
             Assert.Equal(2, RenroTro.Program.Main(new[] { $"-catroot:{cat}", $"-o:{outDir}", "-pf:missing" }));
             Directory.Delete(Path.GetDirectoryName(cat), true);
+        }
+    
+        [Fact]
+        public void Part007_ImportScriptTurnsPartsCatalogAndSpecificationIntoCatalogs()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part007_" + Guid.NewGuid().ToString("N")), pcat = Path.Combine(dir, "parts.pcat"), pspx = Path.Combine(dir, "spec.pspx");
+            Directory.CreateDirectory(dir);
+            RepositoryTemplate.Create(pcat, typeof(PartsCatalog));
+            RepositoryTemplate.Create(Path.Combine(dir, "spec.tpl"), typeof(PipePartSpecification));
+            var rep = PartsRepository.Open(pcat);
+            var spec = PipePartSpecification.CreateSpecificationPackage("Spec", pspx, Path.Combine(dir, "spec.tpl"));
+            foreach (var (type, fam, size) in new[] { ("Pipe", Pit, 2), ("Pipe", Pit, 3), ("Flange", Lid, 2) })
+            {
+                var p = rep.NewPart(type);
+                p[PartsRepository.PartFamilyGuid] = fam;
+                p[PartsRepository.PartFamilyName] = type + " family";
+                p.PartGuid = Guid.NewGuid().ToString();
+                new NominalDiameter("in", size).ToPnPRow(p.Row);
+                foreach (var name in new[] { "S1", "S2" }) { Port port = p.NewPort(name); new NominalDiameter("in", size).ToPnPRow(port.Row); p.Ports.Add(port); }
+                rep.AddPart(p);
+                spec.AddPart(spec.NewPartFromCatalogPart(new CatalogPart(rep, p.PartId)));
+            }
+            spec.AcceptChanges();
+            spec.Close();
+            rep.Close();
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (var file in new[] { pcat, pspx })
+            {
+                var psi = new ProcessStartInfo("/bin/sh", $"\"{Path.Combine(bin, "run.sh")}\" \"{Scripts()}/buildAdiCtCatalogFromP3D.py\" -o \"{dir}\" -p Imp -d \"{bin}\" \"{file}\"") { UseShellExecute = false, RedirectStandardError = true };
+                using (var proc = Process.Start(psi)) { string err = proc.StandardError.ReadToEnd(); proc.WaitForExit(); Assert.True(proc.ExitCode == 0, err); }
+                var index = new CatalogIndex(Path.Combine(dir, "Imp", "Parts", "Piping", "Imp.ACCat"));
+                Assert.Equal(new[] { Pit, Lid }.OrderBy(s => s), index.Contents.Select(c => c.Id).OrderBy(s => s));
+                var pipe = new JSONPartFamily();
+                pipe.ReadFromFile(Path.Combine(dir, "Imp") + index[Pit].Uri);
+                Assert.Equal(2, pipe.PartRecords.Count);
+                Assert.Equal(2, ((System.Collections.ArrayList)pipe.PartRecords[0].Properties["Ports"]).Count);
+                Directory.Delete(Path.Combine(dir, "Imp"), true);
+            }
+            Directory.Delete(dir, true);
         }
     }
 }
