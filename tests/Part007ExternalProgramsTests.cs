@@ -44,32 +44,57 @@ namespace Tests
             return cat;
         }
 
-        static string Scripts()
+        static string Repo(params string[] path)
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!Directory.Exists(Path.Combine(dir.FullName, "007_AutodeskSELLAVIASharedContentCat"))) dir = dir.Parent;
-            return Path.Combine(dir.FullName, "007_AutodeskSELLAVIASharedContentCat", "Scripts");
+            return Path.Combine(new[] { dir.FullName }.Concat(path).ToArray());
         }
 
-        static int RunPython(string args)
+        static string Scripts() => Repo("007_AutodeskSELLAVIASharedContentCat", "Scripts");
+
+        static int Run(string exe, string args, bool mono = false)
         {
-            var psi = new ProcessStartInfo(Path.Combine(Scripts(), "Python.exe"), "\"" + Path.Combine(Scripts(), "buildPartFamilyDWG2.py") + "\" " + args) { UseShellExecute = false };
+            var psi = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + args) { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (var p = Process.Start(psi)) { p.WaitForExit(); return p.ExitCode; }
         }
 
+        static int RunPython(string args) => Run(Path.Combine(Scripts(), "Python.exe"), "\"" + Path.Combine(Scripts(), "buildPartFamilyDWG2.py") + "\" " + args);
+
         [Fact]
-        public void Part007_PressureExportScriptWritesFamilyFilesDrawingAndImage()
+        public void Part007_PressureExportScriptPreparesFamiliesForTheConverter()
         {
-            string cat = MakeCatalog("Piping"), pk = cat + ".Exports/Cat.PK";
-            Assert.Equal(0, RunPython($"-m -o \"{pk}\" -p \"{cat}/Parts\" -n \"{cat}\" -f \"{Pit},{Lid}\""));
+            string cat = MakeCatalog("Piping"), pk = cat + ".Exports/Cat.PK", pipe = "5d0c7a0e-3b1f-4c55-9a0e-1f2d3c4b5a61";
+            var sample = new SELLAVIABaseJSON();   // part 004's pipe sample, put into the catalog
+            sample.ReadFromFile(Repo("004_AdiCtC3DConverter", "Samples", "SamplePipe.ACItem"));
+            sample.WriteToFile(Path.Combine(cat, "Parts", "Piping", "Pipe", pipe + ".ACItem"));
+            Assert.Equal(0, RunPython($"-m -o \"{pk}\" -p \"{cat}/Parts\" -n \"{cat}\" -f \"{Lid},{pipe}\""));
             var fam = new JSONPartFamily();
             fam.ReadFromFile(Path.Combine(pk, Lid + ".ACItem"));
             Assert.Equal(new Guid(Lid), fam.PartFamilyId);
             Assert.Equal(3, fam.PartRecords.Count);
             Assert.Equal("/Parts/Piping/Lid/" + Lid + ".ACItem", fam.Properties[ACItem.kUri]);
-            Assert.True(File.Exists(Path.Combine(pk, Pit + ".dwg")) && File.Exists(Path.Combine(pk, Pit + ".png")));
+            Assert.True(File.Exists(Path.Combine(pk, pipe + ".dwg")) && File.Exists(Path.Combine(pk, pipe + ".png")));
+            Assert.Equal(0, Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AdiCtC3DConverter.exe"), $"-catalog \"{pk}\" \"{cat}.C3D\" \"Cat\" \"{pipe}\" mm", true));
+            Assert.True(File.Exists(cat + ".C3D/Metric/Cat.sqlite"));
             Assert.Equal(1, RunPython($"-m -o \"{pk}\" -p \"{cat}/Parts\" -f missing"));
             Directory.Delete(Path.GetDirectoryName(cat), true);
+        }
+
+        [Fact]
+        public void Part007_SinglePartExportScriptRunsFeedTheConverterContentMode()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part007_" + Guid.NewGuid().ToString("N")), item = Path.Combine(dir, "in", "SamplePipe.ACItem"), outDir = Path.Combine(dir, "Cat.Exports", "Pipe");
+            var sample = new SELLAVIABaseJSON();
+            sample.ReadFromFile(Repo("004_AdiCtC3DConverter", "Samples", "SamplePipe.ACItem"));
+            sample.WriteToFile(item);
+            Assert.Equal(0, RunPython($"-m -o \"{dir}/py\" -p \"{dir}/in\" -n \"{dir}\" -f SamplePipe"));
+            Assert.True(File.Exists(Path.Combine(dir, "py", "SamplePipe.dwg")));
+            Assert.Equal(0, RunPython($"-o \"{outDir}\" -p \"{dir}/in\" -j \"{item}\" -n \"{dir}\""));
+            Assert.Equal(0, Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AdiCtC3DConverter.exe"), $"-content \"{outDir}/SamplePipe.ACItem\" \"{outDir}\" SamplePipe", true));
+            Assert.Equal(3, Directory.GetDirectories(outDir).Length);   // a part folder per size
+            Directory.Delete(dir, true);
         }
 
         [Fact]
@@ -115,8 +140,7 @@ namespace Tests
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             foreach (var file in new[] { pcat, pspx })
             {
-                var psi = new ProcessStartInfo("/bin/sh", $"\"{Path.Combine(bin, "run.sh")}\" \"{Scripts()}/buildAdiCtCatalogFromP3D.py\" -o \"{dir}\" -p Imp -d \"{bin}\" \"{file}\"") { UseShellExecute = false, RedirectStandardError = true };
-                using (var proc = Process.Start(psi)) { string err = proc.StandardError.ReadToEnd(); proc.WaitForExit(); Assert.True(proc.ExitCode == 0, err); }
+                    Assert.Equal(0, Run("/bin/sh", $"\"{Path.Combine(bin, "run.sh")}\" \"{Scripts()}/buildAdiCtCatalogFromP3D.py\" -o \"{dir}\" -p Imp -d \"{bin}\" \"{file}\""));
                 var index = new CatalogIndex(Path.Combine(dir, "Imp", "Parts", "Piping", "Imp.ACCat"));
                 Assert.Equal(new[] { Pit, Lid }.OrderBy(s => s), index.Contents.Select(c => c.Id).OrderBy(s => s));
                 var pipe = new JSONPartFamily();
