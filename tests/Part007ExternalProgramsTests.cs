@@ -146,7 +146,7 @@ namespace Tests
                 var pipe = new JSONPartFamily();
                 pipe.ReadFromFile(Path.Combine(dir, "Imp") + index[Pit].Uri);
                 Assert.Equal(2, pipe.PartRecords.Count);
-                Assert.Equal(2, ((System.Collections.ArrayList)pipe.PartRecords[0].Properties["Ports"]).Count);
+                Assert.Equal(2, pipe.PartRecords[0].Ports.Count);
                 Directory.Delete(Path.Combine(dir, "Imp"), true);
             }
             Directory.Delete(dir, true);
