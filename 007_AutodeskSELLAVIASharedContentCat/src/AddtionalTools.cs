@@ -247,9 +247,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                             else //pops
                             {
                                 int exportstatus = CatalogExportToCivil3D.ExportNormalSelectionToCivil3D(validateBuildPublishDialog.PSettings, validateBuildPublishDialog.SelectedFamilyList);
-                                // Status codes: 1 means failure. 2 and 3 are successes that carry
-                                // warnings. Every other value counts as success.
-                                bool civilPost = !(exportstatus == 1);
+                                // Status codes: 1 and negative values mean failure. 2 and 3 are
+                                // successes that carry warnings. Every other value counts as success.
+                                bool civilPost = !(exportstatus == 1 || exportstatus < 0);
                                 bool isWarning = exportstatus == 2 || exportstatus == 3;
                                 string civilErrorMsg = (civilPost ? "Post gravity pipes to Civil succeed!" : "Post gravity pipes to Civil failed!");
 

@@ -464,7 +464,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                     Dictionary<String, PartFamilyTemplate> NameFmap = new Dictionary<String, PartFamilyTemplate>();
                     foreach (PartFamilyTemplate actpft in actFamilies)
                     {
-                        if (!NameFmap.ContainsKey(actpft.FamilyID))
+                        if (!NameFmap.ContainsKey(actpft.Guid))
                         {
                             NameFmap.Add(actpft.Guid, actpft);
                         }
@@ -642,7 +642,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                             }
 
                             int expectedPortCount = jpf.PortCount;
-                            if (jpf.PortCount > 0 && jpr.Ports == null || jpf.PortCount != jpr.Ports.Count)
+                            if (jpr.Ports == null ? jpf.PortCount > 0 : jpf.PortCount != jpr.Ports.Count)
                             {
                                 ValidationIssue vi = new ValidationIssue(Autodesk.SELLAVIASharedContent.CatalogBuilder.Properties.Resources.IDS_VALIDATION_INVALID_PORT_CNT);
                                 vi.PartClass = partclass;
@@ -660,7 +660,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                                 expectValues = false;
                             }
 
-                            foreach (JSONPort port in jpr.Ports)
+                            foreach (JSONPort port in (portSchema == null ? null : jpr.Ports) ?? new List<JSONPort>())
                             {
                                 foreach (KeyValuePair<string, PropertyDescription> actkeyvalue in portSchema.Properties)
                                 {
@@ -685,7 +685,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                                 if (string.IsNullOrEmpty(scriptTemplatename))
                                 {
                                     // Boltsets are exempt from the empty-script error.
-                                    if ((pft.hasGraphic == false) && (partclass.ToLower().Equals("boltset") == false))
+                                    if (partclass.ToLower().Equals("boltset") == false)
                                     {
                                         ValidationIssue vi = new ValidationIssue(Autodesk.SELLAVIASharedContent.CatalogBuilder.Properties.Resources.IDS_VALIDATION_EMPTY_SCRIPT);
                                         vi.PartClass = partclass;

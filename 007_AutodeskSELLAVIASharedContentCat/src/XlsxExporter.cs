@@ -161,12 +161,12 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
                     string outFn = Path.GetFileNameWithoutExtension(file);
                     // Two families whose sanitized display names collide would write the same
-                    // workbook. The second "Tee" becomes "Tee (1)". The set holds each name once,
-                    // so the count in the suffix is always 1.
-                    if (workbookNames.Contains(outFn))
+                    // workbook. The second "Tee" becomes "Tee (1)", the third "Tee (2)".
+                    string baseFn = outFn;
+                    for (int n = 1; workbookNames.Contains(outFn); n++)
                     {
                         //generate another file name to avoid duplicate names..
-                        outFn = string.Format("{0} ({1})", outFn, workbookNames.Count(t => t == outFn));
+                        outFn = string.Format("{0} ({1})", baseFn, n);
                         file = Path.Combine(xlsDir, (outFn + ".xlsx"));
                     }
                     workbookNames.Add(outFn);

@@ -489,6 +489,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
 					myObject = (CatalogTemplate)deserializer.Deserialize(textReader);
 				}
 				textReader.Close();
+				if (myObject == null)
+					return null;
 
 				foreach (PartFamilyTemplate pf in myObject.FamilyTemplates) {
 					pf.Parent = myObject;
