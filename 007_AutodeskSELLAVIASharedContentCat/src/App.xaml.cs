@@ -495,14 +495,20 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
         static void UninitializeASC()
         {
-            AscSdkWrapper.Uninitialize();
+            // Nothing was initialized when the native library is absent.
+            try { AscSdkWrapper.Uninitialize(); }
+            catch (DllNotFoundException) { }
         }
 
         static void SetupASCInstalledPath()
         {
             bool installPathFound = false;
 
-            if (AscSdkWrapper.Initialize(ProductConstants.kMainName_ReleaseYear) == AscSdkWrapper.AscStatus.ASC_SUCCESS)
+            // Without the native library the path is not found either: the same warning below.
+            var status = AscSdkWrapper.AscStatus.ASC_FAILED;
+            try { status = AscSdkWrapper.Initialize(ProductConstants.kMainName_ReleaseYear); }
+            catch (DllNotFoundException) { }
+            if (status == AscSdkWrapper.AscStatus.ASC_SUCCESS)
             {
                 // The 260-character buffer matches kMaxPath, and the same size is passed to
                 // GetInstalledPath.

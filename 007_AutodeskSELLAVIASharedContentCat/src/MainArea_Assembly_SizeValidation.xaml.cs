@@ -26,8 +26,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         {
             InitializeComponent();
 
-            // Styles are looked up once here and reused for every generated column; a missing
-            // resource leaves the style null rather than throwing.
+            // Styles are looked up once here (in App.xaml) and reused for every generated column;
+            // FindResource throws if the key is missing.
             m_cellStyle = this.FindResource("AssemblySizeValidationCellStyle") as Style;
             m_elementStyle = this.FindResource("AssemblySizeValidationElementStyle") as Style;
 

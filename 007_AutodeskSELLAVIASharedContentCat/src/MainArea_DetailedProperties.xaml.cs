@@ -531,10 +531,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                     // overrides the isReadOnly setting applied above.
                     if (HelperUtils.EndType == item.Key)
                     {//connectionMethod
-                        // Reading this key throws KeyNotFoundException if portNo was never stored
-                        // in the table. Port numbers above m_PortMaxNum must have been set
-                        // explicitly first.
-                        cb.IsEnabled = m_PortEndTypeComboBoxEnable[portNo];
+                        // Ports above m_PortMaxNum are not in the table: they follow port 2, as
+                        // all ports from 2 up are set together.
+                        cb.IsEnabled = m_PortEndTypeComboBoxEnable.TryGetValue(portNo, out bool portEnabled) ? portEnabled : m_PortEndTypeComboBoxEnable[2];
                     }
 
                     bindToContent.Converter = new EnumerationConverter();

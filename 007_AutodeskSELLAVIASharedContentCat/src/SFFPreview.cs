@@ -28,7 +28,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
       SFFMetaDataProperty = 
           DependencyProperty.Register("SFFMetaData",
               typeof(ExpandoObject), typeof(SFFPreview),
-              new FrameworkPropertyMetadata((string)null,
+              new FrameworkPropertyMetadata((ExpandoObject)null,
                   FrameworkPropertyMetadataOptions.AffectsRender,
                   new PropertyChangedCallback(OnSFFMetaDataPropertyChanged)));
 
@@ -180,9 +180,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
       set { SetValue(SFFPathProperty, value); }
     }
 
-    public string SFFMetaData
+    public ExpandoObject SFFMetaData
     {
-      get { return (string)GetValue(SFFMetaDataProperty); }
+      get { return (ExpandoObject)GetValue(SFFMetaDataProperty); }
       set { SetValue(SFFMetaDataProperty, value); }
     }
   }

@@ -21,8 +21,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 			ReloadNone = 0x02,
 			Update = 0x04,
 			Duplicate = 0x08,
-			AddNew = 0x16,
-			IsReadOnly = 0x32
+			AddNew = 0x10,
+			IsReadOnly = 0x20
 		}
 		#region Properties
 

@@ -73,8 +73,16 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.BuildCatalog
             // "D:\cat\Pipes.xml" gives "D:\cat\Pipes.ValidationReport.log".
             m_LogFilePath = folder + "\\" + fileNameWithoutExtension + ".ValidationReport.log";
             InitCatalogName(fileNameWithoutExtension);
-            // Closing pops this entry off the stack again.
+        }
+
+        /// <summary>
+        /// The dialog is shown once per pass of the post loop; each showing pushes it on the stack
+        /// of top-level windows and its closing pops it again.
+        /// </summary>
+        public new bool? ShowDialog()
+        {
             App.Current.ToplevelWindow.Push(this);
+            return base.ShowDialog();
         }
 
         public void BuildReportsBySelectedFamilyList(Dictionary<string, string> selectedFamilyList)
@@ -570,9 +578,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.BuildCatalog
             // settings can be shown again. Close in the OK handler therefore hides it too.
             e.Cancel = true;
             this.Visibility = Visibility.Hidden;
-            // Pops the entry pushed in the constructor. The count check keeps Pop off an empty
-            // stack.
-            if (App.Current.ToplevelWindow.Count > 0)
+            // Pops the entry ShowDialog pushed; a dialog closed while hidden is not on the stack.
+            if (App.Current.ToplevelWindow.Count > 0 && App.Current.ToplevelWindow.Peek() == this)
             {
                 App.Current.ToplevelWindow.Pop();
             }
