@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Autodesk.SELLAVIASharedContent.CatalogBuilder;
 using Autodesk.SELLAVIASharedContent.JSONUtils;
 using Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily;
@@ -51,16 +52,22 @@ namespace Tests
             return Path.Combine(new[] { dir.FullName }.Concat(path).ToArray());
         }
 
-        static string Scripts() => Repo("007_AutodeskSELLAVIASharedContentCat", "Scripts");
+        // The program's folder: its build puts the programs and scripts it starts beside it.
+        static readonly string App = Autodesk.SELLAVIASharedContent.CatalogBuilder.HelperUtils.GetCurrentExeFilePath();
 
-        static int Run(string exe, string args, bool mono = false)
+        static Part007ExternalProgramsTests() => Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
+
+        // As CatalogExportToCivil3D starts them: ThreadForNewProcess over ProcessRunner.Spawn (Run for RenroTro.exe).
+        static int Spawn(string exe, string args, bool run = false)
         {
-            var psi = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + args) { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory };
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (var p = Process.Start(psi)) { p.WaitForExit(); return p.ExitCode; }
+            var p = new ThreadForNewProcess(Path.Combine(App, exe), args, App);
+            if (run) p.RunProc(); else p.SpawnProc();
+            return p.RetVal;
         }
 
-        static int RunPython(string args) => Run(Path.Combine(Scripts(), "Python.exe"), "\"" + Path.Combine(Scripts(), "buildPartFamilyDWG2.py") + "\" " + args);
+        static int Exit(Process p) { using (p) { p.WaitForExit(); return p.ExitCode; } }
+
+        static int RunPython(string args) => Spawn("Python.exe", "\"" + Path.Combine(App, "buildPartFamilyDWG2.py") + "\" " + args);
 
         [Fact]
         public void Part007_PressureExportScriptPreparesFamiliesForTheConverter()
@@ -76,9 +83,10 @@ namespace Tests
             Assert.Equal(3, fam.PartRecords.Count);
             Assert.Equal("/Parts/Piping/Lid/" + Lid + ".ACItem", fam.Properties[ACItem.kUri]);
             Assert.True(File.Exists(Path.Combine(pk, pipe + ".dwg")) && File.Exists(Path.Combine(pk, pipe + ".png")));
-            Assert.Equal(0, Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AdiCtC3DConverter.exe"), $"-catalog \"{pk}\" \"{cat}.C3D\" \"Cat\" \"{pipe}\" mm", true));
+            Assert.Equal(0, Spawn("AdiCtC3DConverter.exe", $"-catalog \"{pk}\" \"{cat}.C3D\" \"Cat\" \"{pipe}\" mm"));
             Assert.True(File.Exists(cat + ".C3D/Metric/Cat.sqlite"));
             Assert.Equal(1, RunPython($"-m -o \"{pk}\" -p \"{cat}/Parts\" -f missing"));
+            Assert.Contains("missing", ProcessRunner.ConsoleLog);
             Directory.Delete(Path.GetDirectoryName(cat), true);
         }
 
@@ -92,8 +100,11 @@ namespace Tests
             Assert.Equal(0, RunPython($"-m -o \"{dir}/py\" -p \"{dir}/in\" -n \"{dir}\" -f SamplePipe"));
             Assert.True(File.Exists(Path.Combine(dir, "py", "SamplePipe.dwg")));
             Assert.Equal(0, RunPython($"-o \"{outDir}\" -p \"{dir}/in\" -j \"{item}\" -n \"{dir}\""));
-            Assert.Equal(0, Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AdiCtC3DConverter.exe"), $"-content \"{outDir}/SamplePipe.ACItem\" \"{outDir}\" SamplePipe", true));
+            Assert.Equal(0, Spawn("AdiCtC3DConverter.exe", $"-content \"{outDir}/SamplePipe.ACItem\" \"{outDir}\" SamplePipe"));
             Assert.Equal(3, Directory.GetDirectories(outDir).Length);   // a part folder per size
+            // The failures ExportPartToCivil3D now stops on: the second script run and the converter run.
+            Assert.Equal(1, RunPython($"-o \"{outDir}\" -p \"{dir}/in\" -j \"{dir}/none.ACItem\" -n \"{dir}\""));
+            Assert.Equal(2, Spawn("AdiCtC3DConverter.exe", $"-content \"{dir}/none.ACItem\" \"{outDir}\" none"));
             Directory.Delete(dir, true);
         }
 
@@ -101,7 +112,7 @@ namespace Tests
         public void Part007_GravityExportWritesPartTablesWithReferencedFamiliesAndIndex()
         {
             string cat = MakeCatalog("Gravity"), outDir = cat + ".C3D";
-            Assert.Equal(0, RenroTro.Program.Main(new[] { $"-catroot:{cat}", $"-o:{outDir}", $"-ot:{cat}", $"-pf:{Chamber}" }));
+            Assert.Equal(0, Spawn("RenroTro.exe", $"-catroot:\"{cat}\" -o:\"{outDir}\" -ot:\"{cat}\" -pf:\"{Chamber}\" ", true));
             var lid = XmlUtility<AeccPartFamily>.Deserialize(Path.Combine(outDir, Lid + ".xml"));
             Assert.Equal(new[] { "600", "900", "1200" }, lid.Column.Single(c => c.name == "W").Row.Select(r => r.value));
             // Only the lid sizes whose W equals the pit's SW are kept: two rows.
@@ -110,7 +121,7 @@ namespace Tests
             var index = new Structures();
             Assert.True(index.LoadXml(Path.Combine(outDir, "Cat.xml")));
             Assert.Equal(new[] { Pit, Lid, Chamber }.OrderBy(s => s), index.Chapters.SelectMany(c => c.Part).Select(p => p.id).OrderBy(s => s));
-            Assert.Equal(2, RenroTro.Program.Main(new[] { $"-catroot:{cat}", $"-o:{outDir}", "-pf:missing" }));
+            Assert.Equal(2, Spawn("RenroTro.exe", $"-catroot:\"{cat}\" -o:\"{outDir}\" -ot:\"{cat}\" -pf:\"missing\" ", true));
             Directory.Delete(Path.GetDirectoryName(cat), true);
         }
     
@@ -137,10 +148,17 @@ namespace Tests
             spec.AcceptChanges();
             spec.Close();
             rep.Close();
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            // CatalogImport starts AdiCtPythonConsole.exe itself (as ProcessRunnerDialog.Run does); python313.dll is
+            // found through LD_LIBRARY_PATH, as in the README's start command for the program.
+            string lib = Path.Combine(dir, "lib");
+            Directory.CreateDirectory(lib);
+            Assert.Equal(0, Exit(Process.Start("/bin/sh", $"-c \"ln -s $(ls /usr/lib/*-linux-gnu/libpython3.*.so.1.0 | head -n 1) '{lib}/python313.dll'\"")));
             foreach (var file in new[] { pcat, pspx })
             {
-                    Assert.Equal(0, Run("/bin/sh", $"\"{Path.Combine(bin, "run.sh")}\" \"{Scripts()}/buildAdiCtCatalogFromP3D.py\" -o \"{dir}\" -p Imp -d \"{bin}\" \"{file}\""));
+                var pi = new ProcessStartInfo(Path.Combine(App, "AdiCtPythonConsole.exe"), $"\"{Path.Combine(App, "buildAdiCtCatalogFromP3D.py")}\" -o \"{dir}\" -p \"Imp\" -d \"{App}\" \"{file}\"")
+                    { WorkingDirectory = App, UseShellExecute = false };
+                pi.EnvironmentVariables["LD_LIBRARY_PATH"] = lib;
+                Assert.Equal(0, Exit(Process.Start(pi)));
                 var index = new CatalogIndex(Path.Combine(dir, "Imp", "Parts", "Piping", "Imp.ACCat"));
                 Assert.Equal(new[] { Pit, Lid }.OrderBy(s => s), index.Contents.Select(c => c.Id).OrderBy(s => s));
                 var pipe = new JSONPartFamily();
@@ -150,6 +168,21 @@ namespace Tests
                 Directory.Delete(Path.Combine(dir, "Imp"), true);
             }
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void Part007_CrashReportIsFiledBesideTheReporter()
+        {
+            string dmp = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dmp"), log = dmp + ".log";
+            File.WriteAllText(dmp, "dump");
+            File.WriteAllText(log, "exception");
+            // The command line CER/CCERWrapper.GetCommandLineArgs builds, started as unleashCERClient does.
+            string args = $"/APPXML \"<ProductInformation name=\\\"P\\\" build_version=\\\"1\\\" />\" /APPLOCALEID 1033 /ALTRESPATH \"en-US\\senddmpRes.dll\" /DMP \"{dmp}\" /UPITOKEN \"{App}/upi\\upiconfig.xml\" /CADSETTINGSPATH SOFTWARE /SERIALNUM 000-00000000 /EXTRA \"{log}\"";
+            Assert.Equal(0, Exit(Process.Start(Path.Combine(App, "senddmp.exe"), args)));
+            string report = Path.GetDirectoryName(Directory.GetFiles(Path.Combine(App, "reports"), Path.GetFileName(dmp), SearchOption.AllDirectories).Single());
+            Assert.Equal("exception", File.ReadAllText(Path.Combine(report, Path.GetFileName(log))));
+            Assert.Contains("APPXML <ProductInformation name=\"P\" build_version=\"1\" />", File.ReadAllLines(Path.Combine(report, "report.txt")));
+            Directory.Delete(report, true);
         }
     }
 }

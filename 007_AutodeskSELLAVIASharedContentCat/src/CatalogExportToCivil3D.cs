@@ -504,6 +504,10 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             m_dlg.ShowDialog();
 
             thdProc.Join();
+            if (p.RetVal != 0)
+            {
+                return CivilExportStatus.ErrPython;
+            }
 
             // This converter run has no dialog shown, so Join alone waits for it.
             p = new ThreadForNewProcess(AdictC3DConverterPath, converterArgs, ApplicationRoot);
@@ -514,6 +518,10 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             timer.Start();
 
             thdProc.Join();
+            if (p.RetVal != 0)
+            {
+                return p.RetVal == 1 ? CivilExportStatus.ErrConverter : CivilExportStatus.WarnConverter;
+            }
 
             // Each subfolder the converter created is packed into its own archive named after the
             // folder, then renamed to .CONTENT.
