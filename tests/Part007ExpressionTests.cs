@@ -10,6 +10,7 @@ using P = Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript.Script.Para
 
 namespace Tests
 {
+    [Collection("GeometryTemplateManager")]
     public class Part007ExpressionTests
     {
         static readonly List<P> Params = new List<P> { new P { Name = "D", Type = "LENGTH" }, new P { Name = "T", Type = "LENGTH" }, new P { Name = "L", Type = "LENGTH", Expression = "D*2+T" } };

@@ -13,6 +13,7 @@ using GTM = Autodesk.Infrastructure.ContentTools.Storage.GeometryTemplateManager
 
 namespace Tests
 {
+    [Collection("GeometryTemplateManager")]
     public class Part013Tests
     {
         public class Settings : JSONSerial<Settings>
