@@ -157,6 +157,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                                     string catalogDefinitionFilePath = !string.IsNullOrEmpty(CurrentCatalogTemplate.Template.Settings.CatalogDefinitionFile) ? CurrentCatalogTemplate.Template.Settings.CatalogDefinitionFile : null;
                                     post.CheckInCatalog(catalogDefinitionFilePath, validateBuildPublishDialog, !bFileExist, results, validateBuildPublishDialog.SelectedFamilyList, progress, out cleanupStatus, CurrentCatalogTemplate.Template);
                                 }
+                                BuildCatalogDlg.CatalogIsPosted = cleanupStatus;
 
                                 //If cleanup status was false, then shapes did not get posted, so display IW log entry
                                 if (!cleanupStatus)
@@ -307,8 +308,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                         collproc.LogException(exc);
                     }
 
-                    // CatalogIsPosted is set by code outside this method during the post. Only
-                    // then is the draft for this catalog removed.
+                    // CatalogIsPosted is set from the post result above. Only after a post that
+                    // succeeded is the draft for this catalog removed.
                     if (BuildCatalogDlg.CatalogIsPosted)
                     {
                         var chgTmpl = CurrentCatalogTemplate.recentUtilsInstance.GetRecentTemplateDefinition(CurrentCatalogTemplate.Template.CatalogName, SchemaUtils.ConfigSchemaType, CurrentCatalogTemplate.Template.Settings.ModelName);

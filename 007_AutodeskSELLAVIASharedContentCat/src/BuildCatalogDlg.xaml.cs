@@ -29,6 +29,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 		{
 			this.Processing = processing;
 			InitializeComponent();
+			// the open validate dialog that BuildCatalogCmdClose closes
+			CatalogBuilderCommands.BuildCatalogValidateDlg = this;
 
 			InitializeQuickAccess();
 			

@@ -57,23 +57,16 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                 {
                     ((System.Windows.Controls.MenuItem)rowContextMenu.Items[3]).IsEnabled = ((Models.PartFamilyTemplate)GroupListView_LV.SelectedItems[0]).isAssemblyBase;
                 }
-                // Applies only to menus with more than five items, where index 5 is the
-                // add-to-assembly-base item.
+                // Applies to the full menu (New, Duplicate, Delete, New Assembly, separator, Publish).
                 if (numMenuItems > 5)
                 {
                     // Hides every item but the last when several rows are selected, so a
-                    // multiselection shows only that final entry.
+                    // multiselection shows only Publish, which takes all selected families.
                     for (int i = 0; i < numMenuItems - 1; i++)
                     {
                         System.Windows.FrameworkElement fe = rowContextMenu.Items[i] as System.Windows.FrameworkElement;
                         fe.Visibility = count == 1 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
                     }
-                    MenuItem addToAssemblyBaseMI = (MenuItem)rowContextMenu.Items[5];
-                    IList selectItems = GroupListView_LV.SelectedItems;
-                    // Enabled for the piping schema or when the first selected family's category
-                    // is Assembly, compared case-insensitively.
-                    bool pipingOrAssembly = CurrentCatalogTemplate.Template.Schema.ContentDomain.Equals(HelperUtils.kPipingSchema) || ((Models.PartFamilyTemplate)selectItems[0]).PartCategory.ToLower().Equals("Assembly".ToLower());
-                    addToAssemblyBaseMI.IsEnabled = pipingOrAssembly;
                 }
                 rowContextMenu.Tag = this;
                 GroupListView_LV.ContextMenu = rowContextMenu;

@@ -257,7 +257,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             if (extActual.Equals(FilePathUtils.CatalogIndexFileExtension, StringComparison.OrdinalIgnoreCase))
             {
                 name = FilePathUtils.getCatalogNameFromIcbtACCatPathName(file);
-                CurrentCatalogTemplate.OpenCatalogCmd(name, file, true);
+                CurrentCatalogTemplate.OpenCatalogCmd(name, file, true, modelname, modelfilepath);
             }
             else if (extActual.Equals(".icbt", StringComparison.OrdinalIgnoreCase))
             {
