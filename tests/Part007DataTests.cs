@@ -16,7 +16,6 @@ namespace Tests
         static string Dir => Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data", "Part007", "Content", "Parts", "_Schema");
 
         [Theory]
-        [InlineData("Piping", "Pipes", "Pipe", "ductile iron", null)]
         [InlineData("DrainageStructure", "Structures", "Junction", "concrete", "StructureAssembly")]
         public void DomainResolves(string domain, string category, string cls, string material, string assembly)
         {

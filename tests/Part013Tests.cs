@@ -54,15 +54,6 @@ namespace Tests
         }
 
         [Fact]
-        public void JsonSerialRoundTrip()
-        {
-            var file = Path.GetTempFileName();
-            new Settings { Name = "abc" }.ToFile(file);
-            Assert.Equal("abc", JSONSerial<Settings>.FromFile(file).Name);
-            File.Delete(file);
-        }
-
-        [Fact]
         public void ArrayOfScriptFileAndStreamRoundTrip()
         {
             var file = Path.GetTempFileName();

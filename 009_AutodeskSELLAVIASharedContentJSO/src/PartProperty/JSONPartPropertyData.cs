@@ -20,7 +20,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartClassData
 
         public virtual object PropertyValues
         {
-            get { return basicProperty?.DefaultValue; }
+            get { return basicProperty.DefaultValue; }
         }
     }
 }
