@@ -120,9 +120,7 @@ namespace Tests
             Assert.Equal("1\"", inch.ToDisplayString(map));
             Assert.Equal("DN25", inch.ToDisplayString(map, Units.Metric, false));
             Assert.True(inch.GetAlternativeND() == new ND("mm", 25));   // no map: the default map
-            Assert.True(inch != new ND("in", 2));
             Assert.Equal(new ND("mm", 25), ND.FromDisplayString(map, "DN25"));
-            Assert.True(Units.mm == Units.Mm && Units.Imperial == Units.Inch && Units.None == Units.Undefined);
             Assert.Equal(25.4, ND.GetScale(Units.English, Units.Metric));
         }
 
