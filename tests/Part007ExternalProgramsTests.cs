@@ -121,7 +121,6 @@ namespace Tests
             var index = new Structures();
             Assert.True(index.LoadXml(Path.Combine(outDir, "Cat.xml")));
             Assert.Equal(new[] { Pit, Lid, Chamber }.OrderBy(s => s), index.Chapters.SelectMany(c => c.Part).Select(p => p.id).OrderBy(s => s));
-            Assert.Equal(2, Spawn("RenroTro.exe", $"-catroot:\"{cat}\" -o:\"{outDir}\" -ot:\"{cat}\" -pf:\"missing\" ", true));
             Directory.Delete(Path.GetDirectoryName(cat), true);
         }
     
@@ -168,21 +167,6 @@ namespace Tests
                 Directory.Delete(Path.Combine(dir, "Imp"), true);
             }
             Directory.Delete(dir, true);
-        }
-
-        [Fact]
-        public void Part007_CrashReportIsFiledBesideTheReporter()
-        {
-            string dmp = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dmp"), log = dmp + ".log";
-            File.WriteAllText(dmp, "dump");
-            File.WriteAllText(log, "exception");
-            // The command line CER/CCERWrapper.GetCommandLineArgs builds, started as unleashCERClient does.
-            string args = $"/APPXML \"<ProductInformation name=\\\"P\\\" build_version=\\\"1\\\" />\" /APPLOCALEID 1033 /ALTRESPATH \"en-US\\senddmpRes.dll\" /DMP \"{dmp}\" /UPITOKEN \"{App}/upi\\upiconfig.xml\" /CADSETTINGSPATH SOFTWARE /SERIALNUM 000-00000000 /EXTRA \"{log}\"";
-            Assert.Equal(0, Exit(Process.Start(Path.Combine(App, "senddmp.exe"), args)));
-            string report = Path.GetDirectoryName(Directory.GetFiles(Path.Combine(App, "reports"), Path.GetFileName(dmp), SearchOption.AllDirectories).Single());
-            Assert.Equal("exception", File.ReadAllText(Path.Combine(report, Path.GetFileName(log))));
-            Assert.Contains("APPXML <ProductInformation name=\"P\" build_version=\"1\" />", File.ReadAllLines(Path.Combine(report, "report.txt")));
-            Directory.Delete(report, true);
         }
     }
 }

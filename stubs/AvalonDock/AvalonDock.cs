@@ -45,10 +45,7 @@ namespace AvalonDock
         }
     }
 
-    public class DocumentClosingEventArgs : CancelEventArgs
-    {
-        public LayoutDocument Document { get; set; }
-    }
+    public class DocumentClosingEventArgs : CancelEventArgs { }
 }
 
 namespace AvalonDock.Controls

@@ -1,7 +1,7 @@
 // Stands in for the preview renderer of the geometry engine (native, absent on this machine).
 // Instead of a 3D preview it writes a plain text preview file naming the family item file
 // (<familyGuid>.ACItem, looked up under the drafts library) and the part, and answers with the
-// metadata object the callers read (Result, empty RefPoints/Calcs/Ports).
+// metadata object holding only Result (no reference points, calculations or ports are made here).
 using System.Dynamic;
 using System.IO;
 using System.Linq;
@@ -21,9 +21,6 @@ namespace Autodesk.Infrastructure.ContentTools
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(targetPath)));
                 File.WriteAllLines(targetPath, new[] { "family " + item, "part " + partId });
             }
-            md.RefPoints = new ExpandoObject();
-            md.Calcs = new ExpandoObject();
-            md.Ports = new ExpandoObject();
             return md;
         }
     }

@@ -3,18 +3,11 @@
 // ResourceManager asks for the neutral language), so the attribute's type must load in the tests.
 namespace System.Windows
 {
-    public enum ResourceDictionaryLocation { None = 0, SourceAssembly = 1, ExternalAssembly = 2 }
+    public enum ResourceDictionaryLocation { None = 0, SourceAssembly = 1 }
 
     [AttributeUsage(AttributeTargets.Assembly)]
     public sealed class ThemeInfoAttribute : Attribute
     {
-        public ThemeInfoAttribute(ResourceDictionaryLocation themeDictionaryLocation, ResourceDictionaryLocation genericDictionaryLocation)
-        {
-            ThemeDictionaryLocation = themeDictionaryLocation;
-            GenericDictionaryLocation = genericDictionaryLocation;
-        }
-
-        public ResourceDictionaryLocation ThemeDictionaryLocation { get; }
-        public ResourceDictionaryLocation GenericDictionaryLocation { get; }
+        public ThemeInfoAttribute(ResourceDictionaryLocation themeDictionaryLocation, ResourceDictionaryLocation genericDictionaryLocation) { }
     }
 }

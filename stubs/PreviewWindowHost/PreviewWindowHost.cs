@@ -11,11 +11,10 @@ namespace Autodesk.Infrastructure.ContentTools
 {
     public class PreviewWindowHost : TextBlock
     {
-        private readonly string m_TexturePath;
         private string m_File;
         private readonly List<string> m_Marks = new List<string>();
 
-        public PreviewWindowHost(string texturePath) { m_TexturePath = texturePath; }
+        public PreviewWindowHost(string texturePath) { }
 
         public void LoadSFF(string path)
         {

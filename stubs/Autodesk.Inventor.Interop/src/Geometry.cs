@@ -50,7 +50,7 @@ namespace Inventor
     public class Line
     {
         public Line(Point root, UnitVector dir) { RootPoint = root; Direction = dir; }
-        public Point RootPoint { get; }
+        internal Point RootPoint { get; }
         public UnitVector Direction { get; }
         public ObjectsEnumerator IntersectWithCurve(object Curve, double Tol) => Geo.Intersect(RootPoint, Direction, Curve, Tol, false);
     }
@@ -69,7 +69,7 @@ namespace Inventor
     public class Plane
     {
         public Plane(Point root, UnitVector normal) { RootPoint = root; Normal = normal; }
-        public Point RootPoint { get; }
+        internal Point RootPoint { get; }
         public UnitVector Normal { get; }
     }
 

@@ -11,7 +11,6 @@ namespace Autodesk.iLogic.Automation.Inventor
     public class iLogicRule
     {
         public string Name { get; internal set; }
-        public string Text { get; internal set; }
         public bool SilentOperation { get; set; }
         public bool AutomaticOnParamChange { get; set; }
         public int RunCount { get; internal set; }
@@ -31,7 +30,7 @@ namespace Autodesk.iLogic.Automation.Inventor
         {
             if (!rules.TryGetValue(Document, out var list)) rules[Document] = list = new List<iLogicRule>();
             if (list.Any(r => r.Name == RuleName)) throw new ArgumentException("Rule exists: " + RuleName);
-            var rule = new iLogicRule { Name = RuleName, Text = RuleText };
+            var rule = new iLogicRule { Name = RuleName };
             list.Add(rule);
             return rule;
         }
