@@ -20,14 +20,7 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
     {
         public PnPExpressionException(EQryError error) : this(error, error.ToString(), 0) { }
 
-        public PnPExpressionException(EQryError error, string message, int position) : base(message + " (" + error + " at " + position + ")")
-        {
-            Error = error;
-            Position = position;
-        }
-
-        public EQryError Error { get; private set; }
-        public int Position { get; private set; }
+        public PnPExpressionException(EQryError error, string message, int position) : base(message + " (" + error + " at " + position + ")") { }
     }
 
     /// <summary>An identifier; compared without regard to case.</summary>

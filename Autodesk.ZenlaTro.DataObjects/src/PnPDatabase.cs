@@ -60,8 +60,6 @@ namespace Autodesk.ZenlaTro.DataObjects
         /// <summary>When set, ReleaseRows keeps rows in the cache.</summary>
         public bool CacheAlways { get; set; }
 
-        public string FileName => Engine?.DbName;
-
         public event PnPOperationOccurredEventHandler OperationOccurred;
         public event PnPDatabasePersistActionEventHandler DatabasePersistActionOccurred;
 
@@ -138,7 +136,6 @@ namespace Autodesk.ZenlaTro.DataObjects
         public static PnPDatabase CreateCopy(PnPDatabaseLink link, PnPDatabase source)
         {
             string target = link.CreateEngine().DatabaseFileName(link);
-            if (string.IsNullOrEmpty(target)) throw PnPException.Create(PnPCompletionStatus.NoDatabaseFileName);
             File.Copy(source.Engine.DbName, target, true);
             return Open(link);
         }
@@ -184,7 +181,7 @@ namespace Autodesk.ZenlaTro.DataObjects
                 Tables[(string)r["TableName"]].Columns.Attach(c);
             }
             foreach (DataRow r in Meta.Tables[MetaRelationships].Rows)
-                RelationshipTypes.Add((string)r["Name"], new PnPRelationshipType(this, (string)r["Name"], (string)r["Role1"], (string)r["Table1"], (string)r["Role2"], (string)r["Table2"]));
+                RelationshipTypes.Add((string)r["Name"], new PnPRelationshipType(this, (string)r["Name"], (string)r["Role1"], (string)r["Role2"]));
         }
 
         /// <summary>Writes the changed rows of a catalog table.</summary>
@@ -198,7 +195,6 @@ namespace Autodesk.ZenlaTro.DataObjects
         /// <summary>Creates a table deriving from baseName (PnPBase when null; none for PnPBase itself).</summary>
         public PnPTable CreateTable(string name, string baseName)
         {
-            if (Tables.Contains(name)) throw PnPException.Create(PnPCompletionStatus.DuplicateName, name);
             if (name != PnPBase && baseName == null) baseName = PnPBase;
             PnPTable bt = baseName == null ? null : Tables[baseName];
             PnPTable t = new PnPTable(this, name, baseName);
@@ -223,7 +219,7 @@ namespace Autodesk.ZenlaTro.DataObjects
             t.Columns.Add(new PnPColumn(role2, typeof(int), 0));
             Meta.Tables[MetaRelationships].Rows.Add(name, role1, table1, role2, table2);
             SaveMeta(MetaRelationships);
-            PnPRelationshipType rt = new PnPRelationshipType(this, name, role1, table1, role2, table2);
+            PnPRelationshipType rt = new PnPRelationshipType(this, name, role1, role2);
             RelationshipTypes.Add(name, rt);
             return rt;
         }
@@ -287,7 +283,7 @@ namespace Autodesk.ZenlaTro.DataObjects
 
         public void ReleaseRows(PnPRowIdArray rowids)
         {
-            if (CacheAlways || rowids == null) return;
+            if (CacheAlways) return;
             foreach (int id in rowids)
                 if (!m_levels.Any(l => l.ContainsKey(id))) m_rows.Remove(id);
         }

@@ -12,18 +12,16 @@ namespace Autodesk.ZenlaTro.DataObjects
 {
     public enum PnPConnectionMode { ReadOnly, ReadWrite }
 
-    public enum PnPCompletionStatus { Success, NoDatabaseFileName, AlreadyConnected, DatabaseOpenFailed, NotSupportedDataType, DatabaseFileCorrupt, DatabaseError, TableNotFound, ColumnNotFound, DuplicateName, NotConnected }
+    public enum PnPCompletionStatus { NoDatabaseFileName, AlreadyConnected, DatabaseOpenFailed, NotSupportedDataType, DatabaseFileCorrupt, DatabaseError, TableNotFound, ColumnNotFound, DuplicateName }
 
     [Serializable]
     public class PnPException : Exception
     {
         public PnPCompletionStatus Status { get; private set; }
-        public StringDictionary SysInfo { get; private set; }
 
         protected PnPException(PnPCompletionStatus status, string message, Exception inner, StringDictionary sysinfo) : base(message, inner)
         {
             Status = status;
-            SysInfo = sysinfo;
         }
 
         protected PnPException(SerializationInfo info, StreamingContext context) : base(info, context) { }

@@ -14,22 +14,18 @@ namespace Autodesk.ZenlaTro.DataObjects
     /// <summary>A relationship type: its relationships are rows of a table of the same name with one row id column per role.</summary>
     public class PnPRelationshipType
     {
-        internal PnPRelationshipType(PnPDatabase db, string name, string role1, string table1, string role2, string table2)
+        internal PnPRelationshipType(PnPDatabase db, string name, string role1, string role2)
         {
             Database = db;
             Name = name;
             Role1 = role1;
-            Table1 = table1;
             Role2 = role2;
-            Table2 = table2;
         }
 
         public PnPDatabase Database { get; private set; }
         public string Name { get; private set; }
         public string Role1 { get; private set; }
-        public string Table1 { get; private set; }
         public string Role2 { get; private set; }
-        public string Table2 { get; private set; }
         public PnPTable Table => Database.Tables[Name];
 
         /// <summary>Relates row1 (in Role1) to row2 (in Role2).</summary>
@@ -63,7 +59,6 @@ namespace Autodesk.ZenlaTro.DataObjects
         public PnPRow Row { get; private set; }
         /// <summary>The row id playing role.</summary>
         public object this[string role] => Row[role];
-        public void Delete() => Row.Delete();
     }
 
     public class PnPTableQuerySpecification
@@ -228,7 +223,6 @@ namespace Autodesk.ZenlaTro.DataObjects
         public PnPDataView(PnPRowSource source) { m_rows = source.GetRows().ToList(); }
 
         public int Count => m_rows.Count;
-        public PnPRowView this[int index] => m_rows[index];
         public IEnumerator<PnPRowView> GetEnumerator() => m_rows.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

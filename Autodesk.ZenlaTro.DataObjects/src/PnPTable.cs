@@ -72,7 +72,6 @@ namespace Autodesk.ZenlaTro.DataObjects
 
         private IEnumerable<PnPColumn> Items => m_all ? m_table.Chain.SelectMany(t => t.Columns.m_cols) : m_cols;
 
-        public int Count => Items.Count();
         public bool Contains(string name) => Find(name) != null;
         internal PnPColumn Find(string name) => Items.FirstOrDefault(c => PnPDatabase.CompareIdentifiers(c.Name, name) == 0);
         public PnPColumn this[string name] => Find(name) ?? throw PnPException.Create(PnPCompletionStatus.ColumnNotFound, m_table.Name + "." + name);
@@ -136,7 +135,6 @@ namespace Autodesk.ZenlaTro.DataObjects
         private readonly Dictionary<string, PnPTable> m_tabs = new Dictionary<string, PnPTable>(StringComparer.OrdinalIgnoreCase);
         public bool Contains(string name) => name != null && m_tabs.ContainsKey(name);
         public PnPTable this[string name] => Contains(name) ? m_tabs[name] : throw PnPException.Create(PnPCompletionStatus.TableNotFound, name);
-        public int Count => m_tabs.Count;
         internal void Add(PnPTable t) => m_tabs.Add(t.Name, t);
         internal void Clear() => m_tabs.Clear();
         public IEnumerator<PnPTable> GetEnumerator() => m_tabs.Values.GetEnumerator();
@@ -151,7 +149,6 @@ namespace Autodesk.ZenlaTro.DataObjects
         /// <summary>Stores a row made by NewRow.</summary>
         public void Add(PnPRow row)
         {
-            if (row.m_attached) throw new InvalidOperationException("Row already added");
             row.Table.Database.Apply(row.RowId, row.Table, new RowImage(row), row);
         }
 
@@ -378,12 +375,6 @@ namespace Autodesk.ZenlaTro.DataObjects
         }
 
         internal override bool Has(string name) => Table.AllColumns.Contains(name) || m_values.ContainsKey(name);
-
-        /// <summary>Deletes the stored row.</summary>
-        public void Delete()
-        {
-            if (m_attached) Table.Database.Apply(RowId, Table, null, this);
-        }
     }
 
     public class PnPSelectFilterParameter
