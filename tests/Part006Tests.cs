@@ -140,6 +140,7 @@ namespace Tests
             Assert.DoesNotContain("Schedule", rep.GetPartPropertyNames("Pipe", true).Cast<string>());
             Part red = rep.SelectParts("Reducer", null).NextPart();
             Assert.Equal("3\"x2\"", red["Size"]);
+            Assert.Equal(new[] { "80mmx50mm (3\"x2\")" }, rep.GetPartTypeSizes("Reducer", null, Units.Mm, true).Cast<string>());
             rep.SizeUnits = Units.Mm;
             Assert.Equal("80mmx50mm", new Part(rep, red.PartId)["Size"]);
         }

@@ -270,10 +270,25 @@ namespace Autodesk.ZenlaTro.DataObjects
         public DataTable SelectDistinct(StringCollection columns, string filter, PnPRowIdArray rowids)
         {
             DataTable dt = new DataTable(Name);
+            // Expression columns are not stored: each row's value comes from the table's events.
+            List<string> exprs = columns.Cast<string>().Where(n => AllColumns.Find(n)?.IsExpression == true).ToList();
+            StringCollection stored = columns;
+            if (exprs.Count > 0)
+            {
+                stored = new StringCollection { PnPDatabase.PnPID };
+                foreach (string n in columns) if (!exprs.Contains(n)) stored.Add(n);
+            }
             using (PnPSelectFilter f = string.IsNullOrEmpty(filter) ? null : PrepareFilter(filter))
-            using (IDataReader r = Database.Engine.GetViewReader(Name, PnPDatabase.PnPID, rowids, f, columns, true, null))
+            using (IDataReader r = Database.Engine.GetViewReader(Name, PnPDatabase.PnPID, rowids, f, stored, exprs.Count == 0, null))
                 if (r != null) dt.Load(r);
-            return dt;
+            if (exprs.Count == 0) return dt;
+            foreach (string n in exprs) dt.Columns.Add(n, AllColumns[n].ColumnType);
+            foreach (DataRow dr in dt.Rows)
+            {
+                PnPRow row = Database.GetRow(Convert.ToInt32(dr[PnPDatabase.PnPID]));
+                foreach (string n in exprs) dr[n] = row[n] ?? DBNull.Value;
+            }
+            return dt.DefaultView.ToTable(true, columns.Cast<string>().ToArray());
         }
 
         #endregion
