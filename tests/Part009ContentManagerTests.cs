@@ -62,6 +62,8 @@ namespace Tests
             var drafts2 = Part009Tests.NewDir(); var templates2 = Part009Tests.NewDir();
             var index = ContentManager.CheckOutCatalog(model, catalog.Value, drafts2, templates2);
             Assert.Equal(Path.Combine(drafts2, "Pipes", "Parts", "Pipe", "Pipes.ACCat"), index);
+            ContentManager.Initialize(); ContentManager.Push(model);   // a catalog Uri is looked up in the known libraries
+            Assert.Equal(index, ContentManager.CheckOutCatalog(null, CatalogUri, drafts2, templates2));
             Assert.Equal(2, new CatalogIndex(index).Contents.Count);
             var item = At(Path.Combine(drafts2, "Pipes"), elbow.Uri);
             Assert.Equal("Elbow A", ReadFamily(item).PartFamilyGlobalName);

@@ -93,7 +93,7 @@ namespace Autodesk.Infrastructure.ContentTools
         public static string CheckOutCatalog(string modelFilePath, string catalogFile, string destinationFolder, string templatesPath)
         {
             string indexFile = catalogFile;
-            if (!Path.IsPathRooted(indexFile))
+            if (!File.Exists(indexFile))
             {
                 IEnumerable<string> roots = modelFilePath != null ? new[] { ContentFolder(modelFilePath) } : s_Libraries.Select(ContentFolder);
                 indexFile = roots.Select(r => UriPath(r, catalogFile)).FirstOrDefault(File.Exists) ?? catalogFile;
