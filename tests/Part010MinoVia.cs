@@ -37,6 +37,7 @@ namespace Tests
   ""A_Twice"": {""DefaultValue"": ""A_Half*4"", ""Description"": ""later"", ""Type"": ""Length""},
   ""A_Half"": {""DefaultValue"": ""A_Width/2"", ""Description"": ""half"", ""Type"": ""Length""},
   ""A_Count"": {""DefaultValue"": ""3"", ""Description"": ""count"", ""Type"": ""Integer"", ""IsKey"": ""false""},
+  ""A_Rows"": {""DefaultValue"": ""3"", ""Description"": ""rows"", ""Type"": ""Integer""},
   ""A_Open"": {""DefaultValue"": ""true"", ""Description"": ""flag"", ""Type"": ""Bool""}},
  ""Shapes"": {
   ""Base"": {""ShapeFile"": """ + basePath + @""", ""Properties"": {""Width"": ""A_Width""},
@@ -65,8 +66,9 @@ namespace Tests
             var script = Autodesk.Infrastructure.ContentTools.Storage.ArrayOfScript.FromFile(Path.Combine(dst, id + ".xml"))[0];
             Assert.Equal(id, script.Name);
             Assert.Equal("mm", script.LengthUnit);
-            // lengths are stored in cm and shown again in mm; the forward reference was set afterwards
-            Assert.Equal(new[] { "A_Width=100", "A_Twice=200", "A_Half=50", "A_Open=1" }, script.Params.Select(p => p.Name + "=" + p.Value));
+            // lengths are stored in cm and shown again in mm; the forward reference was set afterwards; integers are unitless
+            Assert.Equal(new[] { "A_Width=100", "A_Twice=200", "A_Half=50", "A_Rows=3", "A_Open=1" }, script.Params.Select(p => p.Name + "=" + p.Value));
+            Assert.Equal("ul", script.Params.Single(p => p.Name == "A_Rows").Units);
             Assert.Equal(new[] { "Base", "Pin" }, script.Components.Select(c => c.Name));
             Assert.Contains(script.Rules, r => r.Occurrence == "Pin" && r.Parameter == "Length" && r.Expression == "A_Half");
 
@@ -127,7 +129,7 @@ namespace Tests
             Assert.Equal("nauticalMile", CaUtils.StringFromInventorUnit(UnitsTypeEnum.kNauticalMileLengthUnits));
             Assert.Equal("in", CaUtils.StringFromInventorUnit(UnitsTypeEnum.kInchLengthUnits));
             Assert.Equal(UnitsTypeEnum.kMillimeterLengthUnits, CaUtils.InventorUnitFromString("MM"));
-            Assert.Equal(UnitsTypeEnum.kDefaultDisplayLengthUnits, CaUtils.InventorUnitFromString("ul"));
+            Assert.Equal(UnitsTypeEnum.kUnitlessUnits, CaUtils.InventorUnitFromString("ul"));
             Assert.Equal("BOOL", CaUtils.UnitTypeFromString("Boolean"));
             Assert.Equal("LENGTH", CaUtils.UnitTypeFromString("nauticalMile"));
             Assert.Equal("psf", CaUtils.UnitTypeFromString("psf"));

@@ -992,8 +992,8 @@ namespace LanraLin
 
         /// <summary>
         /// This expects a fixed child order of Desc, Images, TableRef, Extrinsics. Each Read before
-        /// Deserialize steps over the wrapper start tag written by WriteXml, so a reordered or
-        /// missing child breaks the parse.
+        /// Deserialize steps over the wrapper start tag written by WriteXml, and ReadEndElement
+        /// after it over the wrapper end tag, so a reordered or missing child breaks the parse.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
@@ -1013,6 +1013,7 @@ namespace LanraLin
                 System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(Image));
                 reader.Read();
                 Images = (Image)serializer.Deserialize(reader);
+                reader.ReadEndElement();
             }
 
 
@@ -1020,6 +1021,7 @@ namespace LanraLin
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(TableRef));
             reader.Read();
                 this.TableRef = (TableRef)serializer.Deserialize(reader);
+                reader.ReadEndElement();
             }
 
 

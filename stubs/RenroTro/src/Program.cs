@@ -4,8 +4,10 @@
 // It reads each listed family, and the families its occurrences reference, from the catalog
 // folder through part 009 and writes into the output folder one part table per family
 // (LanraLin.AeccPartFamily, <id>.xml) and the catalog index (LanraLin.Structures, <catalog>.xml).
-// -ot is accepted and not used. Exit 0; 1 on missing arguments; 2 when a family is missing or
-// cannot be read or written.
+// -ot is accepted and not used. Exit 0; 1 on missing arguments or when a family is missing or
+// cannot be read or written (part 007 takes 1 as failed, 2 and 3 as succeeded with warnings).
+// What it exported, or what failed, is also written to the log that part 007 links,
+// <catalog folder>/<catalog folder's name>.html.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,6 +35,7 @@ namespace RenroTro
                 Console.Error.WriteLine("usage: RenroTro -catroot:<catalog folder> -o:<output folder> -ot:<template folder> -pf:<id,id,...>");
                 return 1;
             }
+            string log = Path.Combine(root, Path.GetFileName(root.TrimEnd('/', '\\')) + ".html");
             try
             {
                 var files = Directory.Exists(root) ? Directory.GetFiles(root, "*.ACItem", SearchOption.AllDirectories) : new string[0];
@@ -44,10 +47,7 @@ namespace RenroTro
                     if (families.ContainsKey(id)) continue;
                     string file = files.FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), id, StringComparison.OrdinalIgnoreCase));
                     if (file == null)
-                    {
-                        Console.Error.WriteLine("Part family {0} not found in {1}", id, root);
-                        return 2;
-                    }
+                        return Report(log, 1, string.Format("Part family {0} not found in {1}", id, root));
                     var fam = new JSONPartFamily();
                     fam.ReadFromFile(file);
                     families[id] = fam;
@@ -83,20 +83,24 @@ namespace RenroTro
                         Extrinsic = new Extrinsic { name = "AeccPartSearch", AeccPartSearchAttribList = new AeccPartSearchAttribList { domain = Str(fam.EmbeddedData, "PartContentDomain"), part_type = className } }
                     });
                     if (!XmlUtility<AeccPartFamily>.Serialize(BuildTable(fam, families), Path.Combine(outDir, kv.Key + ".xml")))
-                    {
-                        Console.Error.WriteLine("Part table of {0} could not be written to {1}", kv.Key, outDir);
-                        return 2;
-                    }
+                        return Report(log, 1, string.Format("Part table of {0} could not be written to {1}", kv.Key, outDir));
                 }
                 st.WriteXml(Path.Combine(outDir, catName + ".xml"));
-                Console.WriteLine("Exported {0} part families to {1}", families.Count, outDir);
-                return 0;
+                return Report(log, 0, string.Format("Exported {0} part families to {1}", families.Count, outDir));
             }
             catch (Exception ex)
             {
-                Console.Error.WriteLine(ex.Message);
-                return 2;
+                return Report(log, 1, ex.Message);
             }
+        }
+
+        /// <summary>The message to the console (standard error on failure) and, as the run's log, to the html file.</summary>
+        static int Report(string log, int exitCode, string message)
+        {
+            (exitCode == 0 ? Console.Out : Console.Error).WriteLine(message);
+            if (Directory.Exists(Path.GetDirectoryName(log)))
+                File.WriteAllText(log, "<html><body><p>" + System.Net.WebUtility.HtmlEncode(message) + "</p></body></html>" + Environment.NewLine);
+            return exitCode;
         }
 
         /// <summary>

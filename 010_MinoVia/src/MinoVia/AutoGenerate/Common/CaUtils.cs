@@ -444,6 +444,8 @@ namespace MinoVia.AutoGenerate.Common
                     return UnitsTypeEnum.kBooleanUnits;
                 case "text":
                     return UnitsTypeEnum.kTextUnits;
+                case "ul":
+                    return UnitsTypeEnum.kUnitlessUnits;
             }
 
             return UnitsTypeEnum.kDefaultDisplayLengthUnits;
