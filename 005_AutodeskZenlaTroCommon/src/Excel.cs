@@ -63,26 +63,35 @@ namespace Autodesk.ZenlaTro.Common
                 StringCollection values = new StringCollection();
                 foreach (Cell cell in row.Elements<Cell>())
                 {
-                    int col = values.Count;
-                    if (cell.CellReference != null)
-                    {
-                        col = 0;
-                        foreach (char ch in cell.CellReference.Value.TakeWhile(char.IsLetter))
-                            col = col * 26 + char.ToUpperInvariant(ch) - 'A' + 1;
-                        col--;
-                    }
+                    int col = cell.CellReference == null ? values.Count : ColumnIndex(cell.CellReference.Value);
                     while (values.Count < col)
                         values.Add(string.Empty);
-                    string text = cell.CellValue == null ? string.Empty : cell.CellValue.Text;
-                    if (cell.DataType != null && cell.DataType.Value == CellValues.InlineString)
-                        text = cell.InlineString == null ? string.Empty : cell.InlineString.InnerText;
-                    else if (cell.DataType != null && cell.DataType.Value == CellValues.SharedString)
-                        text = sst.SharedStringTable.ElementAt(int.Parse(text)).InnerText;
-                    values.Add(text);
+                    values.Add(CellText(cell, sst) ?? string.Empty);
                 }
                 writer.WriteProperties(values);
             }
             writer.Close();
+        }
+
+        // The column (from 0) of a cell reference such as "AB12".
+        public static int ColumnIndex(string reference)
+        {
+            int column = 0;
+            foreach (char ch in reference.TakeWhile(char.IsLetter))
+                column = column * 26 + char.ToUpperInvariant(ch) - 'A' + 1;
+            return column - 1;
+        }
+
+        // The text of the cell (an inline or shared string, else its value); null when it holds none.
+        public static string CellText(Cell cell, SharedStringTablePart sst)
+        {
+            if (cell.DataType != null && cell.DataType.Value == CellValues.InlineString)
+                return cell.InlineString == null ? null : cell.InlineString.InnerText;
+            if (cell.CellValue == null)
+                return null;
+            if (cell.DataType != null && cell.DataType.Value == CellValues.SharedString)
+                return sst.SharedStringTable.ElementAt(int.Parse(cell.CellValue.Text)).InnerText;
+            return cell.CellValue.Text;
         }
 
         protected void ExitExcel()

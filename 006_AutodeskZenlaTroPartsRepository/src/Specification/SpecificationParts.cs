@@ -124,11 +124,62 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
     }
 
     /// <summary>
-    /// Branch table entries by header and branch size. Adding and removing fire the inverse
+    /// Items found by a key and a size. Adding and removing tell Changed, which fires the inverse
     /// operation on the specification.
     /// </summary>
     [Serializable]
-    public class BranchTable : Collection<BranchTableItem>
+    public abstract class SpecSizeCollection<TItem, TKey> : Collection<TItem>
+    {
+        protected abstract bool Matches(TItem item, TKey key, NominalDiameter nd);
+
+        protected abstract void Changed(TItem item, bool added);
+
+        private int IndexOf(TKey key, NominalDiameter nd)
+        {
+            for (int i = 0; i < Count; i++)
+                if (Matches(this[i], key, nd))
+                    return i;
+            return -1;
+        }
+
+        public bool Contains(TKey key, NominalDiameter nd)
+        {
+            return IndexOf(key, nd) >= 0;
+        }
+
+        public TItem this[TKey key, NominalDiameter nd]
+        {
+            get { return this[IndexOf(key, nd)]; }
+        }
+
+        public bool Remove(TKey key, NominalDiameter nd)
+        {
+            int i = IndexOf(key, nd);
+            if (i < 0)
+                return false;
+            RemoveAt(i);
+            return true;
+        }
+
+        protected override void InsertItem(int index, TItem item)
+        {
+            base.InsertItem(index, item);
+            Changed(item, true);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            TItem item = this[index];
+            base.RemoveItem(index);
+            Changed(item, false);
+        }
+    }
+
+    /// <summary>
+    /// Branch table entries by header and branch size.
+    /// </summary>
+    [Serializable]
+    public class BranchTable : SpecSizeCollection<BranchTableItem, NominalDiameter>
     {
         private SpecBranchTable m_owner;
 
@@ -141,50 +192,15 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             m_owner = owner;
         }
 
-        private int IndexOf(NominalDiameter header, NominalDiameter branch)
+        protected override bool Matches(BranchTableItem item, NominalDiameter header, NominalDiameter branch)
         {
-            for (int i = 0; i < Count; i++)
-                if (this[i].Header.CompareTo(header) == 0 && this[i].Branch.CompareTo(branch) == 0)
-                    return i;
-            return -1;
+            return item.Header.CompareTo(header) == 0 && item.Branch.CompareTo(branch) == 0;
         }
 
-        public bool Contains(NominalDiameter header, NominalDiameter branch)
-        {
-            return IndexOf(header, branch) >= 0;
-        }
-
-        public BranchTableItem this[NominalDiameter header, NominalDiameter branch]
-        {
-            get { return this[IndexOf(header, branch)]; }
-        }
-
-        public bool Remove(NominalDiameter header, NominalDiameter branch)
-        {
-            int i = IndexOf(header, branch);
-            if (i < 0)
-                return false;
-            RemoveAt(i);
-            return true;
-        }
-
-        private void Fire(short opcode, BranchTableItem item)
+        protected override void Changed(BranchTableItem item, bool added)
         {
             if (m_owner != null && m_owner.Specification != null)
-                m_owner.Specification.FireBranchTableOperationOccurred(opcode, item);
-        }
-
-        protected override void InsertItem(int index, BranchTableItem item)
-        {
-            base.InsertItem(index, item);
-            Fire(SpecOperationSerializer.SpecOperationCodes.DeleteBranch, item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            BranchTableItem item = this[index];
-            base.RemoveItem(index);
-            Fire(SpecOperationSerializer.SpecOperationCodes.CreateBranch, item);
+                m_owner.Specification.FireBranchTableOperationOccurred(added ? SpecOperationSerializer.SpecOperationCodes.DeleteBranch : SpecOperationSerializer.SpecOperationCodes.CreateBranch, item);
         }
     }
 
@@ -385,7 +401,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
     }
 
     [Serializable]
-    public class PartUsePriorityCollection : Collection<PartTypeUsePriority>
+    public class PartUsePriorityCollection : SpecSizeCollection<PartTypeUsePriority, string>
     {
         private PartUsePriorities m_owner;
 
@@ -398,31 +414,9 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             m_owner = owner;
         }
 
-        private int IndexOf(string type, NominalDiameter nd)
+        protected override bool Matches(PartTypeUsePriority item, string type, NominalDiameter nd)
         {
-            for (int i = 0; i < Count; i++)
-                if (string.Compare(this[i].PartType, type, true) == 0 && this[i].ND.CompareTo(nd) == 0)
-                    return i;
-            return -1;
-        }
-
-        public bool Contains(string type, NominalDiameter nd)
-        {
-            return IndexOf(type, nd) >= 0;
-        }
-
-        public PartTypeUsePriority this[string type, NominalDiameter nd]
-        {
-            get { return this[IndexOf(type, nd)]; }
-        }
-
-        public bool Remove(string type, NominalDiameter nd)
-        {
-            int i = IndexOf(type, nd);
-            if (i < 0)
-                return false;
-            RemoveAt(i);
-            return true;
+            return string.Compare(item.PartType, type, true) == 0 && item.ND.CompareTo(nd) == 0;
         }
 
         internal void Fire(short opcode, PartTypeUsePriority item)
@@ -431,19 +425,10 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
                 m_owner.Specification.FirePartUsePrioritiesOperationOccurred(opcode, item);
         }
 
-        protected override void InsertItem(int index, PartTypeUsePriority item)
+        protected override void Changed(PartTypeUsePriority item, bool added)
         {
-            base.InsertItem(index, item);
-            item.Owner = this;
-            Fire(SpecOperationSerializer.SpecOperationCodes.DeletePriorities, item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            PartTypeUsePriority item = this[index];
-            base.RemoveItem(index);
-            item.Owner = null;
-            Fire(SpecOperationSerializer.SpecOperationCodes.CreatePriorities, item);
+            item.Owner = added ? this : null;
+            Fire(added ? SpecOperationSerializer.SpecOperationCodes.DeletePriorities : SpecOperationSerializer.SpecOperationCodes.CreatePriorities, item);
         }
     }
 
