@@ -169,7 +169,6 @@ namespace Tests
         [InlineData("B || 'z' = 'xz'", true)]
         [InlineData("B like 'x%'", true)]
         [InlineData("C = 1 or C <> 1", false)]
-        [InlineData("upper(B) = 'X'", true)]
         public void OperatorsEvaluate(string cond, bool expected)
         {
             Assert.Equal(expected, Eval(cond, "A", 1, "B", "x", "C", DBNull.Value));

@@ -136,20 +136,6 @@ namespace Tests
             Assert.DoesNotContain("NullReferenceException", File.ReadAllText(Path.Combine(src, "Cat.Export.Log.html")));
         }
 
-        [Fact]
-        public void Part004_FailedCatalogStartStillClosesTheLog()
-        {
-            var dir = NewDir();
-            AdiCtC3DConversionService.LogFilePath = Path.Combine(dir, "unit.html");
-            Assert.False(AdiCtC3DConversionService.Convert2Catalog(new string[0], dir, "Cat", "Kelvin"));
-            Assert.EndsWith("</html>", File.ReadAllText(AdiCtC3DConversionService.LogFilePath).Trim());
-            Directory.CreateDirectory(Path.Combine(dir, "Metric"));
-            File.WriteAllText(Path.Combine(dir, "Metric", "Bad.sqlite"), "no catalog");
-            AdiCtC3DConversionService.LogFilePath = Path.Combine(dir, "load.html");
-            Assert.False(AdiCtC3DConversionService.Convert2Catalog(new string[0], dir, "Bad", "Metric"));
-            Assert.EndsWith("</html>", File.ReadAllText(AdiCtC3DConversionService.LogFilePath).Trim());
-        }
-
         static MPart ModelPart()
         {
             var part = new MPart();

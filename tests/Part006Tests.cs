@@ -384,7 +384,7 @@ namespace Tests
                 Uri uri = new Uri("/data/t.dcf", UriKind.Relative);
                 using (Stream s = pkg.CreatePart(uri, "application/octet-stream").GetStream()) using (FileStream fs = File.OpenRead(PathOf("spec.tpl"))) fs.CopyTo(s);
                 pkg.DeleteRelationship("DataCacheFile");   // Mono needs this before the first CreateRelationship
-                pkg.CreateRelationship(uri, TargetMode.Internal, "http://schemas.autodesk.com/opc/2006/Project/DataCache", "DataCacheFile");
+                pkg.CreateRelationship(uri, TargetMode.Internal, PartsRepository.DataCacheRelationshipType, "DataCacheFile");
             }
             PipePartSpecification spec = PipePartSpecification.CreateSpecificationPackage("D", PathOf("d.pspx"), PathOf("t.dcfx"));
             m_open.Add(spec);

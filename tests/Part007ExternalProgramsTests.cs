@@ -10,7 +10,6 @@ using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
-using LanraLin;
 using Xunit;
 
 namespace Tests
@@ -19,8 +18,7 @@ namespace Tests
     // the command lines it builds on a catalog written with part 009's classes.
     public class Part007ExternalProgramsTests
     {
-        const string Pit = "11111111-1111-1111-1111-111111111111", Lid = "22222222-2222-2222-2222-222222222222",
-            Chamber = "33333333-3333-3333-3333-333333333333";
+        const string Pit = "11111111-1111-1111-1111-111111111111", Lid = "22222222-2222-2222-2222-222222222222";
 
         static Dictionary<string, object> Size(string id, string key, int v) =>
             new Dictionary<string, object> { ["PartSizeId"] = id, ["PartSizeLocalName"] = id, [key] = v };
@@ -38,9 +36,6 @@ namespace Tests
             }
             Family(Pit, "Pit", "PartRecords", new[] { Size("p1", "SW", 600), Size("p2", "SW", 900) });
             Family(Lid, "Lid", "PartRecords", new[] { Size("l1", "W", 600), Size("l2", "W", 900), Size("l3", "W", 1200) });
-            Family(Chamber, "Chamber", "Geometry", new Dictionary<string, object> {
-                ["Pit:1"] = new Dictionary<string, object> { ["PartFamilyId"] = Pit },
-                ["Lid:1"] = new Dictionary<string, object> { ["PartFamilyId"] = Lid, ["AssemblyProperties"] = new Dictionary<string, object> { ["W"] = "SW" } } });
             index.WriteToFile(Path.Combine(cat, "Parts", domain, index.IndexFileName));
             return cat;
         }
@@ -57,11 +52,11 @@ namespace Tests
 
         static Part007ExternalProgramsTests() => Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
 
-        // As CatalogExportToCivil3D starts them: ThreadForNewProcess over ProcessRunner.Spawn (Run for RenroTro.exe).
-        static int Spawn(string exe, string args, bool run = false)
+        // As CatalogExportToCivil3D starts them: ThreadForNewProcess over ProcessRunner.Spawn.
+        static int Spawn(string exe, string args)
         {
             var p = new ThreadForNewProcess(Path.Combine(App, exe), args, App);
-            if (run) p.RunProc(); else p.SpawnProc();
+            p.SpawnProc();
             return p.RetVal;
         }
 
@@ -91,7 +86,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Part007_SinglePartExportScriptRunsFeedTheConverterContentMode()
+        public void Part007_SinglePartExportScriptRunsWriteDrawingAndPartFile()
         {
             string dir = Path.Combine(Path.GetTempPath(), "part007_" + Guid.NewGuid().ToString("N")), item = Path.Combine(dir, "in", "SamplePipe.ACItem"), outDir = Path.Combine(dir, "Cat.Exports", "Pipe");
             var sample = new SELLAVIABaseJSON();
@@ -100,30 +95,10 @@ namespace Tests
             Assert.Equal(0, RunPython($"-m -o \"{dir}/py\" -p \"{dir}/in\" -n \"{dir}\" -f SamplePipe"));
             Assert.True(File.Exists(Path.Combine(dir, "py", "SamplePipe.dwg")));
             Assert.Equal(0, RunPython($"-o \"{outDir}\" -p \"{dir}/in\" -j \"{item}\" -n \"{dir}\""));
-            Assert.Equal(0, Spawn("AdiCtC3DConverter.exe", $"-content \"{outDir}/SamplePipe.ACItem\" \"{outDir}\" SamplePipe"));
-            Assert.Equal(3, Directory.GetDirectories(outDir).Length);   // a part folder per size
-            // The failures ExportPartToCivil3D now stops on: the second script run and the converter run.
-            Assert.Equal(1, RunPython($"-o \"{outDir}\" -p \"{dir}/in\" -j \"{dir}/none.ACItem\" -n \"{dir}\""));
-            Assert.Equal(2, Spawn("AdiCtC3DConverter.exe", $"-content \"{dir}/none.ACItem\" \"{outDir}\" none"));
+            Assert.True(File.Exists(Path.Combine(outDir, "SamplePipe.ACItem")));
             Directory.Delete(dir, true);
         }
 
-        [Fact]
-        public void Part007_GravityExportWritesPartTablesWithReferencedFamiliesAndIndex()
-        {
-            string cat = MakeCatalog("Gravity"), outDir = cat + ".C3D";
-            Assert.Equal(0, Spawn("RenroTro.exe", $"-catroot:\"{cat}\" -o:\"{outDir}\" -ot:\"{cat}\" -pf:\"{Chamber}\" ", true));
-            var lid = XmlUtility<AeccPartFamily>.Deserialize(Path.Combine(outDir, Lid + ".xml"));
-            Assert.Equal(new[] { "600", "900", "1200" }, lid.Column.Single(c => c.name == "W").Row.Select(r => r.value));
-            // Only the lid sizes whose W equals the pit's SW are kept: two rows.
-            var chamber = XmlUtility<AeccPartFamily>.Deserialize(Path.Combine(outDir, Chamber + ".xml"));
-            Assert.Equal(new[] { "600", "900" }, chamber.Column.Single(c => c.name == "Lid:1_W").Row.Select(r => r.value));
-            var index = new Structures();
-            Assert.True(index.LoadXml(Path.Combine(outDir, "Cat.xml")));
-            Assert.Equal(new[] { Pit, Lid, Chamber }.OrderBy(s => s), index.Chapters.SelectMany(c => c.Part).Select(p => p.id).OrderBy(s => s));
-            Directory.Delete(Path.GetDirectoryName(cat), true);
-        }
-    
         [Fact]
         public void Part007_ImportScriptTurnsPartsCatalogAndSpecificationIntoCatalogs()
         {

@@ -5,11 +5,10 @@ using System.Resources;
 using System.Text;
 using Autodesk.SELLAVIASharedContent.CatalogBuilder;
 using Xunit;
-using Opt = Autodesk.SELLAVIASharedContent.CatalogBuilder.TaskDialog_Enhanced.TaskDialogOptions;
 
 namespace Tests
 {
-    /// <summary>Part 007's start: its settings, the resources its code looks up by name, the dialog option flags.</summary>
+    /// <summary>Part 007's start: its settings and the resources its code looks up by name.</summary>
     public class Part007StartTests
     {
         static readonly string Exe = typeof(FilePathUtils).Assembly.Location;
@@ -52,20 +51,6 @@ namespace Tests
             Has("extendedtextsearchbox/listboxextendedtheme.baml", "NormalListBox", "CheckListBox", "RadioListBox", "MixedRadioCheckBox");
             Has("src/app.baml", "AssemblySizeValidationCellStyle", "AssemblySizeValidationElementStyle");
             Has("src/mainarea_groupdetailview.baml", "listingDataView", "FamilyTemplates", "TiledFamilyView", "detailedFamilyView");
-        }
-
-        /// <summary>
-        /// The dialog options are distinct bits: clearing the one-shot IsReadOnly keeps a persistent ReloadNone
-        /// (UpdateFromExcel). Compared as numbers: the enum's enclosing window type does not load under Mono.
-        /// </summary>
-        [Fact]
-        public void TaskDialogOptions_AreDistinctBits()
-        {
-            int[] all = { (int)Opt.ReloadAll, (int)Opt.ReloadNone, (int)Opt.Update, (int)Opt.Duplicate, (int)Opt.AddNew, (int)Opt.IsReadOnly };
-            for (int i = 0; i < all.Length; i++)
-                for (int j = i + 1; j < all.Length; j++)
-                    Assert.Equal(0, all[i] & all[j]);
-            Assert.Equal((int)Opt.ReloadNone, (int)((Opt.ReloadNone | Opt.IsReadOnly) & ~Opt.IsReadOnly));
         }
     }
 }

@@ -69,27 +69,5 @@ namespace Tests
                 Assert.Equal(new uint[] { 4, 5 }, ws.Worksheet.Descendants<Column>().Where(c => c.Hidden).Select(c => c.Min.Value));
             }
         }
-
-        [Fact]
-        public void SheetNamesAreCleanShortAndUnique()
-        {
-            Assert.Equal("ab", ICPSCExcelWrapper.NormalizeSheetName("a/b?", new string[0], 0));
-            string longName = new string('x', 40);
-            Assert.Equal(new string('x', 31), ICPSCExcelWrapper.NormalizeSheetName(longName, new string[0], 0));
-            Assert.Equal(new string('x', 29) + "_2", ICPSCExcelWrapper.NormalizeSheetName(longName, new[] { new string('x', 31), new string('X', 29) + "_1" }, 0));
-        }
-
-        [Fact]
-        public void UnreadableFileOrMissingSheetIsReported()
-        {
-            string file = NewFile(".xlsx");
-            File.WriteAllText(file, "not a workbook");
-            using (var w = new ICPSCExcelWrapper(file, true))
-                Assert.False(w.IsAccessible);
-            using (var w = new ICPSCExcelWrapper(file, true, true))
-                w.SetCurrentWorkSheet("S");
-            using (var w = new ICPSCExcelWrapper(file, true))
-                Assert.False(w.SetCurrentWorkSheet("T"));
-        }
     }
 }

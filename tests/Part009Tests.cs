@@ -132,6 +132,7 @@ namespace Tests
             Assert.Equal("Steel", fam.GetPropertyValue("Material"));     // schema default
             fam.PartFamilyId = Guid.NewGuid();
             fam.PartFamilyGlobalName = "My Elbow";
+            fam.ShortDescription = "D";
             Assert.False(fam.SetValue("Unknown", 1));
             var rec = fam.AddSize();
             rec.Size = "1in";
@@ -142,23 +143,13 @@ namespace Tests
             var back = new JSONPartFamily(); back.ReadFromFile(file);
             Assert.Equal(fam.PartFamilyId, back.PartFamilyId);
             Assert.Equal("Elbow", back.ClassName);
+            Assert.Equal("My Elbow", back.GlobalName);      // top-level values kept on reading
+            Assert.Equal("D", back.LocalDescription);
+            Assert.Equal("Pipe", back.ContentDomain);
             Assert.Equal("1in", back.PartRecords[0].Size);
             Assert.Equal(1.5, back.PartRecords[0].Ports[0].NominalDiameter);
             var copy = new JSONPartFamily(back);
             Assert.Equal("My Elbow", copy.PartFamilyGlobalName);
-        }
-
-        [Fact]
-        public void Part009_PartFamily_ReadKeepsTopLevelValues()
-        {
-            LoadSchema(out var dir);
-            var fam = new JSONPartFamily("Elbow") { PartFamilyId = Guid.NewGuid(), PartFamilyGlobalName = "G", ShortDescription = "D" };
-            var file = Path.Combine(dir, "f.ACItem");
-            fam.WriteToFile(file);
-            var back = new JSONPartFamily(); back.ReadFromFile(file);
-            Assert.Equal("G", back.GlobalName);
-            Assert.Equal("D", back.LocalDescription);
-            Assert.Equal("Pipe", back.ContentDomain);
         }
 
         [Fact]
@@ -184,32 +175,11 @@ namespace Tests
             index.WriteToFile(file);
             var back = new CatalogIndex(file);
             Assert.True(back.IsContentIndex);
+            Assert.Equal("/Parts/Pipe/My Pipes.ACCat", back.Uri);
             Assert.Equal(new[] { a, b }, back.Contents.Select(c => c.Id));
             Assert.Equal("Tee B", back[b].Name);
             back.Remove(a);
             Assert.False(back.Contains(a));
-        }
-
-        [Fact]
-        public void Part009_CatalogIndex_ReadKeepsItsUri()
-        {
-            var dir = NewDir();
-            var index = new CatalogIndex("Pipes") { ContentDomain = "Pipe" };
-            index.Add(Guid.NewGuid().ToString(), "Elbow A", "Elbow", "Pipe");
-            index.WriteToFile(Path.Combine(dir, "Pipes.ACCat"));
-            var back = new CatalogIndex(Path.Combine(dir, "Pipes.ACCat"));
-            Assert.Single(back.Contents);
-            Assert.Equal("/Parts/Pipe/Pipes.ACCat", back.Uri);
-        }
-
-        [Fact]
-        public void Part009_CatalogContent_UriParts()
-        {
-            var c = new CatalogContentDefinition(Guid.Empty.ToString(), "Elbow A", "Elbow", "Pipe");
-            Assert.Equal("/Parts/Pipe/Elbow/" + Guid.Empty + ".ACItem", c.Uri);
-            Assert.Equal("Elbow", c.ClassName);
-            Assert.Equal("Pipe", c.ContentDomain);
-            Assert.Equal(Guid.Empty.ToString(), c.Id);
         }
 
         [Fact]

@@ -62,7 +62,6 @@ namespace AdiCtC3DConverter
 				}
 				else
 				{
-					LogTermination();
 					return false;
 				}
 			}
@@ -70,7 +69,6 @@ namespace AdiCtC3DConverter
 			catch (Exception ex)
 			{
 				ErrorList.Add(ex.ToString());
-				LogTermination();
 				return false;
 			}
 
@@ -110,10 +108,7 @@ namespace AdiCtC3DConverter
 
 			destCatalog = CaMgdCatalogService.Instance.LoadCatalog(sqlitePath);
 			if (destCatalog == null)
-			{
-				LogTermination();
 				return false;
-			}
 
 			foreach (string jsonPath in jsonPaths)
 			{

@@ -67,6 +67,12 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                         System.Windows.FrameworkElement fe = rowContextMenu.Items[i] as System.Windows.FrameworkElement;
                         fe.Visibility = count == 1 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
                     }
+                    MenuItem addToAssemblyBaseMI = (MenuItem)rowContextMenu.Items[5];
+                    IList selectItems = GroupListView_LV.SelectedItems;
+                    // Publish (item 5) is enabled for the piping schema or when the first selected
+                    // family's category is Assembly, compared case-insensitively.
+                    bool pipingOrAssembly = CurrentCatalogTemplate.Template.Schema.ContentDomain.Equals(HelperUtils.kPipingSchema) || ((Models.PartFamilyTemplate)selectItems[0]).PartCategory.ToLower().Equals("Assembly".ToLower());
+                    addToAssemblyBaseMI.IsEnabled = pipingOrAssembly;
                 }
                 rowContextMenu.Tag = this;
                 GroupListView_LV.ContextMenu = rowContextMenu;

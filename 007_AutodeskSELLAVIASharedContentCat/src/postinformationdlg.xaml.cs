@@ -78,8 +78,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         }
 
         /// <summary>
-        /// Only successful check-ins are sorted into the three lists (the customized, local and
-        /// my-parts libraries as shared folders). A failed item is dropped. Each list gets its own
+        /// Only successful check-ins are sorted into the three lists. A failed item is dropped, and
+        /// so is a successful one of any other library type. Each list gets its own
         /// LogListDefinition copy, so renaming ModelName leaves the CheckInDefinition untouched.
         /// </summary>
         private void classifyCheckinList(List<CheckInDefinition> checkInList,
@@ -106,11 +106,6 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                     {
                         logDef.ModelName = "shared content folder";
                        
-                        urlsForShared.Add(logDef);
-                    }
-                    else if (checkInItem.LibType == FilePathUtils.ContentLibType.LocalLibrary || checkInItem.LibType == FilePathUtils.ContentLibType.MyPartsLibrary)
-                    {
-                        // the local and my-parts libraries keep their own names as link text
                         urlsForShared.Add(logDef);
                     }
                     else if (checkInItem.LibType == FilePathUtils.ContentLibType.ModelLibrary)//IW

@@ -208,17 +208,7 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
         public override EQryNodeType Type() => EQryNodeType.EQryFunction;
         protected override string Render(PnPSQLFormatter f) => Qualifier.Name.Body + "(" + string.Join(",", ArgumentList.Select(a => a.ToSQLString(f))) + ")";
 
-        public override object executeSExpr(object obj)
-        {
-            object[] a = ArgumentList.Select(n => n.executeSExpr(obj)).ToArray();
-            switch (Qualifier.Name.Body.ToUpperInvariant())
-            {
-                case "UPPER": return IsNull(a[0]) ? a[0] : Convert.ToString(a[0]).ToUpperInvariant();
-                case "LOWER": return IsNull(a[0]) ? a[0] : Convert.ToString(a[0]).ToLowerInvariant();
-                case "COALESCE": case "IFNULL": return a.FirstOrDefault(v => !IsNull(v)) ?? DBNull.Value;
-                default: throw new PnPExpressionException(EQryError.EXPRESSION_INVALID_FUNCTION_NAME, Qualifier.Name.Body, 0);
-            }
-        }
+        public override object executeSExpr(object obj) => throw new PnPExpressionException(EQryError.EXPRESSION_INVALID_FUNCTION_NAME, Qualifier.Name.Body, 0);
     }
 
     /// <summary>A column reference; evaluated against a PnPAbstractRow.</summary>

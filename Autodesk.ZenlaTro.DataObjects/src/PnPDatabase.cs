@@ -371,7 +371,7 @@ namespace Autodesk.ZenlaTro.DataObjects
             DatabasePersistActionOccurred?.Invoke(this, new PnPDatabasePersistActionEventArgs(PnPDatabasePersistAction.DatabaseRestoreComplete));
         }
 
-        public bool HasChanges => m_levels[0].Count > 0;
+        private bool HasChanges => m_levels[0].Count > 0;
 
         public void BeginEdits() => m_levels.Add(new Dictionary<int, RowImage>());
 

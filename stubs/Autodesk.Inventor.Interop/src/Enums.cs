@@ -8,7 +8,7 @@ namespace Inventor
     public enum ValueTypeEnum { kStringType, kSafeArrayOfByteType }
     public enum InferredTypeEnum { kNoInference }
     public enum ObjectTypeEnum { kMateiMateDefinitionObject, kAngleiMateDefinitionObject, kCompositeiMateDefinitionObject }
-    public enum UnitsTypeEnum { kDefaultDisplayLengthUnits, kMillimeterLengthUnits, kCentimeterLengthUnits, kKilometerLengthUnits, kMicrometerLengthUnits, kInchLengthUnits, kFootLengthUnits, kMileLengthUnits, kNauticalMileLengthUnits, kRadianAngleUnits, kDegreeAngleUnits, kGradianAngleUnits, kBooleanUnits, kTextUnits, kUnitlessUnits, kKilogramMassUnits, kLbMassMassUnits, kMegaPascalPressureUnits }
+    public enum UnitsTypeEnum { kDefaultDisplayLengthUnits, kMillimeterLengthUnits, kCentimeterLengthUnits, kKilometerLengthUnits, kMicrometerLengthUnits, kInchLengthUnits, kFootLengthUnits, kMileLengthUnits, kNauticalMileLengthUnits, kRadianAngleUnits, kDegreeAngleUnits, kGradianAngleUnits, kBooleanUnits, kTextUnits, kUnitlessUnits, kKilogramMassUnits, kLbMassMassUnits }
     public enum DocumentTypeEnum { kPartDocumentObject, kAssemblyDocumentObject }
     public enum AngleConstraintSolutionTypeEnum { kReferenceVectorSolution }
     public enum LightTypeEnum { kPointLight }

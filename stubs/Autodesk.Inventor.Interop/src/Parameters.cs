@@ -19,7 +19,7 @@ namespace Inventor
             [UnitsTypeEnum.kMileLengthUnits] = "mi", [UnitsTypeEnum.kNauticalMileLengthUnits] = "nauticalMile", [UnitsTypeEnum.kRadianAngleUnits] = "rad",
             [UnitsTypeEnum.kDegreeAngleUnits] = "deg", [UnitsTypeEnum.kGradianAngleUnits] = "grad", [UnitsTypeEnum.kBooleanUnits] = "Boolean",
             [UnitsTypeEnum.kTextUnits] = "Text", [UnitsTypeEnum.kUnitlessUnits] = "ul", [UnitsTypeEnum.kKilogramMassUnits] = "kg",
-            [UnitsTypeEnum.kLbMassMassUnits] = "lbmass", [UnitsTypeEnum.kMegaPascalPressureUnits] = "MPa",
+            [UnitsTypeEnum.kLbMassMassUnits] = "lbmass",
         };
 
         public UnitsTypeEnum LengthUnits { get; set; } = UnitsTypeEnum.kCentimeterLengthUnits;

@@ -14,15 +14,6 @@ namespace Autodesk.SELLAVIASharedContent.Constants
     {
         public const string kMainName_Company = "Autodesk";
         public const string kMainName_Product = "Kameleon";
-
-        /// <summary>
-        /// Release year from the environment, else 2027; the program's group and folder names carry it.
-        /// These are used by the desktop program (part 007), which builds with this copy.
-        /// </summary>
-        public static string kMainName_ReleaseYear_Env = System.Environment.GetEnvironmentVariable("IPEReleaseYear");
-        public static string kMainName_ReleaseYear = string.IsNullOrEmpty(kMainName_ReleaseYear_Env) ? "2027" : kMainName_ReleaseYear_Env;
-        public static string kRegGroupName_Product = string.IsNullOrEmpty(kMainName_ReleaseYear) ? "Infrastructure Parts Editor" : "Infrastructure Parts Editor " + kMainName_ReleaseYear;
-        public static string kMainName_Toolset = string.IsNullOrEmpty(kMainName_ReleaseYear) ? "Infrastructure Parts Editor" : "Infrastructure Parts Editor " + kMainName_ReleaseYear;
         public const string kFileExtensionSeperator = ".";
         public const string kFileExtension_IamDef = "IamDef";
         public const string kFileExtension_IamDef_DoneMarker = "_Done";
@@ -168,6 +159,6 @@ namespace Autodesk.SELLAVIASharedContent.Constants
         /// Computed once at type initialization from the user's Documents folder; unlike the
         /// properties above it is never refreshed.
         /// </summary>
-        public static string kFolderDef_TemplatesSrcBase = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), kMainName_Company, kMainName_Toolset, "Templates.Src");
+        public static string kFolderDef_TemplatesSrcBase = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), kMainName_Company, kMainName_Product, "Templates.Src");
     }
 }
