@@ -58,6 +58,7 @@ namespace Tests
             Assert.Equal(new[] { "Pipe" }, ContentManager.GetPartContentDomains(model));
             var catalog = ContentManager.GetPartCatalogList(model, "Pipe").Single();
             Assert.Equal("Pipes", catalog.Key);
+            Assert.Equal(CatalogUri, catalog.Value);   // the index's Uri below the content folder
 
             var drafts2 = Part009Tests.NewDir(); var templates2 = Part009Tests.NewDir();
             var index = ContentManager.CheckOutCatalog(model, catalog.Value, drafts2, templates2);
@@ -65,6 +66,10 @@ namespace Tests
             ContentManager.Initialize(); ContentManager.Push(model);   // a catalog Uri is looked up in the known libraries
             Assert.Equal(index, ContentManager.CheckOutCatalog(null, CatalogUri, drafts2, templates2));
             Assert.Equal(2, new CatalogIndex(index).Contents.Count);
+            var library = Part009Tests.NewDir();   // a library folder is its own content folder
+            Assert.True(ContentManager.CheckInCatalog(tmpIndex, library, CatalogUri, drafts, templates, false, true));
+            var fromLibrary = ContentManager.CheckOutCatalog(library, ContentManager.GetPartCatalogList(library, "Pipe").Single().Value, Part009Tests.NewDir(), templates2);
+            Assert.Equal(2, new CatalogIndex(fromLibrary).Contents.Count);
             var item = At(Path.Combine(drafts2, "Pipes"), elbow.Uri);
             Assert.Equal("Elbow A", ReadFamily(item).PartFamilyGlobalName);
             Assert.True(File.Exists(Path.Combine(templates2, "AB", "cde", "param.xml")));

@@ -199,10 +199,11 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                 }
             }
 
-            if (checkOut)
+            if (checkOut || entry != null)
             {
-                // Checked-out entries take their name from the file; the rest derive it from the
-                // .icbt or catalog index path.
+                // Checked-out entries and those of a model or library (their file is the index's
+                // Uri) take their name from the file; the rest derive it from the .icbt or catalog
+                // index path.
                 name = Path.GetFileNameWithoutExtension(file);
             }
             else

@@ -162,12 +162,15 @@ namespace Autodesk.Infrastructure.ContentTools
             return Directory.GetDirectories(parts).Where(d => Directory.GetFiles(d, "*.ACCat").Length > 0).Select(Path.GetFileName).ToList();
         }
 
-        /// <summary>The catalogs (name, index path) of one content domain of the folder (or model).</summary>
+        /// <summary>
+        /// The catalogs of one content domain of the folder (or model): name and index Uri
+        /// (/Parts/&lt;domain&gt;/&lt;catalog&gt;.ACCat, below the content folder).
+        /// </summary>
         public static IEnumerable<KeyValuePair<string, string>> GetPartCatalogList(string modelOrFolder, string domain)
         {
             string folder = Path.Combine(ContentFolder(modelOrFolder), "Parts", domain);
             if (!Directory.Exists(folder)) return new List<KeyValuePair<string, string>>();
-            return Directory.GetFiles(folder, "*.ACCat").Select(f => new KeyValuePair<string, string>(Path.GetFileNameWithoutExtension(f), f)).ToList();
+            return Directory.GetFiles(folder, "*.ACCat").Select(f => new KeyValuePair<string, string>(Path.GetFileNameWithoutExtension(f), "/Parts/" + domain + "/" + Path.GetFileName(f))).ToList();
         }
     }
 }
