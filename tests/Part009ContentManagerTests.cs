@@ -100,6 +100,22 @@ namespace Tests
             Assert.Single(new CatalogIndex(At(library, CatalogUri)).Contents);
         }
 
+        // Publishing with "merge": (a) the target's index is read, (b) a copy listing one family is
+        // checked in with deleteObsolete, (c) the merged index (here the earlier one, which already
+        // lists the copy's family) is written back.
+        [Fact]
+        public void Part009_ContentManager_CheckInThenMergedIndex_KeepsItsFamilies()
+        {
+            var library = Part009Tests.NewDir();
+            Assert.True(ContentManager.CheckInCatalog(tmpIndex, library, CatalogUri, drafts, templates, false, true));
+            var merged = new CatalogIndex(At(library, CatalogUri));
+            Assert.True(ContentManager.CheckInCatalog(Index(Path.GetDirectoryName(drafts), elbow), library, CatalogUri, drafts, templates, false, true));
+            merged.WriteToFile(At(library, CatalogUri));
+            var listed = new CatalogIndex(At(library, CatalogUri)).Contents;
+            Assert.Equal(2, listed.Count);
+            Assert.All(listed, c => Assert.True(File.Exists(At(library, c.Uri))));
+        }
+
         [Fact]
         public void Part009_ContentManager_CheckInToUnwritableFolder()
         {

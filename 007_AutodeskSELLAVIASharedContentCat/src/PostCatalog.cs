@@ -234,10 +234,10 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
                                     string catalogUri = FilePathUtils.GetCatalogUri(catalogName);
 
-                                    // Standard targets keep content under "unver/Content" below
-                                    // their check-in path. A customized folder is used directly as
-                                    // the content folder.
-                                    string tempCheckInPath = isCustomizedLibrary ? checkingItem.CheckInPath : Path.Combine(checkingItem.CheckInPath, "unver/Content");
+                                    // A model keeps its content under "unver/Content" below its
+                                    // ".files" check-in path. The local and my-parts libraries and a
+                                    // customized folder are used directly as the content folder.
+                                    string tempCheckInPath = checkingItem.LibType == FilePathUtils.ContentLibType.ModelLibrary ? Path.Combine(checkingItem.CheckInPath, "unver/Content") : checkingItem.CheckInPath;
                                     string fullCatPath = FilePathUtils.GetCatalogFullPath(tempCheckInPath, catalogName);
 
                                     exoticOne.Uri = catalogUri;

@@ -110,12 +110,21 @@ namespace Autodesk.Infrastructure.ContentTools
             return target;
         }
 
+        /// <summary>The family files that the catalog indexes of a domain folder list.</summary>
+        static HashSet<string> ListedFamilies(string domainFolder, string root)
+        {
+            if (!Directory.Exists(domainFolder)) return new HashSet<string>();
+            return new HashSet<string>(Directory.GetFiles(domainFolder, "*.ACCat")
+                .SelectMany(f => new CatalogIndex(f).Contents).Select(c => Path.GetFullPath(UriPath(root, c.Uri))));
+        }
+
         /// <summary>
         /// Copies a catalog index (to catalogUri) and the families, files and templates it lists
         /// from the drafts folder into the content folder of checkInPath. Families at the target
         /// are replaced only with upgradeParts; with deleteObsolete the families of the domain
-        /// that no catalog index there lists any more are removed. False when the target cannot
-        /// be written.
+        /// that no catalog index there lists, neither before nor after the new index is written,
+        /// are removed (a caller may still write a merged index naming the earlier ones). False
+        /// when the target cannot be written.
         /// </summary>
         public static bool CheckInCatalog(string tmpIndexFile, string checkInPath, string catalogUri, string draftsLibPath, string templatesPath, bool upgradeParts, bool deleteObsolete)
         {
@@ -125,12 +134,12 @@ namespace Autodesk.Infrastructure.ContentTools
             try
             {
                 CopyContents(index, draftsLibPath, toRoot, templatesPath, Path.Combine(toRoot, "Parts", "Templates"), upgradeParts);
+                string domainFolder = Path.GetDirectoryName(target);
+                HashSet<string> listed = deleteObsolete ? ListedFamilies(domainFolder, toRoot) : null;
                 index.WriteToFile(target);
                 if (deleteObsolete)
                 {
-                    string domainFolder = Path.GetDirectoryName(target);
-                    HashSet<string> listed = new HashSet<string>(Directory.GetFiles(domainFolder, "*.ACCat")
-                        .SelectMany(f => new CatalogIndex(f).Contents).Select(c => Path.GetFullPath(UriPath(toRoot, c.Uri))));
+                    listed.UnionWith(ListedFamilies(domainFolder, toRoot));
                     foreach (string file in Directory.GetFiles(domainFolder, "*.ACItem", SearchOption.AllDirectories))
                     {
                         if (!listed.Contains(Path.GetFullPath(file))) DeleteFileItem(file, toRoot);
