@@ -2,20 +2,9 @@ using System;
 
 namespace AdiCtC3DConverter.Model
 {
-    /// <summary>
-    /// A location of a connection point; the indexer reaches X, Y and Z by 0, 1 and 2.
-    /// </summary>
+    /// <summary>A location of a connection point.</summary>
     [Serializable]
-    public class Point3d
+    public class Point3d : Tuple3d
     {
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Z { get; set; }
-
-        public double this[int index]
-        {
-            get { return index == 0 ? X : index == 1 ? Y : Z; }
-            set { if (index == 0) X = value; else if (index == 1) Y = value; else Z = value; }
-        }
     }
 }
