@@ -117,9 +117,16 @@ namespace Autodesk.SELLAVIASharedContent.AdiCtSchemaXlsx2Json
                 {
                     ArrayList childArray = new ArrayList();
                     travXlsx(null, childArray, false);
-                    // An array is always stored under the pending key in baseDict. An array placed
-                    // directly inside another array has no dictionary to hold it.
-                    baseDict[tagName] = childArray;
+                    // An array inside another array is appended to it; otherwise it is stored under
+                    // the pending key in baseDict, if there is one.
+                    if (bArray)
+                    {
+                        baseArray.Add(childArray);
+                    }
+                    else if (tagName != null)
+                    {
+                        baseDict[tagName] = childArray;
+                    }
 
                     tagName = null; // mark psss same level tag
                     continue;
@@ -174,7 +181,8 @@ namespace Autodesk.SELLAVIASharedContent.AdiCtSchemaXlsx2Json
             }
             else if (this.m_integerRegexObj.IsMatch(v))
             {
-                value = Convert.ToInt32(cellValue);
+                long longValue;
+                value = long.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out longValue) ? (Object)longValue : cellValue;
             }
             else if (this.m_exponentialRegexObj.IsMatch(v))
             {
