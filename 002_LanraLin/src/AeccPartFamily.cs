@@ -143,8 +143,8 @@ namespace LanraLin
 
       writer.WriteAttributeString("desc", desc);
       writer.WriteAttributeString("version", version);
-      // Writes the xlink namespace declaration as a plain attribute.
-      writer.WriteAttributeString("xmlns:xlink", xlink);
+      // Writes the xlink namespace declaration.
+      writer.WriteAttributeString("xmlns", "xlink", null, xlink);
       writer.WriteAttributeString("fixColumn", fixColumn);
 
       XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
