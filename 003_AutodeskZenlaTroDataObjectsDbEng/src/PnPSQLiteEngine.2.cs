@@ -218,8 +218,8 @@ namespace Autodesk.ZenlaTro.DataObjects.DbEngine
 		/// <param name="isolationLevel">Isolation level for this transaction.</param>
 		public override void StartTransaction(IsolationLevel isolationLevel)
 		{
-      // Snapshot is mapped to Serializable; every other level is passed through unchanged.
-      IsolationLevel sqliteisolevel = isolationLevel == IsolationLevel.Snapshot ? IsolationLevel.Serializable : isolationLevel;
+      // Every requested level is mapped to Serializable.
+      IsolationLevel sqliteisolevel = IsolationLevel.Serializable;
 
 			isolationLevel = sqliteisolevel;
 
@@ -541,6 +541,12 @@ namespace Autodesk.ZenlaTro.DataObjects.DbEngine
 
 			try
 			{
+				//  An empty list of PK values selects no rows, so there is nothing to delete
+				if (rowids != null && rowids.Count == 0)
+				{
+					return;
+				}
+
 				//   delete from table where condition
 				sqlstr.Append("delete from ");
 				sqlstr.Append(ToIdentifier(tabname));
@@ -1091,6 +1097,11 @@ namespace Autodesk.ZenlaTro.DataObjects.DbEngine
 						if (string.Compare(colname, col.ColumnName, true) == 0)
 						{
 							typedesc = TypeToSQLString(col);
+							if (colnames.Length > 0)
+							{
+								colnames.Append(",");
+							}
+							colnames.Append(ToIdentifier(colname));
 						}
 						else
 						{
@@ -1165,9 +1176,8 @@ namespace Autodesk.ZenlaTro.DataObjects.DbEngine
 				// are dropped with it.
 				string renamesql = string.Format("ALTER TABLE {0} RENAME TO {1}", ToIdentifier(tabname), ToIdentifier(temptablename));
 				string createsql = createcmd.ToString();
-				// The new table has every column, but the insert lists only the columns other than
-				// the altered one, so that column starts as NULL or its default in every copied
-				// row rather than receiving converted old values.
+				// The new table has every column, and the insert lists every column, so the altered
+				// column receives the old values, converted to the affinity of its new type.
 				string insertsql = string.Format("insert into {0} ({1}) select {2} from {3}", ToIdentifier(tabname), colnames.ToString(), colnames.ToString(), ToIdentifier(temptablename));
 				string dropsql = string.Format("drop table {0}", ToIdentifier(temptablename));
 
