@@ -187,7 +187,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Part004_FormulasOnACatalogPartCountNullsAndTreatInvalidAsZero()
+        public void Part004_FormulasOnACatalogPartSkipNullsAndTreatInvalidAsZero()
         {
             var catalog = CaMgdCatalogService.Instance.LoadCatalog(Path.Combine(Bin, "Config", "C3DContentTemplage_Metric.sqlite"));
             try
@@ -197,7 +197,7 @@ namespace Tests
                 part.ConnectionPoints[2]["ND"] = new CaMgdContentValue(8.0);
                 part["A"] = new CaMgdContentValue("10");
                 string Live(string formula) { var f = Function.GetFunction(formula); f.Accept(part); return f.Yield().AsString(); }
-                Assert.Equal("4", Live("=:MEAN(@Port:ND)"));
+                Assert.Equal("6", Live("=:MEAN(@Port:ND)"));
                 Assert.Equal("10", Live("=:DIFF(A, B)"));
                 Assert.Equal("8 4", Live("=:JOINDIFF(' ', @Port:ND)"));
                 Assert.Equal("10", Live("=:QUOTE(@Root:A)"));

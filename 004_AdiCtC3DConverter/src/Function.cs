@@ -115,19 +115,25 @@ namespace AdiCtC3DConverter
                     case "JOIN":
                         Join join = new Join();
                         // A quoted separator such as JOIN('-', A, B) is taken from the first
-                        // quoted run. Its word characters are also matched as operands by the
-                        // property scan below, e.g. JOIN('x', A) yields operands x and A.
+                        // quoted run. That run is removed before the property scan below, so
+                        // JOIN('x', A) yields operand A only.
                         match = Regex.Match(property, joinerPattern, RegexOptions.IgnoreCase);
 
                         if (match.Success)
+                        {
                             join.Seperator = match.Groups["Seperator"].Value;
+                            property = property.Remove(match.Index, match.Length);
+                        }
                         func = join;
                         break;
                     case "JOINDIFF":
                         JoinDiff joinDiff = new JoinDiff();
                         match = Regex.Match(property, joinerPattern, RegexOptions.IgnoreCase);
                         if (match.Success)
+                        {
                             joinDiff.Seperator = match.Groups["Seperator"].Value;
+                            property = property.Remove(match.Index, match.Length);
+                        }
                         func = joinDiff;
                         break;
                     case "QUOTE":
@@ -320,9 +326,8 @@ namespace AdiCtC3DConverter
                 return base.part[op.Property];
             }
 
-            // Unlike Join, a null separator is not replaced here. string.Join treats null as
-            // empty, so values run together.
-            return new CaMgdContentValue(string.Join<double>(Seperator, sortedValues));
+            // As in Join, a null or empty separator falls back to a single space.
+            return new CaMgdContentValue(string.Join<double>(string.IsNullOrEmpty(Seperator) ? " " : Seperator, sortedValues));
         }
 
         public override CaMgdContentValue Yield(AdiCtC3DConverter.Model.Part part)
@@ -349,7 +354,7 @@ namespace AdiCtC3DConverter
                 return new CaMgdContentValue(property.Value);
             }
 
-            return new CaMgdContentValue(string.Join<double>(Seperator, sortedValues));
+            return new CaMgdContentValue(string.Join<double>(string.IsNullOrEmpty(Seperator) ? " " : Seperator, sortedValues));
         }
 
 
@@ -468,10 +473,10 @@ namespace AdiCtC3DConverter
                         if (!cp[op.Property].IsNull())
                         {
                             result = Calc(cp[op.Property].AsReal(), result);
+                            // Null values are not counted. For example, port values 4, null and 8
+                            // give sum 12 and count 2, so Mean gives 6.
+                            count++;
                         }
-                        // Null values are still counted. For example, port values 4, null and 8
-                        // give sum 12 and count 3, so Mean gives 4, not 6.
-                        count++;
                     }
                 }
                 else
@@ -479,8 +484,8 @@ namespace AdiCtC3DConverter
                     if (!(base.part[op.Property].IsNull()))
                     {
                         result = Calc(base.part[op.Property].AsReal(), result);
+                        count++;
                     }
-                    count++;
                 }
             }
 
@@ -504,8 +509,8 @@ namespace AdiCtC3DConverter
                             double value = 0;
                             Double.TryParse(property.Value, out value);
                             result = Calc(value, result);
+                            count++;
                         }
-                        count++;
                     }
                 }
                 else
@@ -516,8 +521,8 @@ namespace AdiCtC3DConverter
                         double value = 0;
                         Double.TryParse(property.Value, out value);
                         result = Calc(value, result);
+                        count++;
                     }
-                    count++;
                 }
             }
 
@@ -606,6 +611,8 @@ namespace AdiCtC3DConverter
                         Double.TryParse(property.Value, out value);
                         list.Add(value);
                     }
+                    else
+                        list.Add(0);
                 }
                 else
                 {
@@ -616,11 +623,13 @@ namespace AdiCtC3DConverter
                         Double.TryParse(property.Value, out value);
                         list.Add(value);
                     }
+                    else
+                        list.Add(0);
                 }
             }
 
-            // In this overload missing properties are left out of the list, so a missing first
-            // operand shifts which value the others are subtracted from.
+            // A missing property counts as 0, so it still occupies its place in the
+            // subtraction order.
             if (list.Count < 2) return new CaMgdContentValue(0);
 
             var sum = list[0];
