@@ -140,6 +140,7 @@ namespace Autodesk.ZenlaTro.Common
         private System.DateTime m_timeStampCust;
 
         XmlDocument xmlDocCust = new XmlDocument();
+        XmlDocument xmlDocCustTemp = null;
         XmlDocument xmlDocMain = new XmlDocument();
 
         string m_mainFile = String.Empty;
@@ -198,6 +199,7 @@ namespace Autodesk.ZenlaTro.Common
                 {
                     XmlNode node = xmlDocCust.CreateElement("MsgList");
                     xmlDocCust.AppendChild(node);
+                    xmlDocCustTemp = (XmlDocument)xmlDocCust.Clone();
                 }
             }
         }
@@ -273,6 +275,7 @@ namespace Autodesk.ZenlaTro.Common
                 {
                     m_stringTablesCustTemp[i] = new Dictionary<string, string>(m_stringTablesCust[i]);
                 }
+                xmlDocCustTemp = (XmlDocument)xmlDocCust.Clone();
             }
             catch
             {
@@ -284,13 +287,17 @@ namespace Autodesk.ZenlaTro.Common
 
         /// <summary>
         /// Replaces each customization table with a copy of the snapshot, dropping edits since the
-        /// last load or save; the XML document is not reverted.
+        /// last load or save; the XML document is restored from its snapshot as well.
         /// </summary>
         public bool CancelStringTablesEdit()
         {
             for (int i = 0; i < m_stringTablesCust.Count; i++)
             {
                 m_stringTablesCust[i] = new Dictionary<string, string>(m_stringTablesCustTemp[i]);
+            }
+            if (xmlDocCustTemp != null)
+            {
+                xmlDocCust = (XmlDocument)xmlDocCustTemp.Clone();
             }
 
             return true;
@@ -355,15 +362,19 @@ namespace Autodesk.ZenlaTro.Common
             }
 
             // Get the corresponding dictionary set, and search it
-            if (( cust != null ) && cust.TryGetValue( key, out locString ))
+            string found;
+            if (( cust != null ) && cust.TryGetValue( key, out found ))
             {
-                return !String.IsNullOrEmpty(locString);
+                if (!String.IsNullOrEmpty(found)) locString = found;
+                return !String.IsNullOrEmpty(found);
             }
 
-            return
-                main != null &&
-                main.TryGetValue( key, out locString ) &&
-                !String.IsNullOrEmpty(locString);
+            if (main != null && main.TryGetValue( key, out found ) && !String.IsNullOrEmpty(found))
+            {
+                locString = found;
+                return true;
+            }
+            return false;
         }
 
         /// <summary>
@@ -401,9 +412,9 @@ namespace Autodesk.ZenlaTro.Common
 
             // The do/while reads Current before the first MoveNext, so the first comparison sees a
             // default entry with null key and value; an empty table matches nothing.
+            bool foundMatch = false;
             try
             {
-                bool foundMatch = false;
 
                 // The customization table has highest priority
                 if ( cust != null )
@@ -432,6 +443,7 @@ namespace Autodesk.ZenlaTro.Common
                         if ( locString.Equals( ie.Current.Value, StringComparison.InvariantCultureIgnoreCase ) )
                         {
                             enString = ie.Current.Key;
+                            foundMatch = true;
                             break;
                         }
                     }
@@ -443,9 +455,8 @@ namespace Autodesk.ZenlaTro.Common
                 return false;
             }
 
-            // The result reflects enString's final value, so a non-empty value passed in yields
-            // true even when nothing matched.
-            if (String.IsNullOrEmpty(enString))
+            // The result is true only when a match was found and gave a non-empty key.
+            if (!foundMatch || String.IsNullOrEmpty(enString))
             {
                 return false;
             }
@@ -785,6 +796,7 @@ namespace Autodesk.ZenlaTro.Common
                         // read.
                         tablesTemp[i] = new Dictionary<string, string>( tables[i] );
                     }
+                    xmlDocCustTemp = (XmlDocument)xmlDocCust.Clone();
                 }
 
                 if ( loadMain )
