@@ -52,6 +52,10 @@ namespace Autodesk.ZenlaTro.Common
                 inchesD = 0;
             }
 
+            // A remainder that rounds away to nothing leaves no inch part after the feet.
+            if (inches == 0 && decNumerator == 0 && feet > 0)
+                inchesD = 0;
+
             string sRet = string.Empty;
 
             if (feet > 0)
@@ -72,6 +76,10 @@ namespace Autodesk.ZenlaTro.Common
             else if (feet > 0 && decNumerator > 0)
             {
                 sRet += "0 ";
+            }
+            else if (inchesD > 0 && decNumerator == 0)
+            {
+                sRet += "0";
             }
 
             if (decNumerator > 0)
