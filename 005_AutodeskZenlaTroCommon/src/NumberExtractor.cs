@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace Autodesk.ZenlaTro.Common
@@ -24,8 +25,8 @@ namespace Autodesk.ZenlaTro.Common
             if (string.IsNullOrEmpty(extracted))
                 return false;
 
-            // TryParse uses the current culture, so the point is read by that culture's rules.
-            return double.TryParse(extracted, out result);
+            // TryParse uses the invariant culture, so the point is always read as the decimal separator.
+            return double.TryParse(extracted, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out result);
         }
 
         private static bool ExtractDouble(out string extracted, string text)
