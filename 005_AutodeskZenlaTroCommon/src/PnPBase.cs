@@ -474,6 +474,7 @@ namespace Autodesk.ZenlaTro.Common
             }
             catch (SystemException)
             {
+                throw;
             }
             return dif;
         }
