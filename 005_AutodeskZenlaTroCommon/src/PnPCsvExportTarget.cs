@@ -14,6 +14,7 @@ namespace Autodesk.ZenlaTro.Common
         string m_fileName;
         CsvFileWriter m_writer;
         StringCollection m_current;
+        bool m_closed;
 
         public PnPCsvExportTarget(string fileName)
         {
@@ -56,15 +57,21 @@ namespace Autodesk.ZenlaTro.Common
             if (m_writer != null)
             {
                 m_writer.Open();
+                m_closed = false;
             }
         }
 
         /// <summary>
         /// Writes the row still buffered, then closes the writer; Dispose calls this too, so
-        /// calling both writes and closes twice.
+        /// calling both writes and closes only once.
         /// </summary>
         public void Final()
         {
+            if (m_closed)
+            {
+                return;
+            }
+            m_closed = true;
             if (m_current != null)
             {
                 m_writer.WriteProperties(m_current);
