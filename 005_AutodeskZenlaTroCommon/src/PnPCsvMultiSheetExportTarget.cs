@@ -89,11 +89,11 @@ namespace Autodesk.ZenlaTro.Common
 
                 try
                 {
-                    // Copy failures are swallowed, so an unwritable target leaves no file and no
-                    // error.
+                    // Copy failures are passed on to the caller, so an unwritable target is
+                    // reported and the temporary files are kept.
                     File.Copy(tempName, fileName, true);
                 }
-                catch { }
+                catch { throw; }
             }
             // Must delete the temporary file
             foreach (KeyValuePair<string, string> kvp in m_tempFiles)
