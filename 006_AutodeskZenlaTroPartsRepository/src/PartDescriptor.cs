@@ -114,14 +114,16 @@ namespace Autodesk.ZenlaTro.PartsRepository
                 	        else
                 	        {
                     		    // NominalDiameter and NominalUnit are port columns that are also
-                    		    // listed as part properties, so they appear in both sets. Unlike
-                    		    // the branch above, this Add has no duplicate check and throws if
-                    		    // the name comes twice.
+                    		    // listed as part properties, so they appear in both sets. As in
+                    		    // the branch above, the first column seen defines the property.
                     		    if (Autodesk.ZenlaTro.DataObjects.PnPDatabase.CompareIdentifiers(col.Name, "NominalDiameter") == 0 ||
                                     Autodesk.ZenlaTro.DataObjects.PnPDatabase.CompareIdentifiers(col.Name, "NominalUnit") == 0)
                     		    {
                                     m_propnames.Add(col.Name);
-                                    m_props.Add(col.Name, PartPropertyFromColumn(col));
+                                    if (!m_props.ContainsKey(col.Name))
+                                    {
+                                        m_props.Add(col.Name, PartPropertyFromColumn(col));
+                                    }
                     		    }
                                 m_portpropsnames.Add(col.Name);
                                 if (!m_portprops.ContainsKey(col.Name))
