@@ -43,7 +43,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
                 if (bfailed)
                     throw new PnPExpressionException(EQryError.EQryNameNotInCatalog, "Wrong port qualifier", 0);
                 
-                PnPTable tab = data.Repository.GetPortTable();
+                PnPTable tab = m_nPort == 0 ? data.Repository.GetPartTable(data.PartClass) : data.Repository.GetPortTable();
                 
                 // The lookup throws if the name is not a column of the port or part table.
                 PnPColumn col = tab.AllColumns[Name.Name.Body];
