@@ -21,7 +21,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
             System.Runtime.Serialization.StreamingContext context) 
         {
             // Any failure, including a context that is not a PartsRepository or a missing "$$B"
-            // entry, is swallowed and leaves the opcode as read or zero.
+            // entry, propagates to the caller.
             try {
                 m_opcode = info.GetInt16 ("$$OC");
                 if (m_opcode == RepositoryOperationOccurredEventArgs.DatabaseOp) {
@@ -32,6 +32,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
                 }
             }
             catch (Exception ) {
+                throw;
             }
         }
 
