@@ -770,7 +770,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
                 foreach (string tmpUnitStr in HelperUtils.kInventorParameterUnitDefinitions)
                 {
-                    tmpRegStr += string.Format(@"|[\d ]*{0}$|^{0}$", tmpUnitStr);
+                    tmpRegStr += string.Format(@"|^[\d., ]*{0}$|^{0}$", tmpUnitStr);
                 }
                 m_isNumbRegexObj = new Regex(tmpRegStr);
             }
@@ -784,7 +784,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                 expDef = expDefSingle;
                 // Split expression
                 string[] splitDef = expDefSingle.Split(HelperUtils.kInventoParameterCalcOperators, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string subVal in splitDef)
+                foreach (string subVal in splitDef.Distinct())
                 {
                     bool validVal = true;
                     // Check for valid math op or number
@@ -1037,6 +1037,11 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
             // Find the assembly from Startup/Stage/Work directory
             SELLAVIADictionary<string, OccurrenceContext> selectedParts = new SELLAVIADictionary<string, OccurrenceContext>();
+
+            if (pFamTemplate == null)
+            {
+                pFamTemplate = CurrentCatalogTemplate.CurrentFamily;
+            }
 
             OccurrenceContext baseContext = pFamTemplate.AssemblyContext.BaseOccurrence;
 
