@@ -154,7 +154,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                                 var Occurrences = item.Value as JSONOccurrence;
                                 // Each referenced family id is collected once, with an empty
                                 // value, just to mark it for export.
-                                if (Occurrences != null && Occurrences.PartFamilyId != null && !Temp.ContainsKey(Occurrences.PartFamilyId))
+                                if (Occurrences != null && Occurrences.PartFamilyId != null && !Temp.ContainsKey(Occurrences.PartFamilyId) && !pfList.ContainsKey(Occurrences.PartFamilyId))
                                     Temp.Add(Occurrences.PartFamilyId, "");
                             }
                         }
