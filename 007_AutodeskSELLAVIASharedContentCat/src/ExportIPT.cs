@@ -175,7 +175,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                 // OldVersion/<description>.0000<ext>.
                 targetFolderName3 = Path.Combine(targetFolderName2, description + ".0000" + sourceIptFileExtension);
                 isInitializing = false;
-            } while ((targetFolderName2.Length >= m_MaxFolderLength) && (targetFolderName3.Length > m_MaxFilePathLength));
+            } while (((targetFolderName2.Length >= m_MaxFolderLength) || (targetFolderName3.Length > m_MaxFilePathLength)) && (subName.Length > copyAdd.Length + 1));
 
             return subName;
         }
