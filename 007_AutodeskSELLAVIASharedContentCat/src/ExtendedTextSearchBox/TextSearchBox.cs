@@ -197,6 +197,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.ExtendedTextSearchBox
         private void ShowPreviousItemsPopup(UIElement item)
         {
             PopupHide();
+            UpdatePreviousItemsPopup();
             ShowPopup(m_PreviousItemsPopup, item);
         }
         private void HidePreviousItemsPopup()
