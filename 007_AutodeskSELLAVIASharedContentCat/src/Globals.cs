@@ -13,10 +13,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
     public class EnumerationUtils
     {
         /// <summary>
-        /// Cache of built lookup maps, keyed as "typeName|sizeType" (a null sizeType gives
-        /// "typeName|"). Each entry holds a "Convert" map and a "ConvertBack" map. The key does not
-        /// include the unit, so the first map built for a key is reused whatever settings.Unit is
-        /// later.
+        /// Cache of built lookup maps, keyed as "typeName|sizeType|unit" (a null sizeType gives an
+        /// empty middle part). Each entry holds a "Convert" map and a "ConvertBack" map. The key
+        /// includes the unit, so a map is only reused for the same settings.Unit.
         /// </summary>
         static System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>>> m_EnumDataConvert = null;
 
@@ -85,9 +84,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
             System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>> retVal = null;
             string subTypeName = sizeType;
-            // The cache key is built from typeName and sizeType only; the unit is read later but
-            // is not part of the key.
-            string key = string.Format("{0}|{1}", typeName, subTypeName);
+            // The cache key is built from typeName, sizeType and the template unit.
+            string key = string.Format("{0}|{1}|{2}", typeName, subTypeName, settings != null ? (object)settings.Unit : null);
 
             if (settings != null)
             {
@@ -710,6 +708,11 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             else
             {
                 NDArray = GetSortedValidNDList(ndUnit, sizeType);
+            }
+
+            if (NDArray == null)
+            {
+                return retNDsList;
             }
 
             foreach (NominalDiameter nd in NDArray)
