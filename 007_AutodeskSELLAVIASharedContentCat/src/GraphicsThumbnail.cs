@@ -211,7 +211,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                 {
                     Refresh();
                 }
-                return m_parameters.ConvertAll(p => p.Name );
+                return m_parameters == null ? new List<string>() : m_parameters.ConvertAll(p => p.Name );
             }
         }
         
