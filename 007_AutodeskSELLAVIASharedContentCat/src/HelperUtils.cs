@@ -583,6 +583,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         public static double MathEvaluate(string expression)
         {
             DataTable dt = new DataTable();
+            dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
             dt.Columns.Add("expression", typeof(string), expression);
             DataRow row = dt.NewRow();
             dt.Rows.Add(row);
