@@ -214,6 +214,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                         }
                     }
 
+                    filter_rej = false;
                     if (filterDlg.ShowDialog() == true)
                     {
                         filter_upd = filterDlg.FilterUpdateShape;
