@@ -124,9 +124,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         private void UpdateDataGrid()
         {
             var catalog = CurrentCatalogTemplate.Template;
-            if (catalog == null)
+            if (catalog == null || catalog.CurrentFamily == null)
                 return;
-            // CurrentFamily is not null-checked here, unlike the template.
+            // CurrentFamily is null-checked here, like the template.
             var context = catalog.CurrentFamily.AssemblyContext;
             if (context == null || context.AllOccurrences == null)
                 return;
