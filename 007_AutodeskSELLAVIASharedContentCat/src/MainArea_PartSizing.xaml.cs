@@ -251,6 +251,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                 foreach (var nd in sizeRange)
                 {
                     var childList = nd.Value as SELLAVIADictionary<NominalDiameter, Object>;
+                    if (childList == null)
+                        continue;
                     string actSize = String.Format("{0}|{1}|{2}", baseTag, port, nd.Key.ToDisplayString(CurrentCatalogTemplate.CurrentFamily.DefaultSizeMap));
                     int rows = SetDataRow(gd, row, port + 1, portToColumn, childList, actSize, out lRow);
                     rowsAdded += rows;
@@ -419,9 +421,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                     {
                         try
                         {
-                            delRange = (SELLAVIADictionary<NominalDiameter, Object>)delRange[nextSize];
-                            if (delRange == null)
+                            if (!delRange.ContainsKey(nextSize))
                                 throw new KeyNotFoundException();
+                            delRange = (SELLAVIADictionary<NominalDiameter, Object>)delRange[nextSize];
 
                             nextSizeStr = nextSize.ToDisplayString(CurrentCatalogTemplate.CurrentFamily.DefaultSizeMap);
                         }
