@@ -569,9 +569,10 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                     {
                         CurrentCatalogTemplate.Template.Save(templateFile);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        MessageBox.Show(ex.Message, Properties.Resources.IDS_MAIN_WINDOW_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                        return FileSaveStatus.eCancel;
                     }
                 }
                 CurrentCatalogTemplate.Template.CleanCatalogFolder(saveOption);
