@@ -82,7 +82,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             // Dropping the cached instance makes the msgBox accessor build a new window for each
             // call, because a closed WPF Window cannot be shown again.
             m_thisWin = null;
-            msgBox.MsgOwner = null;
+            msgBox.MsgOwner = owner;
             // Order matters here. The header setter reads the stored message text. The
             // default-result setter and setEscButton read m_MsgButton, so the button setter must
             // run before both of them.
