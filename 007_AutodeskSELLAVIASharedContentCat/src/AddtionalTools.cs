@@ -46,6 +46,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             // Firstly save
             TemplateSaveCmd templatesavecmd = new TemplateSaveCmd();
             templatesavecmd.Execute(null);
+            if (CurrentCatalogTemplate.Template.IsModified)
+                return;
 
 
             {

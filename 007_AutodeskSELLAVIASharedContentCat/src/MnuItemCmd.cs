@@ -315,11 +315,13 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
                 var fullTemplatePath = TemplateInfo.TemplateFilePath;
                 CurrentCatalogTemplate.Template.Save(fullTemplatePath);
-                // Save errors are swallowed, so callers cannot tell whether the save happened.
+                // Save errors are reported; IsModified stays set, so callers can tell the save did not happen.
                 CurrentCatalogTemplate.Template.CleanCatalogFolder(FileSaveStatus.eSave);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox_Enhanced.Show(App.Current.ToplevelWindow.Peek(), ex.Message, TemplateInfo.TemplateName, MessageBoxButton.OK,
+                                                        MessageBoxImage.Error, MessageBoxResult.OK);
             }
         }
     }
@@ -443,8 +445,10 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                         CurrentCatalogTemplate.OpenTemplateCmd(catalogPath, null, null, null, true);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox_Enhanced.Show(App.Current.ToplevelWindow.Peek(), ex.Message, TemplateInfo.TemplateName, MessageBoxButton.OK,
+                                                            MessageBoxImage.Error, MessageBoxResult.OK);
                 }
             }
         }
@@ -534,6 +538,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
                 TemplateSaveCmd tscmd = new TemplateSaveCmd();
                 tscmd.Execute(null);
+                if (CurrentCatalogTemplate.Template.IsModified)
+                    return;
             }            
 
             // log paths
@@ -648,6 +654,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             {
                 TemplateSaveCmd tslCmd = new TemplateSaveCmd();
                 tslCmd.Execute(null);
+                if (CurrentCatalogTemplate.Template.IsModified)
+                    return;
 
                 // With no families no file dialog is shown and nothing is reported.
                 if (CurrentCatalogTemplate.Template.FamilyTemplates.Count == 0)
