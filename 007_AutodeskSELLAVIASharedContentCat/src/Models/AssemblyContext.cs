@@ -379,14 +379,16 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
             if (m_occurrences != null)
             {
                 m_rows = new ObservableCollection<AssemblyRowContext>();
-                // One row per base part record; assumes the base occurrence has a family with part
-                // records.
+                // One row per base part record; assumes the base occurrence has a family.
                 var partRecords = BaseOccurrence.Family.FamilyJSON.PartRecords;
                 int iRow = 0;
-                foreach (var partRecord in partRecords)
+                if (partRecords != null)
                 {
-                    var row = new AssemblyRowContext(this, iRow++);
-                    m_rows.Add(row);
+                    foreach (var partRecord in partRecords)
+                    {
+                        var row = new AssemblyRowContext(this, iRow++);
+                        m_rows.Add(row);
+                    }
                 }
             }
         }
@@ -465,7 +467,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
             bool needCheckScript = !string.IsNullOrEmpty(usedScriptName);
             if (needCheckScript && !updateNow)
             {
-                s_lastScriptGenDate = GeometryTemplateManager.Instance.FindScript(usedScriptName).ScriptTime;
+                var usedScript = GeometryTemplateManager.Instance.FindScript(usedScriptName);
+                s_lastScriptGenDate = usedScript != null ? usedScript.ScriptTime : new DateTime();
             }
             else
             {
@@ -551,7 +554,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
             if (t == CurrentCatalogTemplate.NullFamily) return true;
             var baseFamily = BaseOccurrence.Family;
             var baseRecords = baseFamily.FamilyJSON.PartRecords;
-            for (int i = 0, n = baseRecords.Count; i < n; ++i)
+            for (int i = 0, n = baseRecords != null ? baseRecords.Count : 0; i < n; ++i)
             {
                 if (FindMatchingPartRecord(baseFamily, i, t) < 0)
                     return false;
