@@ -3,6 +3,7 @@ using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.Port;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
 
 namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
@@ -128,6 +129,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
             // Only properties described in the family class schema and not size related are kept
             // as optional family properties.
             var familyClassSchema = SchemaUtils.ActualSchema[partfamilyDefinition.ClassName];
+            this.FamilyProps = new SerializableDictionary();
 
             foreach (var pair in partfamilyDefinition.Properties)
             {
@@ -137,8 +139,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
 
                 if (pair.Value != null)
                 {
-                    // This constructor does not initialize FamilyProps first, so it is created
-                    // lazily; if no property qualifies, FamilyProps stays null.
+                    // FamilyProps is created before the loop; if no property qualifies, it stays
+                    // empty.
                     if (this.FamilyProps == null)
                         this.FamilyProps = new SerializableDictionary();
                     this.FamilyProps[pair.Key] = pair.Value.ToString();
@@ -155,7 +157,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
             // With no part records there is nothing to read ports from, and PortProps stays empty.
             if (partfamilyDefinition.PartRecords == null || partfamilyDefinition.PartRecords.Count == 0)
                 return;
-            if (partfamilyDefinition.PartRecords[0].Ports != null)
+            if (partfamilyDefinition.PartRecords[0].Ports != null && partfamilyDefinition.PartRecords[0].Ports.Any())
             {
                 // The schema of the first port is used for every port of the record.
                 portSchema = partfamilyDefinition.PartRecords[0].Ports[0].PortClassDefinition;
