@@ -59,7 +59,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models.InfraWorks
             {
                 // An empty description falls back to the catalog index's description; reading it
                 // can trigger loading the index.
-                if (String.IsNullOrEmpty(m_Description) && ACCatIdx != null)
+                if (String.IsNullOrEmpty(m_Description)
+                    && (m_ACCatIdx != null || ModelFilePath != null || !String.IsNullOrEmpty(m_ACCatFullPath))
+                    && ACCatIdx != null)
                 {
                     m_Description = ACCatIdx.Description;
                 }
