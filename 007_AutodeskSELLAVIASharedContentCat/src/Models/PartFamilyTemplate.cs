@@ -454,12 +454,12 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
                 // Global port editing is offered only when the first record's ports match pairwise
                 // up to the graphic's port count. Families with no records, or with one port, keep
                 // it enabled.
-                if (partRecords != null && m_graphicMode != null && m_graphicMode.PortNum > 1 && partRecords[0].Ports.Count > 1)
+                if (partRecords != null && partRecords.Count > 0 && m_graphicMode != null && m_graphicMode.PortNum > 1 && partRecords[0].Ports.Count > 1)
                 {
                     // if gfam has more ports than in the port property list just do not allow global editing
                     for (int port = 1; port < m_graphicMode.PortNum; ++port)
                     {
-                        if (partRecords[0].Ports[port - 1] != partRecords[0].Ports[port])
+                        if (port >= partRecords[0].Ports.Count || partRecords[0].Ports[port - 1] != partRecords[0].Ports[port])
                         {
                             allPortSame = false;
                             break;
@@ -589,10 +589,10 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
                 return false;
             }
 
-            // The GraphicMode of both families is assumed to be non-null at this point.
-            if (this.GraphicMode.PortNum == other.GraphicMode.PortNum)
+            // A family without a GraphicMode counts as having no ports.
+            if (this.PortCount == other.PortCount)
             {
-                if (other.GraphicMode.PortNum > 0)
+                if (other.PortCount > 0)
                 {
                     for (int index = 0; index < other.GraphicMode.PortNum; ++index )
                     {
@@ -1986,9 +1986,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
                 return false;
             if (String.IsNullOrEmpty(PartFamilyLocalName))
                 return false;
-            // The graphic check is skipped only for a "boltset" class whose schema says it has a
-            // graphic.
-            if (FamilyJSON.FamilyClassDefinition.hasGraphic.Value == false || !ClassName.ToLower().Equals("boltset"))
+            // The graphic check runs only for classes other than "boltset" whose schema says they
+            // have a graphic.
+            if (FamilyJSON.FamilyClassDefinition.hasGraphic.Value == true && !ClassName.ToLower().Equals("boltset"))
             {
                 if (!GraphicMode.IsValid())
                     return false;
@@ -2782,10 +2782,10 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
             // 1, so only the one larger size is used. If the base is the last entry this is 0, and
             // the product in the loop below becomes 0.
             int modupMax = Math.Min(step, ndlist.Count - baseIndex - 1);
-            // Number of steps a reduced port may go below the base size. It is bounded by
-            // baseIndex - step, not baseIndex. Example: base index 3 and step 2 give min(2, max(1,
-            // 0)) = 1. Base index 1 and step 2 give 0, and then no records are produced.
-            int modlowMax = Math.Min(step, Math.Max(baseIndex - step, 0));
+            // Number of steps a reduced port may go below the base size without leaving the
+            // diameter list. Example: base index 3 and step 2 give min(2, 3) = 2. Base index 1 and
+            // step 2 give 1. If the base is the first entry this is 0, and no records are produced.
+            int modlowMax = Math.Min(step, baseIndex);
 
             int portCount = this.PortCount;
             // At least one slot, so a portless family still builds one record with the base size.
