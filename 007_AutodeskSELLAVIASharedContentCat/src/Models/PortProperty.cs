@@ -215,12 +215,23 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
         }
 
         /// <summary>
-        /// Uses the dictionary's content hash, which includes "PortName" even though Equals ignores
-        /// it.
+        /// Combines the hashes of the stored keys and values, leaving out "PortName" as Equals does.
         /// </summary>
         public override int GetHashCode()
         {
-            return PortPropertyValues.GetHashCode();
+            int hash = 0;
+            foreach (var item in PortPropertyValues)
+            {
+                if (item.Key.Equals("PortName"))
+                {
+                    continue;
+                }
+                unchecked
+                {
+                    hash += item.Key.GetHashCode() * 31 + (item.Value?.GetHashCode() ?? 0);
+                }
+            }
+            return hash;
         }
         public bool Equals(PortProperty other)
         {
@@ -238,7 +249,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
             var temporaryPortProperty = other.PortPropertyValues;
 
             //do count comparison to make sure they own same count
-            if (temporaryPortProperty.Keys.Count != m_portPropertyValues.Keys.Count)
+            if (temporaryPortProperty.Keys.Count != PortPropertyValues.Keys.Count)
             {
                 return false;
             }
