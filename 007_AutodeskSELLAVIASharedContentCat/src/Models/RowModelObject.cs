@@ -40,7 +40,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
             }
             set
             {
-                if (Parent == null) return;
+                if (Parent == null || Parent.PartRecord == null) return;
 
                 var geomVals = Parent.PartRecord.GeometryParamValues;
                 var prevValue = geomVals.GetPropertyValue(propName);
@@ -185,7 +185,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
         }
 
         //shortcut to size name
-        public string Size { get { return PartRecord.Size; } set { } }
+        public string Size { get { return PartRecord == null ? null : PartRecord.Size; } set { } }
 
         //generic dynamic properties allow user to refer to the properties directly by their property name or label, 
         //ie. (row.Diameter)
@@ -204,7 +204,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
                     //top level schema def
                     if (propDesc.isSizeRelated)
                     {
-                        return PartRecord.Properties[propName];
+                        return PartRecord == null ? null : PartRecord.Properties[propName];
                     }
                     else
                     {
@@ -232,6 +232,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
                     //size related
                     if (propDesc.isSizeRelated)
                     {
+                        if (PartRecord == null) return;
                         PartRecord.SetValue(propName, value);
                         Parent.FamilyJSONDirty = true;
                     }
