@@ -1,4 +1,5 @@
 using System.Dynamic;
+using System.Globalization;
 using System.Text;
 using System.Windows.Controls;
 using System.Windows;
@@ -114,9 +115,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
         // Leaves without exactly three parts, or with a part that fails to parse, are skipped
         // silently.
         if (arr.Length != 3) return;
-        if (double.TryParse(arr[0], out var val0)
-            && double.TryParse(arr[1], out var val1)
-            && double.TryParse(arr[2], out var val2))
+        if (double.TryParse(arr[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var val0)
+            && double.TryParse(arr[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var val1)
+            && double.TryParse(arr[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var val2))
         {
           preview.AddRefPoint(name, val0, val1, val2);
         }
