@@ -92,8 +92,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                 {
                 }
 
-                // A cache hit returns a non-empty list and skips the schema walk, along with the
-                // update of m_PreviousChkValue.
+                // A cache hit returns a non-empty list and skips the schema walk.
                 if (matchColumns == null || matchColumns.Count == 0)
                 {
                     if (isChkCategory)
@@ -111,8 +110,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                         GetClassMatchColumns(item.ClassSchema, matchColumns, baseColumns, matchColumnTooltips, out baseColumns);
                     }
 
-                    // The key is only recorded after a schema walk, so a cache hit leaves
-                    // m_PreviousChkValue as it was.
+                    // The key is recorded here after a schema walk, and below for a cache hit.
                     m_PreviousChkValue = checkBoxValue;           
                     
                     if (matchColumns != null)
@@ -140,6 +138,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                         m_UsedMatchColumnTooltips[checkBoxValue] = matchColumnTooltips;
                     }
                 }
+
+                m_PreviousChkValue = checkBoxValue;
 
                 if (baseColumns != null)
                 {
