@@ -299,9 +299,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.SplashScr
                 }
                 else
                 {
-                    // This calls the public Dispose, which runs CloseSplashScreen again on the UI
-                    // thread.
-                    Dispose();
+                    // Stop the fade and dispose the form directly on the UI thread.
+                    m_SplashTimer.Stop();
+                    base.Dispose();
                 }
             }
         }
@@ -316,6 +316,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.SplashScr
             components = new System.ComponentModel.Container();
             m_StatusLabel = new Label();
             m_SplashTimer = new System.Windows.Forms.Timer(components);
+            m_SplashTimer.Tick += new EventHandler(SplashTimer_Tick);
             SuspendLayout();
             //
             // StatusLabel
@@ -336,6 +337,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.SplashScr
             this.Name = "SplashScreen";
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterScreen;
+            this.Load += new EventHandler(SplashScreen_Load);
             ResumeLayout(false);
         }
         #endregion designer
