@@ -356,7 +356,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                 comparer.HasAllFilter = false;
                 comparer.TargetValueType = typeof(g.NominalDiameter.NominalDiameter);
                 comparer.SizeType = sizeType;
-                res.Sort();
+                res.Sort(comparer);
             }
 
             return res;
