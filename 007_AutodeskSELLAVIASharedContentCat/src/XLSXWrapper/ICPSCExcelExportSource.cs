@@ -146,9 +146,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.XLSXWrapper
         /// </summary>
         public bool IsReadOnly(string colname)
         {
-            // Read-only is decided by the column's IsHidden flag, not its ReadOnly flag; columns
+            // Read-only is decided by the column's ReadOnly flag; columns
             // with no description count as editable.
-            return ColumnDscs.Keys.Contains(colname) ? ColumnDscs[colname].IsHidden : false;
+            return ColumnDscs.Keys.Contains(colname) ? ColumnDscs[colname].ReadOnly : false;
         }
 
         /// <summary>
