@@ -13,10 +13,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
     public class ZipClass
     {
         /// <summary>
-        /// The unescaped dot matches any character, so any "*" or "?" that is neither the first nor
-        /// the last character marks a wildcard entry.
+        /// Any "*" or "?" anywhere in the entry marks a wildcard entry.
         /// </summary>
-        private static Regex m_hasWildCards = new Regex(".*.[*?].*");
+        private static Regex m_hasWildCards = new Regex("[*?]");
 
         public static void ArchiveAsZip(string zipName, string fileToAdd, string refFolder = null, bool showProgressDlg = true)
         {
@@ -48,7 +47,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                 {
                     string sFolder = Path.GetDirectoryName(sFile);
                     string sSearchPattern = Path.GetFileName(sFile);
-                    if (!Directory.Exists(sFolder))
+                    if (!Directory.Exists(sFolder) && !string.IsNullOrEmpty(refFolder))
                         sFolder = Path.Combine(refFolder, sFolder);
                     if (Directory.Exists(sFolder))
                     {
@@ -76,12 +75,10 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             foreach (string sFile in files2archive)
             {
                 string archiveEntryName = sFile;
-                // The match uses the raw refFolder, while collected files are full paths. A
-                // relative or differently cased refFolder therefore keeps absolute entry names,
-                // and a refFolder without a trailing separator leaves a leading separator on the
-                // entry name.
-                if (!string.IsNullOrEmpty(refFolder) && sFile.StartsWith(refFolder))
-                    archiveEntryName = sFile.Substring(refFolder.Length);
+                // The match uses the full refFolder with a trailing separator, since collected
+                // files are full paths.
+                if (!string.IsNullOrEmpty(sourceFolder) && sFile.StartsWith(sourceFolder))
+                    archiveEntryName = sFile.Substring(sourceFolder.Length);
                 zipFile.Add(sFile, archiveEntryName);
                 if (progress != null)
                     progress.ProgressStep();
