@@ -180,9 +180,9 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.Config
                     SELLAVIASharedContent.JSONUtils.SELLAVIADictionary.SELLAVIADictionary<string, CategoryDescription> categoryDescriptions = schema.getCategoryDescriptions();
 
                     CategoryDescription cat = null;
-                    // TryGetValue throws on a null DefaultCategory; an unknown category leaves
+                    // A null or unknown DefaultCategory leaves
                     // schema.DefaultCategory unset, with no error.
-                    if (categoryDescriptions.TryGetValue(DefaultCategory, out cat))
+                    if (DefaultCategory != null && categoryDescriptions.TryGetValue(DefaultCategory, out cat))
                     {
                         cat.isDefault = true;
                         schema.DefaultCategory = cat;
