@@ -51,10 +51,12 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.Config
                     {
                         m_ConfigurationDefinitionPath = Path.GetDirectoryName(this.FilePath);
                     }
-                    // This line always runs, so the directory taken from FilePath is replaced by
-                    // the directory of the configuration file name; a bare file name gives an
-                    // empty string, which is not cached.
-                    m_ConfigurationDefinitionPath = Path.GetDirectoryName(m_ConfigurationDefinitionName);
+                    else
+                    {
+                        // Without a FilePath, the directory of the configuration file name is used;
+                        // a bare file name gives an empty string, which is not cached.
+                        m_ConfigurationDefinitionPath = Path.GetDirectoryName(m_ConfigurationDefinitionName);
+                    }
 				}
 				return m_ConfigurationDefinitionPath;
 			}
@@ -158,8 +160,8 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.Config
                     else
                     {
                         // Icons are looked up in the "Icons" folder next to the configuration
-                        // file; a relative name resolves against the current directory.
-                        string imgPath = Path.Combine (Path.GetDirectoryName (Path.GetFullPath (ConfigurationDefinitionName)), "Icons", kvp.Value.DescriptionImage);
+                        // file that was read, else next to the configuration name.
+                        string imgPath = Path.Combine (Path.GetDirectoryName (Path.GetFullPath (FilePath ?? ConfigurationDefinitionName)), "Icons", kvp.Value.DescriptionImage);
                         if (File.Exists (imgPath))
                         {
                             imgPath = String.Format ("file:///{0}", imgPath.Replace ("\\", "/"));
