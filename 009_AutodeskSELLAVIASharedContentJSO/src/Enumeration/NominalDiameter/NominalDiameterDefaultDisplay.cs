@@ -65,7 +65,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration.NominalDiameter
             foreach (string x in nd2p)
             {
                 string r = System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(x, "\\d", "0"),
-                                                            "^(.*?0)0+", "$1");
+                                                            "^([^\\d.,]*0)0+", "$1");
                 // fli moves past each rewrite so identical parts like "50x50" replace the second
                 // occurrence, not the first again.
                 int pidx = currentVal.IndexOf(x, fli);
