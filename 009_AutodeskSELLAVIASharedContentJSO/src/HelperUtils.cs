@@ -557,8 +557,8 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils
                 return true;
             }
 
-            FileStream fs1 = new FileStream(file1, FileMode.Open);
-            FileStream fs2 = new FileStream(file2, FileMode.Open);
+            FileStream fs1 = new FileStream(file1, FileMode.Open, FileAccess.Read, FileShare.Read);
+            FileStream fs2 = new FileStream(file2, FileMode.Open, FileAccess.Read, FileShare.Read);
 
             // Files of different length can never match, so the byte loop is skipped.
             if (fs1.Length != fs2.Length)
