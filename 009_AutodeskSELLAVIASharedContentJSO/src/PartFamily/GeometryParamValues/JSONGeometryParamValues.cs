@@ -140,7 +140,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.GeometryParamValue
                 {
                     // A null overwrites the part value only when the parameter has no expression,
                     // so expression-driven values are kept.
-                    if (value != null || (value == null && string.IsNullOrEmpty(m_ParamDict[name].Expression)))
+                    if (value != null || !m_ParamDict.ContainsKey(name) || string.IsNullOrEmpty(m_ParamDict[name].Expression))
                         d[name] = value;
 
                 }
