@@ -56,10 +56,10 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily
                     }
                     assemblyProperties = new SELLAVIASharedContent.JSONUtils.SELLAVIADictionary.SELLAVIADictionary<string, string>();
                     // Every value is flattened to its ToString() form; a null value in the JSON
-                    // throws here.
+                    // stays null.
                     foreach (var kvp in dict)
                     {
-                        assemblyProperties.Add(kvp.Key, kvp.Value.ToString());
+                        assemblyProperties.Add(kvp.Key, kvp.Value == null ? null : kvp.Value.ToString());
                     }
                     //override value
                     this.SetPropertyValue("AssemblyProperties", assemblyProperties, checkOwner: false);
