@@ -762,7 +762,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily
             {
                 // The cache is rebuilt whenever its count differs from the record count, so
                 // records whose base size is null cause a rebuild on every read.
-                if (m_BaseSizeList == null || m_BaseSizeList.Count != PartRecords.Count)
+                if (m_BaseSizeList == null || m_BaseSizeList.Count != (PartRecords?.Count ?? 0))
                 {
                     m_BaseSizeList = new SELLAVIADictionary<string, object>();
 
@@ -1195,7 +1195,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily
                                 continue;
                             eValue = this.PartRecordsToOutput;
                             tmp_embedded[key] = eValue;
-                            if( this.FamilyClassDefinition.Export2DSection == true)
+                            if( this.FamilyClassDefinition.Export2DSection == true && PartRecords != null)
                             {
                                 foreach (JSONPartRecord sizeRecord in PartRecords)
                                 {
