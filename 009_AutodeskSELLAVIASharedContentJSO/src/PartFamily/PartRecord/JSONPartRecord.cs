@@ -511,8 +511,8 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord
 			{
 				this.Ports = new List<JSONPort>();
 			}
-			// The same port goes into the dictionary and the list; SetPort updates only the
-			// dictionary.
+			// The same port goes into the dictionary and the list; SetPort updates both as
+			// well.
 			this.PortDict[portNumber] = port;
 			this.Ports.Add(port);
 			return port;
@@ -553,7 +553,21 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord
 
 		public JSONPort SetPort(int portNumber, JSONPort value)
 		{
+			JSONPort old = this.GetPort(portNumber);
 			this.PortDict[portNumber] = value;
+			if (this.Ports == null)
+			{
+				this.Ports = new List<JSONPort>();
+			}
+			int idx = (old == null) ? -1 : this.Ports.FindIndex(p => ReferenceEquals(p, old));
+			if (idx >= 0)
+			{
+				this.Ports[idx] = value;
+			}
+			else
+			{
+				this.Ports.Add(value);
+			}
 			return value;
 		}
 
@@ -637,9 +651,17 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord
             if (this.AssemblyConnectors == null)
             {
                 this.AssemblyConnectors = new List<JSONPort>();
-				// The dictionary is created only here, so GetAssemblyConnector throws on records
-				// whose connectors were loaded from JSON.
+				// The dictionary is created only when adding, so GetAssemblyConnector throws on
+				// records whose connectors were loaded from JSON until one is added.
 				m_AssemblyConnectorDict = new Dictionary<int, JSONPort>();
+            }
+            if (this.m_AssemblyConnectorDict == null)
+            {
+                m_AssemblyConnectorDict = new Dictionary<int, JSONPort>();
+                foreach (JSONPort c in this.AssemblyConnectors)
+                {
+                    m_AssemblyConnectorDict[c.PortNumber] = c;
+                }
             }
 
             this.m_AssemblyConnectorDict[portNumber] = port;
@@ -782,6 +804,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord
 			set {
 				m_GeometryParamValues = value;
 				this.SetValue("GeometryParamValues",m_GeometryParamValues, false);
+				this.GeometryParamValueClass = value;
 
 
 				}
