@@ -317,12 +317,12 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.Port
 
 
         /// <summary>
-        /// Hashes the property dictionary instance, so two ports that Equals calls equal can still
-        /// hash differently.
+        /// Returns a constant, because Equals compares only this port's non-identifying keys; ports
+        /// that Equals calls equal therefore always hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return m_props.GetHashCode();
+            return 0;
         }
 
         public static bool operator ==(JSONPort port1, JSONPort port2)
