@@ -9,7 +9,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.SELLAVIADictionary
     /// </summary>
     [Serializable]
     [System.Runtime.InteropServices.ComVisible(false)]
-    public class SELLAVIADictionary<TKey, TValue> : Dictionary<TKey, TValue>
+    public class SELLAVIADictionary<TKey, TValue> : Dictionary<TKey, TValue>, IDictionary<TKey, TValue>, System.Collections.IDictionary
     {
         public SELLAVIADictionary() : base() { }
         /// <summary>
@@ -36,6 +36,18 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.SELLAVIADictionary
             get { TValue value; base.TryGetValue(key, out value); return value; }
             set { bool isNewKey = !base.ContainsKey(key); base[key] = value; if (isNewKey) m_OrderedKeys.Add(key); }
         }
+
+        public new void Add(TKey key, TValue value) { base.Add(key, value); m_OrderedKeys.Add(key); }
+
+        void ICollection<KeyValuePair<TKey, TValue>>.Add(KeyValuePair<TKey, TValue> item) { Add(item.Key, item.Value); }
+
+        object System.Collections.IDictionary.this[object key]
+        {
+            get { TValue value; return key is TKey && base.TryGetValue((TKey)key, out value) ? (object)value : null; }
+            set { this[(TKey)key] = (TValue)value; }
+        }
+
+        void System.Collections.IDictionary.Add(object key, object value) { Add((TKey)key, (TValue)value); }
 
         public void Add(IDictionary<TKey, TValue> baseDict)
         {
