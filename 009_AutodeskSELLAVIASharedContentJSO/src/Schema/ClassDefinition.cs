@@ -58,7 +58,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.Schema
                 {
                     // A null entry on the second side replaces the existing entry rather than
                     // being skipped.
-                    if (ClassDefinitions.ContainsKey(classDef.Key) && classDef.Value != null)
+                    if (ClassDefinitions.ContainsKey(classDef.Key) && ClassDefinitions[classDef.Key] != null && classDef.Value != null)
                     {
                         ClassDefinitions[classDef.Key] += classDef.Value;
                     }
@@ -114,6 +114,30 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.Schema
                 foreach (var cutOut in second.CutOutProperties)
                 {
                     CutOutProperties[cutOut.Key] = cutOut.Value;
+                }
+            }
+
+            if (MirrorProperties == null)
+            {
+                MirrorProperties = second.MirrorProperties;
+            }
+            else if (second.MirrorProperties != null)
+            {
+                foreach (var mirror in second.MirrorProperties)
+                {
+                    MirrorProperties[mirror.Key] = mirror.Value;
+                }
+            }
+
+            if (MultiplyProperties == null)
+            {
+                MultiplyProperties = second.MultiplyProperties;
+            }
+            else if (second.MultiplyProperties != null)
+            {
+                foreach (var multiply in second.MultiplyProperties)
+                {
+                    MultiplyProperties[multiply.Key] = multiply.Value;
                 }
             }
 
