@@ -663,6 +663,11 @@ namespace MinoVia.AutoGenerate
                     // yields null if the object is not an InventorServer.
                     Inventor.InventorServerObject inventorServerObj = Autodesk.InventorInterop.SDK.InventorUtilities.LoadInventorServer( productName, InstalledEngine.QueryLocation(), Autodesk.InventorInterop.SDK.LangEnum.ENU );
 
+                    if ( inventorServerObj == null )
+                    {
+                        return false;
+                    }
+
                     SyneLor.Globals.CaAddInGlobals.Application = inventorServerObj as Inventor.InventorServer;
                     SyneLor.Globals.CaAddInGlobals.IsRealInventorServer = true;
                 }
