@@ -372,7 +372,7 @@ namespace MinoVia.AutoGenerate
                                 continue;
                             }
 
-                            result = AddiPartOccurrence(shapeId, shape.Value as Dictionary<string, object>, CaAddInGlobals.ActiveDocument as AssemblyDocument, fileNameNoExt, uparameters, out aOC, bFirstIsGrounded);
+                            result = AddiPartOccurrence(shapeId, shape.Value as Dictionary<string, object>, CaAddInGlobals.ActiveDocument as AssemblyDocument, fileNameNoExt, uparameters, out aOC, bFirstIsGrounded) && result;
 
                             addedOC[shapeId] = aOC;
 
@@ -434,9 +434,8 @@ namespace MinoVia.AutoGenerate
                                 Dictionary<string, object> link = Link.Value as Dictionary<string, object>;
                                 var mirror = false;
 
-                                // result holds only the last link's outcome, so an earlier failed
-                                // link is not reported.
-                                result = AddConstraint(aOC, link, addedOC, oAsmCompDef, mirror, getCutOutMustMirror(link));
+                                // result stays false once any link has failed.
+                                result = AddConstraint(aOC, link, addedOC, oAsmCompDef, mirror, getCutOutMustMirror(link)) && result;
                             }
                         }
                     }
