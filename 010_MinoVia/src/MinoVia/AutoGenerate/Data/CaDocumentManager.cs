@@ -232,13 +232,16 @@ namespace MinoVia.AutoGenerate.Data
             //remove all connector depending.
             Inventor.AttributeSets attribSets = doc.AttributeSets;
             // Deletes every set whose name contains the connector id prefix before writing, so
-            // removed connectors leave no stale links; this deletes from the collection being
-            // enumerated.
+            // removed connectors leave no stale links; matching sets are collected first and
+            // deleted after enumeration.
+            List<Inventor.AttributeSet> staleSets = new List<Inventor.AttributeSet>();
             foreach (Inventor.AttributeSet attribSet in attribSets)
             {
                 if (attribSet.Name.Contains(CaConstants.CONNECTIONPOINT_ID_PREFIX))
-                    attribSet.Delete();
+                    staleSets.Add(attribSet);
             }
+            foreach (Inventor.AttributeSet staleSet in staleSets)
+                staleSet.Delete();
             // With no connectors, the cleanup above still runs, so saving an empty list clears old
             // links.
             if (cpDoc.ConnectorManager.Connectors.Count == 0)
