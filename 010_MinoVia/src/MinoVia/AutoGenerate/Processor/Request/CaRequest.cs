@@ -35,6 +35,9 @@ namespace MinoVia.AutoGenerate.Processor.Request
         public void Register(ChangeDefinition changeDef)
         {
             this.changeDef = changeDef;
+            this.onReplayDelegate = new ChangeDefinitionSink_OnReplayEventHandler(this.OnReplay);
+            this.onExecuteDelegate = new ChangeProcessorSink_OnExecuteEventHandler(this.OnExecute);
+            this.onTerminateDelegate = new ChangeProcessorSink_OnTerminateEventHandler(this.OnTerminate);
             // The change definition is kept so that processors can be created from it on every
             // Execute and every replay.
             this.changeDef.OnReplay += this.onReplayDelegate;
