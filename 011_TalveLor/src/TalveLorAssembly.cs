@@ -28,8 +28,12 @@ namespace TalveLor
 
             if (assembly == null) {
                 // Assembly.Load throws when nothing is found rather than returning null, so the
-                // directory fallback below runs only if this call returns null.
-                assembly = Assembly.Load(assemblyName);
+                // exception is caught and the directory fallback below runs.
+                try {
+                    assembly = Assembly.Load(assemblyName);
+                } catch (Exception) {
+                    assembly = null;
+                }
             }
 
             if (assembly == null) {
