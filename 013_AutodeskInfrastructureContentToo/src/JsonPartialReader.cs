@@ -77,6 +77,10 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
 						{
 							switch (this.TokenType)
 							{
+							case JsonToken.StartObject:
+							case JsonToken.StartArray:
+								base.Skip();
+								break;
 							case JsonToken.Integer:
 							case JsonToken.Float:
 							case JsonToken.Boolean:
@@ -132,6 +136,7 @@ namespace Autodesk.Infrastructure.ContentTools.Storage
 							{
 								return this.Value;
 							}
+							base.Skip();
 						}
 					}
 				}
