@@ -35,10 +35,12 @@ namespace SyneLor.Common
                     }
                     else
                     {
-                        // Every face that is not spherical or toroidal is taken to be planar, and
-                        // its normal is used.
-                        Plane plane = (Plane)face.Geometry;
-                        return plane.Normal;
+                        // A planar face reports its normal. Other faces fall through to the default.
+                        Plane plane = face.Geometry as Plane;
+                        if (plane != null)
+                        {
+                            return plane.Normal;
+                        }
                     }
                 }
             }
@@ -208,6 +210,8 @@ namespace SyneLor.Common
                     // The work point is only needed to read its coordinates. It is built inside a
                     // transaction that is aborted afterwards, so the model ends up unchanged.
                     activeATManager.BeginTransaction(CaAddInGlobals.ActiveDocument, "temp", CaTransactionType.CaTransactionNormal);
+                    try
+                    {
 
                     WorkPoint workPoint = null;
 
@@ -342,10 +346,14 @@ namespace SyneLor.Common
                         point = workPoint.Point;
                     }
 
-                    // Aborting removes the temporary work point. This runs even when no work point
-                    // was created, which returns null.
-                    activeATManager.AbortTransaction();
                     return point;
+                    }
+                    finally
+                    {
+                        // Aborting removes the temporary work point. This runs even when no work point
+                        // was created, which returns null.
+                        activeATManager.AbortTransaction();
+                    }
                 }
 
                 if (edge != null)
@@ -401,11 +409,16 @@ namespace SyneLor.Common
                     CaTransactionManager activeATManager = CaAddInGlobals.CaTransactionManager;
                     activeATManager.BeginTransaction(CaAddInGlobals.ActiveDocument, "temp", CaTransactionType.CaTransactionNormal);
 
-                    WorkPoint wp = CaAddInGlobals.ActiveDocument.ComponentDefinition.WorkPoints.AddAtCentroid(edges, true);
+                    try
+                    {
+                        WorkPoint wp = CaAddInGlobals.ActiveDocument.ComponentDefinition.WorkPoints.AddAtCentroid(edges, true);
 
-                    point = wp.Point;
-
-                    activeATManager.AbortTransaction();
+                        point = wp.Point;
+                    }
+                    finally
+                    {
+                        activeATManager.AbortTransaction();
+                    }
                     return point;
                 }
             }
@@ -501,7 +514,7 @@ namespace SyneLor.Common
 
                     if (face != null)
                     {
-                        Plane plane = (Plane)face.Geometry;
+                        Plane plane = face.Geometry as Plane;
 
                         if (face.EdgeLoops[1].Edges.Count == 1)
                         {
