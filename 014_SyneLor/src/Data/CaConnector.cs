@@ -266,7 +266,7 @@ namespace SyneLor.Data
             }
 
             // set direction
-            if (dependentDirectionEntity != null)
+            if (this.ConnectorType != ConnectorType.ReferencePoint && DependentDirectionEntity != null)
             {
                 UnitVector dir = MathUtilities.GetConnectionPointDirection(DependentDirectionEntity);
                 // This works as a single if: a null direction leaves the stored direction
@@ -905,20 +905,25 @@ namespace SyneLor.Data
                 {
                     if (iMateDefs != null)
                     {
-                        // Only the first matching iMate is deleted, because the loop breaks right
-                        // after one Delete, which also avoids enumerating the collection after it
-                        // has changed. Any other matching iMate stays, and the Add calls below may
-                        // then meet a name that is already in use.
-                        foreach (Inventor.iMateDefinition iMateDef in iMateDefs)
+                        // Every matching iMate, nested or top-level, is deleted from a copied
+                        // list, so the collection is not enumerated after it has changed.
+                        ArrayList al = getAllImates(iMateDefs);
+                        foreach (Inventor.iMateDefinition iMateDef in al)
                         {
-                            if (
-                                ((!string.IsNullOrEmpty(MateConstrainName)) && MateConstrainName == iMateDef.Name) ||
-                                ((!string.IsNullOrEmpty(AngleConstrainName)) && AngleConstrainName == iMateDef.Name) ||
-                                CompositeConstrainName == iMateDef.Name
-                                )
+                            try
                             {
-                                iMateDef.Delete();
-                                break;
+                                if (
+                                    ((!string.IsNullOrEmpty(MateConstrainName)) && MateConstrainName == iMateDef.Name) ||
+                                    ((!string.IsNullOrEmpty(AngleConstrainName)) && AngleConstrainName == iMateDef.Name) ||
+                                    CompositeConstrainName == iMateDef.Name
+                                    )
+                                {
+                                    iMateDef.Delete();
+                                }
+                            }
+                            catch (System.Exception e)
+                            {
+
                             }
                         }
                     }
@@ -1025,8 +1030,7 @@ namespace SyneLor.Data
 
         /// <summary>
         /// The point and axis are renamed first, because the new mate and angle names are built
-        /// from WorkPointName and WorkAxisName. ConnectorName itself changes only for non-reference
-        /// connectors.
+        /// from WorkPointName and WorkAxisName. ConnectorName itself changes for all connectors.
         /// </summary>
         public virtual void OnRenamingConnector(string newName)
         {
@@ -1110,6 +1114,10 @@ namespace SyneLor.Data
                 {
 
                 }
+            }
+            else
+            {
+                this.ConnectorName = newName;
             }
         }
 
