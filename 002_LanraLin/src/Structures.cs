@@ -498,14 +498,14 @@ namespace LanraLin
             {
                 // The written name is xml:lang, while ReadXml matches the local name lang, so the
                 // value round-trips.
-                writer.WriteAttributeString("xml:lang", this.lang);
+                writer.WriteAttributeString("xml", "lang", null, this.lang);
             }
 
             if (!string.IsNullOrEmpty(this.xlink))
             {
                 // xlink is written as a namespace declaration. This binds the xlink prefix that
                 // URL.WriteXml uses on its attributes.
-                writer.WriteAttributeString("xmlns:xlink", this.xlink);
+                writer.WriteAttributeString("xmlns", "xlink", null, this.xlink);
             }
 
 
@@ -639,27 +639,27 @@ namespace LanraLin
         {
             if (!string.IsNullOrEmpty(this.title))
             {
-                writer.WriteAttributeString(URL.prefix + ":title", this.title);
+                writer.WriteAttributeString(URL.prefix, "title", null, this.title);
             }
 
             if (!string.IsNullOrEmpty(this.href))
             {
-                writer.WriteAttributeString(URL.prefix + ":href", this.href);
+                writer.WriteAttributeString(URL.prefix, "href", null, this.href);
             }
 
             if (!string.IsNullOrEmpty(this.show))
             {
-                writer.WriteAttributeString(URL.prefix + ":show", this.show);
+                writer.WriteAttributeString(URL.prefix, "show", null, this.show);
             }
 
             if (!string.IsNullOrEmpty(this.actuate))
             {
-                writer.WriteAttributeString(URL.prefix + ":actuate", this.actuate);
+                writer.WriteAttributeString(URL.prefix, "actuate", null, this.actuate);
             }
 
             if (!string.IsNullOrEmpty(this.lang))
             {
-                writer.WriteAttributeString(URL.prefix + ":lang", this.lang);
+                writer.WriteAttributeString(URL.prefix, "lang", null, this.lang);
             }
         }
     }
