@@ -49,7 +49,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.Schema
                 {
                     // A class on both sides is merged through ClassDefinition's + operator, which
                     // updates the existing instance.
-                    if (ClassDefinitions.ContainsKey(classDef.Key) && classDef.Value != null)
+                    if (ClassDefinitions.ContainsKey(classDef.Key) && ClassDefinitions[classDef.Key] != null && classDef.Value != null)
                     {
                         ClassDefinitions[classDef.Key] += classDef.Value;
                     }
