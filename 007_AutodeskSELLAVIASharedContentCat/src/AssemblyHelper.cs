@@ -923,14 +923,14 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                                 object currentValue = tmpPDef["DefaultValue"];
                                 if (currentValue != null)
                                 {
-                                    expression = expression.Replace(item.Key, currentValue.ToString());
+                                    expression = expression.Replace(item.Key, Convert.ToString(currentValue, System.Globalization.CultureInfo.InvariantCulture));
                                 }
                             }
                         }
 
                         // A formula that cannot be parsed with an ArgumentException leaves the
                         // original eval(...) text in place.
-                        result = HelperUtils.MathEvaluate(expression).ToString();
+                        result = HelperUtils.MathEvaluate(expression).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
                 catch (ArgumentException)
