@@ -33,6 +33,9 @@ namespace SyneLor.Processor.Request
         public void Register(ChangeDefinition changeDef)
         {
             this.changeDef = changeDef;
+            this.onReplayDelegate = new ChangeDefinitionSink_OnReplayEventHandler(this.OnReplay);
+            this.onExecuteDelegate = new ChangeProcessorSink_OnExecuteEventHandler(this.OnExecute);
+            this.onTerminateDelegate = new ChangeProcessorSink_OnTerminateEventHandler(this.OnTerminate);
 
             ComAwareEventInfo evnt = new ComAwareEventInfo(typeof(ChangeDefinitionSink_Event), "OnReplay");
             evnt.AddEventHandler(this.changeDef, this.onReplayDelegate);
