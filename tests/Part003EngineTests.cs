@@ -59,5 +59,28 @@ namespace Tests
             }
             File.Delete(f);
         }
+
+        [Fact]
+        public void AlterTableKeepsColumnValuesAndEmptyDeleteKeepsRows()
+        {
+            string f = Path.GetTempFileName();
+            File.Delete(f);
+            using (PnPSQLiteEngine e = new PnPSQLiteEngine())
+            {
+                e.CreateDatabase(Params(f));
+                e.Connect(Params(f), PnPConnectionMode.ReadWrite);
+                DataTable t = new DataTable("T");
+                t.Columns.Add("Id", typeof(int));
+                t.Columns.Add("A", typeof(string));
+                e.CreateTable(t);
+                using (var cmd = e.CreateCommand("insert into T (Id, A) values (1, '2.5'), (2, '4')"))
+                    cmd.ExecuteNonQuery();
+                e.AlterTable("T", new DataColumn("A", typeof(double)));
+                e.DeleteRows("T", "Id", new LinkedList<int>());
+                using (var cmd = e.CreateCommand("select sum(A) from T"))
+                    Assert.Equal(6.5, Convert.ToDouble(cmd.ExecuteScalar()));
+            }
+            File.Delete(f);
+        }
     }
 }
