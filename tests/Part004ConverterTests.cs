@@ -172,6 +172,8 @@ namespace Tests
             Assert.Equal("10-3", Yield("=:JOIN('-', A, B)", part));
             Assert.Equal("10 3", Yield("=:JOIN(A, B)", part));
             Assert.Equal("8;4", Yield("=:JOINDIFF(';', @Port:ND)", part));
+            Assert.Equal("8x4x4", Yield("=:JOIN('x', @Port:ND)", part));
+            Assert.Equal("8 4", Yield("=:JOINDIFF(@Port:ND)", part));
             var doc = new XmlDocument();
             doc.LoadXml("<Family><Material>Ductile Iron</Material><Rec><Size>1/2\"</Size><PortEndType>Odd</PortEndType></Rec></Family>");
             var rec = doc.DocumentElement.SelectSingleNode("Rec");
