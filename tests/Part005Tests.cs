@@ -85,7 +85,8 @@ namespace Tests
         public void CsvExportOfEqualDataFindsNoDifference()
         {
             var file = Path.Combine(NewDir(), "one.csv");
-            new PnPExportManager(Map(), new PnPCsvExportTarget(file), Sheet()).Export(false);
+            using (var target = new PnPCsvExportTarget(file))
+                new PnPExportManager(Map(), target, Sheet()).Export(false);
             Assert.Empty(Diff(new PnPCsvImportSource(file, "Pump"), Plant("DN100")).Keys());
         }
 
@@ -185,11 +186,16 @@ namespace Tests
             Assert.False(r.FindLocalizedString(STT.PickListName, "Fluids", null, out s));
             r.CancelStringTablesEdit();
             Assert.True(r.FindLocalizedString(STT.PickListName, "Fluids", null, out s));
+            r.AddLocalizedString(STT.PickListName, "Colors", "Farben");
+            r.CancelStringTablesEdit();
+            Assert.True(r.SaveStringTables());
 
             var r2 = new AppStringTableReader { TranslationFile = main, CustomizationFile = cust };
             string en = null;
             Assert.True(r2.FindGlobalString(STT.Tables3d, "winkel", ref en));
             Assert.Equal("Elbow", en);
+            Assert.False(r2.FindGlobalString(STT.Tables3d, "nomatch", ref en));
+            Assert.False(r2.FindLocalizedString(STT.PickListName, "Colors", null, out s));
             Assert.True(r2.FindLocalizedString(STT.TABLECOLUMN, "Pipe", "Size", out s));
             Assert.Equal("Groesse", s);
             // A user key may not take a system ("PnP") sub-key.
@@ -222,6 +228,7 @@ namespace Tests
             Assert.Equal("2'-6 1/8\"", FeetInches.FeetInchesFromDouble(30.0625, 3));
             Assert.Equal("1'", FeetInches.FeetInchesFromDouble(11.99, 3));
             Assert.Equal("0\"", FeetInches.FeetInchesFromDouble(0, 3));
+            Assert.Equal("3'", FeetInches.FeetInchesFromDouble(36.001, 3));
             double d;
             Assert.True(NumberExtractor.GetDoubleValue(out d, " .5 "));
             Assert.Equal(0.5, d);
