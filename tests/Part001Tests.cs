@@ -36,8 +36,8 @@ namespace Tests
         {
             var json = Path.GetTempFileName();
             File.Delete(json);
-            new SchemaXlsx2Json(Workbook("{", "name", ":", "Pipe", ",", "sizes", "[", "#1", "#2", "]", "on", "?1", "sub", "{", "k", "NONE", "}", "}"), "Sheet1", json);
-            Assert.True(JToken.DeepEquals(JObject.Parse("{name:'Pipe',sizes:[1,2],on:true,sub:{k:null}}"), JObject.Parse(File.ReadAllText(json))));
+            new SchemaXlsx2Json(Workbook("{", "name", ":", "Pipe", ",", "sizes", "[", "#1", "#2", "[", "#3", "]", "]", "id", "#12345678901", "on", "?1", "sub", "{", "k", "NONE", "}", "}"), "Sheet1", json);
+            Assert.True(JToken.DeepEquals(JObject.Parse("{name:'Pipe',sizes:[1,2,[3]],id:12345678901,on:true,sub:{k:null}}"), JObject.Parse(File.ReadAllText(json))));
             new SchemaXlsx2Json(Workbook("{", "name", "Tee", "}"), "Sheet1", json);
             Assert.Equal("Tee", (string)JObject.Parse(File.ReadAllText(json))["name"]);
             Assert.Contains("Pipe", File.ReadAllText(json + ".bak"));
