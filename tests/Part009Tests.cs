@@ -9,6 +9,7 @@ using Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration.NominalDiameter;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily;
 using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.PartRecord;
+using Autodesk.SELLAVIASharedContent.JSONUtils.PartFamily.Port;
 using Autodesk.SELLAVIASharedContent.JSONUtils.Schema;
 using Xunit;
 using ND = Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration.NominalDiameter.NominalDiameter;
@@ -137,6 +138,10 @@ namespace Tests
             var rec = fam.AddSize();
             rec.Size = "1in";
             rec.AddPort(1).SetValue("NominalDiameter", "1.5");
+            rec.AddPort(2).SetValue("NominalDiameter", "1.5");
+            var reduced = new JSONPort(2, rec);
+            reduced.SetValue("NominalDiameter", "1");
+            rec.SetPort(2, reduced);
             Assert.Equal("/Parts/Pipe/Elbow/" + fam.PartFamilyId + ".ACItem", fam.Uri);
             var file = fam.SetOutputFolder(dir);
             Assert.True(fam.WriteToFile(file));
@@ -148,6 +153,7 @@ namespace Tests
             Assert.Equal("Pipe", back.ContentDomain);
             Assert.Equal("1in", back.PartRecords[0].Size);
             Assert.Equal(1.5, back.PartRecords[0].Ports[0].NominalDiameter);
+            Assert.Equal(1.0, back.PartRecords[0].Ports[1].NominalDiameter);
             var copy = new JSONPartFamily(back);
             Assert.Equal("My Elbow", copy.PartFamilyGlobalName);
         }
