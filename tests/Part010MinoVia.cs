@@ -101,6 +101,38 @@ namespace Tests
         }
 
         [Fact]
+        public void Part010_Run_FailsWhenALaterShapeIsPlacedAfterOneThatCannotBe()
+        {
+            var s = Host();
+            string src = NewDir(), defDir = NewDir(), dst = NewDir();
+            string def = WriteDef(defDir, @"{""Id"": ""6f1c2f7e-0d7a-4a43-9a35-2b3c1d0e9f12"", ""LengthUnit"": ""mm"", ""Description"": ""T"", ""GroundedPart"": ""Base"",
+ ""Properties"": {""A_Width"": {""DefaultValue"": ""100"", ""Description"": ""w"", ""Type"": ""Length""}},
+ ""Shapes"": {""Base"": {""ShapeFile"": """ + Shape(s, src, "Base", 0) + @""", ""Properties"": {}},
+  ""Bad"": {""ShapeFile"": """ + Path.Combine(src, "nope.ipt").Replace("\\", "\\\\") + @""", ""Properties"": {}},
+  ""Pin"": {""ShapeFile"": """ + Shape(s, src, "Pin", 5) + @""", ""Properties"": {}}}}");
+            Assert.False(Main.Run(def, Path.Combine(dst, "fam"), true, "CIV3D", "Test", "2027"));
+        }
+
+        class CommitRequest : MinoVia.AutoGenerate.Processor.Request.CaRequest
+        {
+            public bool Committed;
+            public override string GetInternalName() => "commit";
+            public override string GetCommandName() => "commit";
+            protected override bool OnCommit(Document d) { Committed = true; return true; }
+        }
+
+        [Fact]
+        public void Part010_RegisteredRequest_CommitsOnExecute()
+        {
+            var s = Host();
+            var doc = (Document)s.Documents.Add(DocumentTypeEnum.kPartDocumentObject, "", true);
+            var r = new CommitRequest();
+            r.Register(s.ChangeManager.Add("c").Add("commit", "commit"));
+            Assert.True(r.Execute(doc));
+            Assert.True(r.Committed);
+        }
+
+        [Fact]
         public void Part010_DocumentManager_KeepsConnectorsInTheDocument_AndLocksThoseWhoseEntityIsGone()
         {
             var s = Host();
