@@ -142,6 +142,10 @@ namespace Tests
             Assert.Equal(Guid.Empty, o.Id);
             Assert.Equal("n", JsonPartialReader.ReadProperty(new StringReader(json), "Name"));
             Assert.Null(JsonPartialReader.ReadProperty(new StringReader(json), "Skip"));
+            var nested = new Settings();
+            Assert.True(JsonPartialReader.ReadSimpleObject(new StringReader("{\"Id\":{\"Name\":\"inner\"},\"Name\":\"n\"}"), nested));
+            Assert.Equal("n", nested.Name);
+            Assert.Null(JsonPartialReader.ReadProperty(new StringReader("{\"Name\":{\"Name\":\"inner\"}}"), "Name"));
         }
 
         [Fact]
