@@ -42,6 +42,13 @@ namespace Tests
         }
 
         [Fact]
+        public void Part011_ResolveFindsADependencyBesideTheBridge()
+        {
+            var args = new ResolveEventArgs("AdiCtShortcut, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null");
+            Assert.Equal("AdiCtShortcut", TalveLorAsssembly.ResolveEventHandler(null, args).GetName().Name);
+        }
+
+        [Fact]
         public void Part011_Interop_RejectsAnObjectThatIsNoServer()
         {
             var ex = Assert.Throws<TalveLor.Exceptions.IncompatibleApplicationRuntimeException>(() => new ILogicAutomationInterop(Marshal.GetIUnknownForObject(new InventorServer())));
