@@ -111,6 +111,7 @@ namespace Tests
             Assert.Equal(2, Count(rep.SelectParts("PipeRunComponent", "NominalDiameter='50mm'")));
             Assert.Equal(1, Count(rep.SelectParts("PipeRunComponent", "S2.EndType='BV' and PartFamilyLongDesc='Flange B'")));
             Assert.Equal(2, Count(rep.SelectParts("PipeRunComponent", "S1.EndType='BV' or S2.EndType='BV'")));
+            Assert.Equal(1, Count(rep.SelectParts("PipeRunComponent", "S0.PartFamilyLongDesc='Flange B'")));
         }
 
         [Fact]
