@@ -250,7 +250,7 @@ namespace Tests
             Assert.Empty(m.ComparePartsDeep());
         }
 
-        // ---- the specification package (issue 8) ----
+        // ---- the specification package ----
 
         [Fact]
         public void SpecificationPackageSavesReopensAndCopies()
