@@ -89,7 +89,7 @@ namespace Autodesk.ZenlaTro.Common
             }
         }
 
-        #region TFS#90274: Fix File Naming Illegal Character Issue
+        #region File Naming Illegal Characters
         /// <summary>
         /// Checks syntax only, with no file system access. Returns false for empty input, input
         /// longer than MAX_PATH, any exception from the path APIs, a bare drive such as "C:",

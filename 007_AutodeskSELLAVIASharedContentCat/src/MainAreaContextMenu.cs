@@ -114,7 +114,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
         /// <summary>
         /// Selection of menu item NewFamily_MenuItem_Click simulates selection
-        /// of the "new" part button in the ribbon.   T1076623
+        /// of the "new" part button in the ribbon.
         /// </summary>
         private void NewFamily_MenuItem_Click(System.Object sender, System.Windows.RoutedEventArgs e)
         {
@@ -124,7 +124,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
         /// <summary>
         /// Selection of menu item DuplicateFamily_MenuItem_Click simulates selection
-        /// of the "duplicate" part button in the ribbon.  T1076623
+        /// of the "duplicate" part button in the ribbon.
         /// </summary>
         private void DuplicateFamily_MenuItem_Click(System.Object sender, System.Windows.RoutedEventArgs e)
         {
@@ -135,7 +135,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
         /// <summary>
         /// Selection of menu item DeleteFamily_MenuItem_Click simulates selection
-        /// of the "delete" part button in the ribbon after prompting user to confirm. T1076623
+        /// of the "delete" part button in the ribbon after prompting user to confirm.
         /// </summary>
         private void DeleteFamily_MenuItem_Click(System.Object sender, System.Windows.RoutedEventArgs e)
         {
@@ -150,7 +150,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
 
         /// <summary>
         /// Selection of menu item PublishFamily_MenuItem_Click simulates selection
-        /// of the "Validate/Publish" part button in the ribbon.  T1076623
+        /// of the "Validate/Publish" part button in the ribbon.
         /// </summary>
         private void PublishFamily_MenuItem_Click(System.Object sender, System.Windows.RoutedEventArgs e)
         {
