@@ -1097,20 +1097,12 @@ namespace Autodesk.ZenlaTro.DataObjects.DbEngine
 						if (string.Compare(colname, col.ColumnName, true) == 0)
 						{
 							typedesc = TypeToSQLString(col);
-							if (colnames.Length > 0)
-							{
-								colnames.Append(",");
-							}
-							colnames.Append(ToIdentifier(colname));
 						}
-						else
+						if (colnames.Length > 0)
 						{
-							if (colnames.Length > 0)
-							{
-								colnames.Append(",");
-							}
-							colnames.Append(ToIdentifier(colname));
+							colnames.Append(",");
 						}
+						colnames.Append(ToIdentifier(colname));
 						createcmd.Append(string.Format("{0} {1}", ToIdentifier(colname), typedesc));
 						if (pkflag == true)
 						{
