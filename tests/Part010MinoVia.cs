@@ -101,7 +101,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Part010_Run_FailsWhenALaterShapeIsPlacedAfterOneThatCannotBe()
+        public void Part010_Run_FailsWhenAShapeCannotBePlaced()
         {
             var s = Host();
             string src = NewDir(), defDir = NewDir(), dst = NewDir();
