@@ -366,10 +366,10 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
 					catalogContent = new CatalogContentDefinition(guidNew.ToString(), (string.IsNullOrEmpty(jsonPF.PartFamilyLocalName)) ? jsonPF.PartFamilyGlobalName : jsonPF.PartFamilyLocalName, jsonPF.ClassName, SchemaUtils.ActualSchema.ContentDomain);
 					catalogContent = catalog.Add(catalogContent);
 					try {
-						// A missing guid just means this family is new to the existing index; the
-						// entry name is refreshed whenever Add hands back an object other than the
-						// existing entry.
-						catalogEntryCopy = eCatalog[guidNew];
+						// A missing guid, or no existing index at all, just means this family is
+						// new; the entry name is refreshed whenever Add hands back an object other
+						// than the existing entry.
+						catalogEntryCopy = eCatalog?[guidNew];
 					} catch (KeyNotFoundException knf) { }	// intentionally ignore if this exception is thrown
 					if (catalogContent != catalogEntryCopy) {
 						catalogContent.Name = (string.IsNullOrEmpty(jsonPF.PartFamilyLocalName)) ? jsonPF.PartFamilyGlobalName : jsonPF.PartFamilyLocalName;
