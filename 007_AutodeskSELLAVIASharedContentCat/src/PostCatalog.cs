@@ -105,7 +105,10 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                         try
                         {
                             // An existing content entry is reused so its other settings survive.
-                            // Only name, family data and file path are overwritten.
+                            // Only name, family data and file path are overwritten. A new catalog
+                            // has no existing index, so every family gets a new entry.
+                            if (exoticCatalogToName == null)
+                                throw new KeyNotFoundException();
                             content = exoticCatalogToName[actFamily.FamilyJSON.PartFamilyId.ToString()];
                         }
                         catch (KeyNotFoundException)
