@@ -166,6 +166,12 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
             {
                 parentJSON.Geometry = geometry = new JSONGeometry(parentJSON);
             }
+            else
+            {
+                // Occurrences of an earlier base part's class are dropped; those of this class are
+                // set below.
+                geometry.Properties.Clear();
+            }
             var classdef = basePart.FamilyJSON.FamilyClassDefinition;
             var occDefinitionCount = (1 + classdef.AssemblyProperties.Count);
             // Existing collection is reused in place only when the slot count is unchanged, so
