@@ -149,17 +149,18 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
       m_dataGrid.Columns.Add(v);
       m_dataGrid.EndInit();
 
-      // Resets the selection and the Priority order only on a fresh load. Once the user selects
-      // something, m_IsInit is false, so a plain refresh keeps the user's sort.
+      // Assigning ItemsSource to null seems to fix some UI mis-alignment after switching families.
+      m_dataGrid.ItemsSource = null;
+      m_dataGrid.ItemsSource = currentFamily.AppearanceRows;
+
+      // Resets the selection and the Priority order only on a fresh load, on the rows just set.
+      // Once the user selects something, m_IsInit is false, so a plain refresh keeps the user's
+      // sort.
       if (m_IsInit | reInit)
       {
         m_dataGrid.SelectedItem = null;
         DataGridSort(m_dataGrid.Columns[0], ListSortDirection.Ascending);
       }
-
-      // Assigning ItemsSource to null seems to fix some UI mis-alignment after switching families.
-      m_dataGrid.ItemsSource = null;
-      m_dataGrid.ItemsSource = currentFamily.AppearanceRows;
     }
 
     /// <summary>
