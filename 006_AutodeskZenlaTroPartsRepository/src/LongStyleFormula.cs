@@ -227,7 +227,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
         }
 
         /// <summary>
-        /// A null node or a DBNull result becomes an empty string.
+        /// A null node or a null or DBNull result becomes an empty string.
         /// </summary>
         private string ExecuteArg(PnPQryNode n, object o)
         {
@@ -235,7 +235,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
             if (n != null)
             {
                 Object obj = n.executeSExpr(o);
-                if (obj != DBNull.Value)
+                if (obj != null && obj != DBNull.Value)
                     str = obj.ToString();
             }
             return str;
