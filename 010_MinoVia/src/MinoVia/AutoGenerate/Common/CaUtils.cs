@@ -273,9 +273,9 @@ namespace MinoVia.AutoGenerate.Common
                             String   fileName = ((FilenameAssetValue)avi).Value;
                             
                             String   libPath = null;
-                            // A file name whose library is not known stays as stored, usually a
-                            // relative or bare name.
-                            if (libPaths.TryGetValue(libName, out libPath))
+                            // A file name whose library is not known, or not given, stays as
+                            // stored, usually a relative or bare name.
+                            if (libName != null && libPaths.TryGetValue(libName, out libPath))
                             {
                                 fileName = Path.Combine(libPath, fileName);
                             }
