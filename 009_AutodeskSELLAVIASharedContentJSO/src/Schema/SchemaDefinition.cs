@@ -718,7 +718,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.Schema
 
         public Dictionary<string, BaseEnumerationDefinition> GetEnumerationDefinition(string enumKey)
         {
-            return GetEnumeration(enumKey).EnumerationDefintion();
+            return GetEnumeration(enumKey)?.EnumerationDefintion();
         }
 
         /// <summary>
