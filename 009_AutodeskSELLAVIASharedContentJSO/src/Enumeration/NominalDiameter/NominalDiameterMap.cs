@@ -309,9 +309,6 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.Enumeration.NominalDiameter
                 }
 
             }
-
-            // The sequence always ends with a null item, so callers must skip it.
-            yield return null;
         }
 
         IEnumerator IEnumerable.GetEnumerator()
