@@ -262,6 +262,12 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex
                 // This uses a plain Dictionary, not SELLAVIADictionary, when no root exists.
                 m_croot = new Dictionary<string, object>();
             }
+            // An index read from a file loads its Items first, so entries added now join those
+            // already there.
+            if (m_Content == null && m_croot.ContainsKey("Items"))
+            {
+                var cnt = this.Content;
+            }
             if (m_Content == null)
             {
                 m_Content = new Dictionary<string, CatalogContentDefinition>();
