@@ -109,6 +109,7 @@ namespace Tests
             Assert.Equal("DN25", ((EnumerationDataRow)rows.Value[1])["PartSizeDisplayString"].Value);
             Assert.Equal("PartSizeDisplayString", e.ResultKey);
             Assert.Equal(2, schema.GetEnumeration("NominalDiameter")["in"].Count);   // found beside the schema
+            Assert.Null(schema.GetEnumerationDefinition("NoSuchEnum"));
         }
 
         [Fact]
@@ -117,6 +118,7 @@ namespace Tests
             LoadSchema(out var dir);
             var map = NominalDiameterMap.DefaultMap;       // from the schema's size enumeration
             Assert.Equal(2, map.Count);
+            Assert.Equal(2, Enumerable.Count(map));        // no extra item after the entries
             var inch = new ND("in", 1);
             Assert.Equal("1\"", inch.ToDisplayString(map));
             Assert.Equal("DN25", inch.ToDisplayString(map, Units.Metric, false));
@@ -184,6 +186,11 @@ namespace Tests
             Assert.Equal("/Parts/Pipe/My Pipes.ACCat", back.Uri);
             Assert.Equal(new[] { a, b }, back.Contents.Select(c => c.Id));
             Assert.Equal("Tee B", back[b].Name);
+            var more = new CatalogIndex(file);              // added to before its entries are read
+            var cap = Guid.NewGuid().ToString();
+            more.Add(cap, "Cap C", "Cap", "Pipe");
+            more.WriteToFile(file);
+            Assert.Equal(new[] { a, b, cap }, new CatalogIndex(file).Contents.Select(x => x.Id));
             back.Remove(a);
             Assert.False(back.Contains(a));
         }
