@@ -15,14 +15,15 @@ namespace Tests
             var st = new Structures { comment = "catalog", id = "S1", name = "Structs", Desc = "d", DefaultLinearUnits = "mm", xlink = "http://www.w3.org/1999/xlink" };
             st.Chapters.Add(new Chapter { name = "Inlets", innername = "Inlets", Desc = "a" });
             st.Chapters.Add(new Chapter { name = "Manholes", innername = "Manholes", Desc = "b" });
+            st.Chapters.Add(new Chapter { name = "Inlets & Outlets", innername = "Inlets & Outlets" });   // no Desc
             foreach (var n in new[] { "P1", "P2" })
                 st.Chapters[0].Part.Add(new Part { name = n, id = n + "id", Desc = n + "d", Images = new Image { URL = new URL { href = n + ".png" } },
                     TableRef = new TableRef { URL = new URL { href = n + ".xml" } }, Extrinsic = new Extrinsic { name = n + "x" } });
             Assert.True(st.WriteXml(file));
             var back = new Structures();
             Assert.True(back.LoadXml(file));
-            Assert.Equal(new[] { "Inlets", "Manholes" }, back.Chapters.ConvertAll(c => c.name));
-            Assert.Equal(new[] { "a", "b" }, back.Chapters.ConvertAll(c => c.Desc));
+            Assert.Equal(new[] { "Inlets", "Manholes", "Inlets & Outlets" }, back.Chapters.ConvertAll(c => c.name));
+            Assert.Equal(new[] { "a", "b", "" }, back.Chapters.ConvertAll(c => c.Desc));
             Assert.Equal(new[] { "P1 P1id P1d P1.png P1.xml P1x", "P2 P2id P2d P2.png P2.xml P2x" },
                 back.Chapters[0].Part.ConvertAll(p => $"{p.name} {p.id} {p.Desc} {p.Images?.URL?.href} {p.TableRef?.URL?.href} {p.Extrinsic?.name}"));
             Assert.Equal("catalog", back.comment);

@@ -334,8 +334,8 @@ namespace LanraLin
 
 
             // After the file is written it is read back line by line and rewritten. Each
-            // chapter's innername is appended after the line that holds its Chapter start tag
-            // with a title attribute.
+            // chapter's innername is appended, escaped as XML text, after the line that holds its
+            // Chapter start tag with a title attribute.
             System.IO.StreamReader sr = new System.IO.StreamReader(filePath);
             int chapterIdx = 0;
 
@@ -348,7 +348,7 @@ namespace LanraLin
 
                 if (tmpstr.Contains("<Chapter title="))
                 {
-                    sb.Append(Chapters[chapterIdx++].innername);
+                    sb.Append(System.Security.SecurityElement.Escape(Chapters[chapterIdx++].innername));
                 }
                 // Lines are rejoined with CRLF whatever line ending the writer used. The
                 // StreamWriter below writes UTF-8 without a byte order mark.
@@ -951,10 +951,8 @@ namespace LanraLin
                 // Structures.WriteXml searches for that attribute.
                 writer.WriteAttributeString("title", this.name);
             }
-            if (!string.IsNullOrEmpty(Desc))
-            {
-                writer.WriteElementString("Desc", this.Desc);
-            }
+            // Desc is written even when empty, because ReadXml expects it before the parts.
+            writer.WriteElementString("Desc", this.Desc);
 
             var ns = new XmlSerializerNamespaces();
             ns.Add("", "");
