@@ -121,6 +121,12 @@ namespace Tests
             File.Delete(Path.Combine(src, "SampleElbow.dwg"));
             Assert.Equal(2, Run(Bin, "-catalog", src, Path.Combine(src, "out"), "Cat"));
             Assert.Contains("SampleElbow.dwg not found", File.ReadAllText(Path.Combine(src, "Cat.Export.Log.html")));
+            // A family whose records have no size name fails alone; the others and the catalog info are kept.
+            File.WriteAllText(Path.Combine(src, "Bad.ACItem"), File.ReadAllText(Path.Combine(src, "SampleElbow.ACItem")).Replace("PartSizeLocalName", "NoName"));
+            Assert.Equal(2, Run(Bin, "-catalog", src, Path.Combine(src, "next"), "Cat", "", "mm"));
+            var db = Path.Combine(src, "next", "Metric", "Cat.sqlite");
+            Assert.Equal(5, Query(db, "SELECT * FROM Part").Count);
+            Assert.Equal("METRIC", Query(db, "SELECT Unit FROM CatalogInfo")[0][0]);
         }
 
         [Fact]

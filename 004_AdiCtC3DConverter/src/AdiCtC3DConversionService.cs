@@ -509,127 +509,137 @@ namespace AdiCtC3DConverter
 			// below; returning early between the two would leave it open.
 			catalog.StartNewChange();
 
-			foreach (XmlNode record in records)
+			try
 			{
-				LogToFile(record.SelectSingleNode("PartSizeLocalName").InnerText, true);
-				//Create new part
-				CaMgdPart newPart = catalog.CreateNewPart(industry, partType, portCount);
-
-				bool errorsInTheEntryFound = false;
-				XmlNodeList ports = record.SelectNodes("Ports");
-				int index = 0;
-				foreach (XmlNode port in ports)
+				foreach (XmlNode record in records)
 				{
-					LogToFile("Converting Port Id : " + port.SelectSingleNode("PortId").InnerText);
-					// Ports are assigned to the connection points created by CreateNewPart in
-					// document order; more Ports elements than the declared port count would run
-					// past the collection.
-					CaMgdConnectionPoint connectionPoint = newPart.ConnectionPoints[index++];
+					LogToFile(record.SelectSingleNode("PartSizeLocalName").InnerText, true);
+					//Create new part
+					CaMgdPart newPart = catalog.CreateNewPart(industry, partType, portCount);
 
-					foreach (var property in definition.ConnectorProperties)
+					bool errorsInTheEntryFound = false;
+					XmlNodeList ports = record.SelectNodes("Ports");
+					int index = 0;
+					foreach (XmlNode port in ports)
+					{
+						LogToFile("Converting Port Id : " + port.SelectSingleNode("PortId").InnerText);
+						// Ports are assigned to the connection points created by CreateNewPart in
+						// document order; more Ports elements than the declared port count would run
+						// past the collection.
+						CaMgdConnectionPoint connectionPoint = newPart.ConnectionPoints[index++];
+
+						foreach (var property in definition.ConnectorProperties)
+						{
+							if (string.IsNullOrEmpty(property.XPath))
+								continue;
+
+							string propertyString = string.Empty;
+							// A connector XPath may end in an index, for example "Position[1]";
+							// splitting on the brackets gives the path and the index of one component
+							// of a separator-delimited value list.
+							string[] xPathList = property.XPath.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+							propertyString = ParseNode(xPathList[0], port, rootNode, newPart);
+
+							if (string.IsNullOrEmpty(propertyString))
+							{
+								if (property.Required && !string.IsNullOrEmpty(property.DefaultValue))
+								{
+									propertyString = property.DefaultValue;
+								}
+								else
+								{
+									if (property.Required)
+									{
+										LogErrorToFile($"Property '{property.Name}' is required but not found");
+										errorsInTheEntryFound = true;
+									}
+									continue;
+								}
+							}
+
+							if (xPathList.Length > 1)
+							{
+								int.TryParse(xPathList[1], out int valueIndex);
+
+								string[] valueStringListed = propertyString.Split(new string[] { definition.ValueSeparator }, StringSplitOptions.RemoveEmptyEntries);
+								// When the list is shorter than the index, the whole unsplit string is
+								// stored instead of a single component.
+								if (valueStringListed.Length > valueIndex)
+									connectionPoint[property.Name] = new CaMgdContentValue(valueStringListed[valueIndex]);
+								else
+									connectionPoint[property.Name] = new CaMgdContentValue(propertyString);
+							}
+							else if (property.DataType == "enum")
+							{
+								var enumIndex = catalog.GetEnumIndex(connectionPointDef[property.Name], propertyString);
+								// Enum index 0 means the value was not found in the catalog
+								// enumeration; it is replaced with 1 so the part always holds a valid
+								// enum entry.
+								connectionPoint[property.Name] = new CaMgdContentValue(enumIndex == 0 ? 1 : enumIndex);
+							}
+							else
+							{
+								connectionPoint[property.Name] = new CaMgdContentValue(propertyString);
+							}
+						}
+					}
+					foreach (var property in definition.EngineeringProperties)
 					{
 						if (string.IsNullOrEmpty(property.XPath))
 							continue;
 
-						string propertyString = string.Empty;
-						// A connector XPath may end in an index, for example "Position[1]";
-						// splitting on the brackets gives the path and the index of one component
-						// of a separator-delimited value list.
-						string[] xPathList = property.XPath.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
-						propertyString = ParseNode(xPathList[0], port, rootNode, newPart);
+						if (!GetEngineeringProperty(record, rootNode, catalog, engineeringDef[property.Name], newPart, property))
+						{
+							errorsInTheEntryFound = true;
+						}
+						MatrialTypeLogger(property, rootNode);
 
-						if (string.IsNullOrEmpty(propertyString))
-						{
-							if (property.Required && !string.IsNullOrEmpty(property.DefaultValue))
-							{
-								propertyString = property.DefaultValue;
-							}
-							else
-							{
-								if (property.Required)
-								{
-									LogErrorToFile($"Property '{property.Name}' is required but not found");
-									errorsInTheEntryFound = true;
-								}
-								continue;
-							}
-						}
-
-						if (xPathList.Length > 1)
-						{
-							int.TryParse(xPathList[1], out int valueIndex);
-
-							string[] valueStringListed = propertyString.Split(new string[] { definition.ValueSeparator }, StringSplitOptions.RemoveEmptyEntries);
-							// When the list is shorter than the index, the whole unsplit string is
-							// stored instead of a single component.
-							if (valueStringListed.Length > valueIndex)
-								connectionPoint[property.Name] = new CaMgdContentValue(valueStringListed[valueIndex]);
-							else
-								connectionPoint[property.Name] = new CaMgdContentValue(propertyString);
-						}
-						else if (property.DataType == "enum")
-						{
-							var enumIndex = catalog.GetEnumIndex(connectionPointDef[property.Name], propertyString);
-							// Enum index 0 means the value was not found in the catalog
-							// enumeration; it is replaced with 1 so the part always holds a valid
-							// enum entry.
-							connectionPoint[property.Name] = new CaMgdContentValue(enumIndex == 0 ? 1 : enumIndex);
-						}
-						else
-						{
-							connectionPoint[property.Name] = new CaMgdContentValue(propertyString);
-						}
 					}
-				}
-				foreach (var property in definition.EngineeringProperties)
-				{
-					if (string.IsNullOrEmpty(property.XPath))
-						continue;
 
-					if (!GetEngineeringProperty(record, rootNode, catalog, engineeringDef[property.Name], newPart, property))
+					// The size IDs of the family already in the catalog decide between update and
+					// insert, so re-running a conversion updates existing sizes instead of duplicating
+					// them.
+					var existsInList = partList.Contains(newPart.PartSize);
+					foreach (var property in props.Properties)
 					{
-						errorsInTheEntryFound = true;
+						if (!string.IsNullOrEmpty(property.XPath) && !GetEngineeringProperty(record, rootNode, catalog, engineeringDef[property.Name], newPart, property))
+						{
+							errorsInTheEntryFound = true;
+						}
 					}
-					MatrialTypeLogger(property, rootNode);
 
-				}
+					JointEndTypeHandler(newPart, catalog, connectionPointDef);
 
-				// The size IDs of the family already in the catalog decide between update and
-				// insert, so re-running a conversion updates existing sizes instead of duplicating
-				// them.
-				var existsInList = partList.Contains(newPart.PartSize);
-				foreach (var property in props.Properties)
-				{
-					if (!string.IsNullOrEmpty(property.XPath) && !GetEngineeringProperty(record, rootNode, catalog, engineeringDef[property.Name], newPart, property))
+					//Save to DB, first param used for Part DataGUID that we don't care about
+					bool result = false;
+					try
 					{
-						errorsInTheEntryFound = true;
+						// An exception from the catalog is swallowed here and treated like a false
+						// result, so the part is reported as failed and the loop goes on with the next
+						// record.
+						result = existsInList ? catalog.UpdatePart(newPart) : catalog.InsertPart(ref newPart, "");
 					}
-				}
+					catch
+					{
 
-				JointEndTypeHandler(newPart, catalog, connectionPointDef);
+					}
 
-				//Save to DB, first param used for Part DataGUID that we don't care about
-				bool result = false;
-				try
-				{
-					// An exception from the catalog is swallowed here and treated like a false
-					// result, so the part is reported as failed and the loop goes on with the next
-					// record.
-					result = existsInList ? catalog.UpdatePart(newPart) : catalog.InsertPart(ref newPart, "");
+					if (result)
+					{
+						insert = true;
+						if (errorsInTheEntryFound)
+							ErrorList.Add($"Part '{newPart.Description}'('{newPart.PartSize}') in part family '{newPart.PartFamilyName}' has errors");
+					}
+					else
+						ErrorList.Add($"Part '{newPart.Description}'('{newPart.PartSize}') in part family '{newPart.PartFamilyName}' failed");
 				}
-				catch
-				{
-
-				}
-
-				if (result)
-				{
-					insert = true;
-					if (errorsInTheEntryFound)
-						ErrorList.Add($"Part '{newPart.Description}'('{newPart.PartSize}') in part family '{newPart.PartFamilyName}' has errors");
-				}
-				else
-					ErrorList.Add($"Part '{newPart.Description}'('{newPart.PartSize}') in part family '{newPart.PartFamilyName}' failed");
+			}
+			catch
+			{
+				// A record that throws ends the family here; its change set is rolled back so it
+				// does not stay open under the families that follow.
+				catalog.RollbackChanges();
+				throw;
 			}
 
 			// All records of one family share one change set; it is committed if at least one part
