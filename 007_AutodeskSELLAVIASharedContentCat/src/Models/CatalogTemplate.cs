@@ -447,7 +447,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
 							var partFamily = CurrentCatalogTemplate.Template.FindFamily(guid2);
 							if (null == partFamily && !CurrentCatalogTemplate.Template.InCulvertFamilyTemplates(guid2)) { // not found in existing
 								// check and see if it is newly created, but deleted. Only delete ones user has chosen to save
-								if (!this.RemovedFamilies.Contains(guid2) || isSaved== FileSaveStatus.eNoSave) {
+								if (!this.RemovedFamilies.Contains(guid2) || isSaved== FileSaveStatus.eSave) {
 									ContentManager.DeleteFileItem(file, catalogFolder);
 									// clean JSON backup file
 									string bakFile = file + ".bak";
