@@ -581,11 +581,11 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
             {
                 if (CatalogTem != null && ColName.Contains("Unit"))
                 {
-                    xlsxWrapper.SetCellValue(rowNo, columnName, CatalogTem.Settings.Unit);
+                    valueStr = CatalogTem.Settings.Unit;
                 }
                 else if (pprop[ColName].FieldType.Equals(JSONUtils.HelperUtils.kTypeGuid))
                 {
-                    xlsxWrapper.SetCellValue(rowNo, columnName, Guid.NewGuid().ToString());
+                    valueStr = Guid.NewGuid().ToString();
                 }
             }
             if (CatalogTem != null && ColName.Contains("PortType"))
