@@ -23,6 +23,8 @@ namespace Tests
             Assert.True(addIn.Activated);
             Assert.True(interop.HasRules(pDoc));
             Assert.False(interop.HasRules(Marshal.GetIUnknownForObject(new object())));
+            // The entry point that native code calls hands the answer on.
+            Assert.Equal(true, typeof(TalveLorAsssembly).Assembly.GetType("TalveLor.InteropModule").GetMethod("HasRules", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { pServer, pDoc }));
 
             interop.DisableRules();
             interop.RunRules(pDoc);

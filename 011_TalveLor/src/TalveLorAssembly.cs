@@ -110,10 +110,9 @@ namespace TalveLor
             new ILogicAutomationInterop(inventorServer).ExitDelayedRuleRunningMode(runRules);
         }
 
-        internal static void HasRules(IntPtr inventorServer, IntPtr inventorDocument)
+        internal static bool HasRules(IntPtr inventorServer, IntPtr inventorDocument)
         {
-            // The bool from HasRules is dropped; callers only see whether the call threw.
-            new ILogicAutomationInterop(inventorServer).HasRules(inventorDocument);
+            return new ILogicAutomationInterop(inventorServer).HasRules(inventorDocument);
         }
 
         internal static void RunRules(IntPtr inventorServer, IntPtr inventorDocument)
