@@ -130,6 +130,20 @@ namespace Tests
         }
 
         [Fact]
+        public void Part004_CatalogTakesAFamilyWithoutMaterialWithTheDefault_AndRunsWithoutALogFolder()
+        {
+            var src = Samples(); var outDir = Path.Combine(src, "out");
+            var elbow = Path.Combine(src, "SampleElbow.ACItem");
+            File.WriteAllText(elbow, File.ReadAllText(elbow).Replace("\"Material\": \"unobtainium\",", ""));
+            Assert.Equal(0, Run(Bin, "-catalog", src, outDir, "Cat", "", "mm"));
+            Assert.Equal(new[] { "1", "1" }, Query(Path.Combine(outDir, "Metric", "Cat.sqlite"),
+                "SELECT v.Value FROM PartValue v JOIN Part p ON p.Id = v.PartId WHERE p.SizeId LIKE 'elbow%' AND v.Name = 'ID_MATERIAL'").Select(r => Convert.ToString(r[0])));
+            AdiCtC3DConversionService.LogFilePath = Path.Combine(src, "missing", "Cat.Export.Log.html");
+            try { Assert.Null(Record.Exception(() => AdiCtC3DConversionService.Convert2Catalog(new string[0], NewDir(), "Cat"))); }
+            finally { AdiCtC3DConversionService.LogFilePath = null; }
+        }
+
+        [Fact]
         public void Part004_CatalogWithoutMappingConvertsNothingAndLogsNoCrash()
         {
             // Run where Config holds the templates but no mapping: the mapping's absence is checked before it is used.
@@ -192,6 +206,10 @@ namespace Tests
             Assert.Null(Xml("=:MAP(Material)"));
             doc.DocumentElement["Material"].InnerText = "Clay";
             Assert.Equal("1", Xml("=:MAP(@Root:Material)"));
+            doc.DocumentElement.RemoveChild(doc.DocumentElement["Material"]);
+            Assert.Equal("1", Xml("=:MAP(@Root:Material)"));
+            part.ConnectionPoints[2].Properties[0].Value = "x";    // not numeric: counts as 0
+            Assert.Equal("8 4 0", Yield("=:JOINDIFF(@Port:ND)", part));
         }
 
         [Fact]

@@ -762,7 +762,7 @@ namespace AdiCtC3DConverter
 			if (str != "ID_MATERIAL")
 				return;
 			XmlNodeList xmlNodeList = rootNode.SelectNodes("Material");
-			if (xmlNodeList == null)
+			if (xmlNodeList == null || xmlNodeList.Count == 0)
 				return;
 
 			// Only the first Material element is logged; the lookup lowercases the text, so the
@@ -803,7 +803,7 @@ namespace AdiCtC3DConverter
 				_textWriter.WriteLine(@"</head>");
 				_textWriter.WriteLine(@"<body>");
 			}
-			catch (UnauthorizedAccessException)
+			catch (Exception ex) when (ex is UnauthorizedAccessException || ex is IOException)
 			{
 				_textWriter = null;
 			}

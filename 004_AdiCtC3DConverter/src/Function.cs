@@ -342,9 +342,10 @@ namespace AdiCtC3DConverter
                     Model.Property property = cp.Properties.Find(p => p.Name == op.Property);
                     if (property != null)
                     {
-                        // Double.Parse throws on text that is not numeric, unlike the TryParse
-                        // used by Max, Sum and Diff.
-                        sortedValues.Add(Double.Parse(property.Value));
+                        double value = 0;
+                        // As in Max, Sum and Diff, text that is not numeric counts as 0.
+                        Double.TryParse(property.Value, out value);
+                        sortedValues.Add(value);
                     }
                 }
             }
@@ -801,9 +802,9 @@ namespace AdiCtC3DConverter
             switch (prop)
             {
                 case "Material":
-                    // Throws if the parent has no Material element or materialSynonyms was not
-                    // passed to Accept.
-                    string materialType = this.curNode.ParentNode.SelectSingleNode(prop).InnerText;
+                    // Throws if materialSynonyms was not passed to Accept; a parent without a
+                    // Material element counts as an unknown material.
+                    string materialType = this.curNode.ParentNode.SelectSingleNode(prop)?.InnerText ?? String.Empty;
                     // The material is looked up in lower case, so the table keys must be lower
                     // case to match. An unknown material falls back to "1".
                     if (!this.materialSynonyms.TryGetValue(materialType.ToLower(), out text))
@@ -844,7 +845,7 @@ namespace AdiCtC3DConverter
             switch (prop)
             {
                 case "Material":
-                    string materialType = this.curNode.ParentNode.SelectSingleNode(prop).InnerText;
+                    string materialType = this.curNode.ParentNode.SelectSingleNode(prop)?.InnerText ?? String.Empty;
                     if (!this.materialSynonyms.TryGetValue(materialType.ToLower(), out text))
                     {
                         text = "1";
