@@ -16,6 +16,8 @@ namespace Tests
             st.Chapters.Add(new Chapter { name = "Inlets", innername = "Inlets", Desc = "a" });
             st.Chapters.Add(new Chapter { name = "Manholes", innername = "Manholes", Desc = "b" });
             st.Chapters.Add(new Chapter { name = "Inlets & Outlets", innername = "Inlets & Outlets" });   // no Desc
+            st.Images.Add(new Image { URL = new URL { href = "a.png" } });
+            st.Images.Add(new Image { URL = new URL { href = "b.png" } });
             foreach (var n in new[] { "P1", "P2" })
                 st.Chapters[0].Part.Add(new Part { name = n, id = n + "id", Desc = n + "d", Images = new Image { URL = new URL { href = n + ".png" } },
                     TableRef = new TableRef { URL = new URL { href = n + ".xml" } }, Extrinsic = new Extrinsic { name = n + "x" } });
@@ -28,6 +30,7 @@ namespace Tests
                 back.Chapters[0].Part.ConvertAll(p => $"{p.name} {p.id} {p.Desc} {p.Images?.URL?.href} {p.TableRef?.URL?.href} {p.Extrinsic?.name}"));
             Assert.Equal("catalog", back.comment);
             Assert.Equal("Structs", back.name);
+            Assert.Equal(new[] { "a.png", "b.png" }, back.Images.ConvertAll(i => i.URL.href));
             File.Delete(file);
         }
 
@@ -42,6 +45,10 @@ namespace Tests
             Assert.Equal("d", st.Desc);
             Assert.Equal("T", st.Chapters[0].name);
             Assert.Equal("cd", st.Chapters[0].Desc);
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<!--c-->\r\n", ""));      // no header comment
+            st = new Structures();
+            Assert.True(st.LoadXml(file));
+            Assert.Equal("T", st.Chapters[0].name);
             File.Delete(file);
         }
 

@@ -248,23 +248,22 @@ namespace LanraLin
             XmlTextReader xmlTextReader = new XmlTextReader(filePath);
             xmlTextReader.XmlResolver = null;
             // The first Read consumes the XML declaration; the loop then stops at the first
-            // comment, which is kept as the header comment and written back by WriteXml.
+            // comment, which is kept as the header comment and written back by WriteXml, or at
+            // the root element when the file has no comment before it.
             xmlTextReader.Read();
             while (xmlTextReader.Read())
             {
+                if (xmlTextReader.NodeType == XmlNodeType.Element)
+                    break;
                 if (xmlTextReader.NodeType == XmlNodeType.Comment)
                 {
                     cm = xmlTextReader.Value;
-                    // These two reads step past the comment and the whitespace after it, so the
-                    // reader sits on the root element and ReadOuterXml returns the whole pXML
-                    // tree. A file without a comment, or with a different layout between the
-                    // comment and the root, leaves the reader elsewhere and ReadOuterXml returns
-                    // little or nothing.
-                    xmlTextReader.Read();
-                    xmlTextReader.Read();
                     break;
                 }
             }
+            // This steps past the comment and the whitespace after it, so the reader sits on the
+            // root element and ReadOuterXml returns the whole pXML tree.
+            xmlTextReader.MoveToContent();
 
             // Deserializing into a fresh instance goes through ReadXml below, and its fields are
             // then copied onto this object. The comment field is not copied from st because only
@@ -424,13 +423,12 @@ namespace LanraLin
                             {
                                 System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(Image));
                                 // ReadToDescendant finds the first Image. After that, each
-                                // Deserialize leaves the reader on the next sibling, and
-                                // ReadToDescendant from there looks inside that sibling. Only one
-                                // Image is read reliably unless the markup nests in a way that
-                                // lets each call land on the next one.
-                                while (reader.ReadToDescendant("Image"))
+                                // Deserialize leaves the reader on the next sibling, which is read
+                                // while it is another Image.
+                                if (reader.ReadToDescendant("Image"))
                                 {
-                                    Images.Add((Image)serializer.Deserialize(reader));
+                                    do Images.Add((Image)serializer.Deserialize(reader));
+                                    while (reader.IsStartElement("Image"));
                                 }
                                 // This steps past the Images end tag.
                                 reader.Read();
@@ -446,11 +444,12 @@ namespace LanraLin
                         case "Extrinsics":
                             {
                                 System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(Extrinsic));
-                                // This has the same descendant-walk pattern as Images, applied to
+                                // This has the same sibling walk as Images, applied to
                                 // Extrinsic elements under Extrinsics.
-                                while (reader.ReadToDescendant("Extrinsic"))
+                                if (reader.ReadToDescendant("Extrinsic"))
                                 {
-                                    Extrinsics.Add((Extrinsic)serializer.Deserialize(reader));
+                                    do Extrinsics.Add((Extrinsic)serializer.Deserialize(reader));
+                                    while (reader.IsStartElement("Extrinsic"));
                                 }
                                 reader.Read();
                             }
@@ -607,8 +606,8 @@ namespace LanraLin
         }
 
         /// <summary>
-        /// Only attributes are read. The reader is left on the last attribute, and the element
-        /// itself is not consumed; the calling serializer handles moving on.
+        /// Only attributes are read; the element is then consumed, so the reader moves on to the
+        /// next node.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
@@ -633,6 +632,8 @@ namespace LanraLin
                         break;
                 }
             }
+            reader.MoveToElement();
+            reader.Skip();
         }
 
         public void WriteXml(XmlWriter writer)
