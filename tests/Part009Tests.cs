@@ -193,6 +193,9 @@ namespace Tests
             Assert.Equal(new[] { a, b, cap }, new CatalogIndex(file).Contents.Select(x => x.Id));
             back.Remove(a);
             Assert.False(back.Contains(a));
+            var fresh = new CatalogIndex("Fresh");          // no name, description or content domain yet
+            Assert.Null(fresh.Description);
+            Assert.True(fresh.WriteToFile(Path.Combine(dir, "Fresh.ACCat")));
         }
 
         [Fact]

@@ -71,8 +71,8 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex
         {
             get
             {
-                // Uri, Name, GlobalName and ContentDomain throw NullReferenceException while their
-                // value is null, as in a freshly built index; Version and LengthUnit return null
+                // Uri and GlobalName throw NullReferenceException while their value is null, as in
+                // a freshly built index; Name, ContentDomain, Version and LengthUnit return null
                 // instead.
                 return m_croot["Uri"].ToString();
             }
@@ -107,7 +107,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex
         {
             get
             {
-                return m_croot["LocalName"].ToString();
+                return m_croot["LocalName"]?.ToString();
             }
             set
             {
@@ -142,7 +142,7 @@ namespace Autodesk.SELLAVIASharedContent.JSONUtils.CatalogIndex
         {
             get
             {
-                return m_croot["ContentDomain"].ToString();
+                return m_croot["ContentDomain"]?.ToString();
             }
             set
             {
