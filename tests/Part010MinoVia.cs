@@ -182,5 +182,24 @@ namespace Tests
             foreach (Parameter p in up) CaUtils.addToModelParameters(list, p);
             Assert.Equal(new[] { "L=1:LENGTH::False", "G=200:ANGLE::False", "E=2:LENGTH:L*2:True" }, list.Select(p => $"{p.Name}={p.Value}:{p.Type}:{p.Expression}:{p.IsReadOnly}"));
         }
+
+        [Fact]
+        public void Part010_CaUtils_GetParameters_OfAPart_AndOfAnAssemblyWithoutPrefixedSubassemblies()
+        {
+            var s = Host(); string dir = NewDir(); var m = s.TransientGeometry.CreateMatrix();
+            var part = (PartDocument)s.Documents.Add(DocumentTypeEnum.kPartDocumentObject, "", true);
+            part.ComponentDefinition.Parameters.UserParameters.AddByValue("L", 1.0, UnitsTypeEnum.kMillimeterLengthUnits).IsKey = true;
+            CaAddInGlobals.ActiveDocument = part;
+            Assert.Equal(new[] { "L" }, CaUtils.GetParameters(false)[0].Params.Select(p => p.Name));
+
+            var sub = (AssemblyDocument)s.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject, "", false);
+            sub.ComponentDefinition.Occurrences.Add(Shape(s, dir, "Inner", 0), m);
+            sub.SaveAs(Path.Combine(dir, "-Sub.iam"), false);       // copied for a subtract occurrence
+            var top = (AssemblyDocument)s.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject, "", true);
+            top.ComponentDefinition.Occurrences.Add(Shape(s, dir, "Base", 0), m);
+            top.ComponentDefinition.Occurrences.Add(Path.Combine(dir, "-Sub.iam"), m);
+            CaAddInGlobals.ActiveDocument = top;
+            Assert.Equal(new[] { "Base" }, CaUtils.GetParameters(true)[0].Components.Select(c => c.ShapeFileName));
+        }
     }
 }

@@ -138,6 +138,7 @@ namespace Inventor
     {
         internal PartDocument(InventorServer s) : base(s, DocumentTypeEnum.kPartDocumentObject, new PartComponentDefinition()) { }
         public PartComponentDefinition ComponentDefinition => (PartComponentDefinition)Def;
+        public AssetsEnumerator AppearanceAssets { get; } = new AssetsEnumerator();
     }
 
     public class AssemblyDocument : Document

@@ -161,10 +161,9 @@ namespace MinoVia.AutoGenerate.Common
                 AssemblyDocument subDoc = o as AssemblyDocument;
                 if (subDoc != null)
                 {
-                    // The check here runs on the full path, not the occurrence name. Because the
-                    // regex anchors on the first character, that is the first character of the
-                    // path.
-                    if (!HasSpecialAssemblyPrefix(subDoc.FullDocumentName))
+                    // The check here runs on the file name, which starts with the prefix key of
+                    // the occurrence it was copied for.
+                    if (!HasSpecialAssemblyPrefix(Path.GetFileName(subDoc.FullDocumentName)))
                     {
                         ProcessComponents(subDoc, ref listComp);
                     }
@@ -174,12 +173,12 @@ namespace MinoVia.AutoGenerate.Common
 
         /// <summary>
         /// Builds a single Script holding the key parameters, the assembly components if requested,
-        /// the connection ports and the material texture files. The active document is cast to
-        /// AssemblyDocument without a type check.
+        /// the connection ports and the material texture files. The active document may be a part
+        /// or an assembly.
         /// </summary>
         public static ArrayOfScript GetParameters(bool isAssembly=false)
         {
-            AssemblyDocument asm = CaAddInGlobals.ActiveDocument;
+            dynamic asm = CaAddInGlobals.ActiveDocument;
             ModelParameters modelParams = asm.ComponentDefinition.Parameters.ModelParameters;
             UserParameters  userParams  = asm.ComponentDefinition.Parameters.UserParameters;
             Dictionary<String, String> libPaths = new Dictionary<string, string>();
