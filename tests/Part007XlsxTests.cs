@@ -58,6 +58,12 @@ namespace Tests
                 Assert.Equal(new[] { "Pipe", "Elbow (A)", "2", "" }, new[] { src["PartFamilyClassName"], src["BlockName"], src["PortCount"], src["Link"] });
                 Assert.False(src.Next());
             }
+            using (var src = new ICPSCExcelSheetImportSource(file, "Fam"))     // opens the workbook itself
+            {
+                src.Prepare();
+                Assert.True(src.Next());
+                Assert.Equal("Block", src["BlockName"]);
+            }
             using (var doc = SpreadsheetDocument.Open(file, false))
             {
                 var ws = doc.WorkbookPart.WorksheetParts.First(p => p.DrawingsPart != null);

@@ -487,7 +487,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                     JSONPartFamily jpf = pft.FamilyJSON;
 
                     string familyName = jpf.PartFamilyLocalName;
-                    string partclass = jpf.Properties["PartFamilyClassName"].ToString();
+                    string partclass = jpf.GetPropertyValue<String>("PartFamilyClassName", String.Empty);
                     processing.CurrentKey = familyName;
 
                     // An empty family is reported once and skipped. It is not counted among

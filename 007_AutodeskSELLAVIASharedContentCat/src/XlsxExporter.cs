@@ -416,10 +416,10 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                                     string PortSuffix = PortSet.Value[0];
                                     Units outXlsUnit = catalogTemp.Settings.Unit.Equals("in") ? Units.In : Units.mm;
 
-                                    // When the template has no port properties, a default one is
-                                    // created and added to the template itself. This changes the
-                                    // template being exported and makes the block below run.
-                                    if (workingPartDef.OptionalProperties.PortProps.Count <= 0)
+                                    // When the template has no port properties for this port, a
+                                    // default one is created and added to the template itself. This
+                                    // changes the template being exported and makes the block below run.
+                                    if (workingPartDef.OptionalProperties.PortProps.Count <= PortSet.Key)
                                     {
                                         PortProperty portPropertySet = new PortProperty();
                                         portPropertySet.Parent = workingPartDef;

@@ -734,9 +734,14 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                                 {
                                     actPRecord.SetValue("PartFamilyBaseId", previousPartFamilyGuid);
                                     String copySuffix = String.Format(" ({0})", Resources.IDS_COPY);
-                                    actPartFamily.SetValue("PartFamilyGlobalName", actPartFamily.GetPropertyValue<String>("PartFamilyGlobalName", String.Empty) + copySuffix);
-                                    actfamilyname = actfamilyname + copySuffix;
-                                    actPartFamily.SetValue("PartFamilyLocalName", actfamilyname);
+                                    // The family is renamed once, on its first row; later rows
+                                    // take the renamed local name.
+                                    if (updatePartFamilies)
+                                    {
+                                        actPartFamily.SetValue("PartFamilyGlobalName", actPartFamily.GetPropertyValue<String>("PartFamilyGlobalName", String.Empty) + copySuffix);
+                                        actPartFamily.SetValue("PartFamilyLocalName", actfamilyname + copySuffix);
+                                    }
+                                    actfamilyname = actPartFamily.GetPropertyValue<String>("PartFamilyLocalName", String.Empty);
                                     actPRecord.SetValue("PartSizeLocalName", actPRecord.GetPropertyValue<String>("PartSizeLocalName", String.Empty) + copySuffix);
                                 }
 
@@ -787,25 +792,28 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                                 }
                                 
                             }
-                            // Throws when the sheet produced no family, and the outer catch then
-                            // ends the reload for all remaining sheets.
-                            actPartFamilyTemplate.Update(actPartFamily);
-
-                            //Set flag to indicate that this PartFamily is not shareable - it would break the R-Style Geometry Template
-                            actPartFamilyTemplate.FamilyJSONDirty = true;
-
-                            actPartFamilyTemplate.PartFamilyGlobalName = actfamilyglobalname;
-                            actPartFamilyTemplate.PartFamilyLocalName = actfamilyname;
-
-                            if (!actTemplateFound)
+                            // A sheet whose rows name no family class produced no family and leaves
+                            // the catalog template as it is.
+                            if (actPartFamily != null)
                             {
-                                // New and found templates go into the current catalog template,
-                                // even when another template was passed in.
-                                CurrentCatalogTemplate.Template.AddFamily(actPartFamilyTemplate);
-                            }
-                            else
-                            {
-                                CurrentCatalogTemplate.Template.UpdateFamily(actPartFamilyTemplate);
+                                actPartFamilyTemplate.Update(actPartFamily);
+
+                                //Set flag to indicate that this PartFamily is not shareable - it would break the R-Style Geometry Template
+                                actPartFamilyTemplate.FamilyJSONDirty = true;
+
+                                actPartFamilyTemplate.PartFamilyGlobalName = actfamilyglobalname;
+                                actPartFamilyTemplate.PartFamilyLocalName = actfamilyname;
+
+                                if (!actTemplateFound)
+                                {
+                                    // New and found templates go into the current catalog template,
+                                    // even when another template was passed in.
+                                    CurrentCatalogTemplate.Template.AddFamily(actPartFamilyTemplate);
+                                }
+                                else
+                                {
+                                    CurrentCatalogTemplate.Template.UpdateFamily(actPartFamilyTemplate);
+                                }
                             }
 
                             // Restores the entry schema once the sheet is done, so the next sheet
@@ -835,7 +843,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder
                     }
 
                 }
-                catch (Exception) { }
+                // A failed reload is reported like a workbook that cannot be opened, so callers
+                // do not take it as read.
+                catch (Exception) { options |= TaskDialogOptions.IsReadOnly; }
                 return options;
             }
         }

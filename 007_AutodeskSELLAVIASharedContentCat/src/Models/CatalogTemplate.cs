@@ -404,9 +404,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.Models
 				eCatalog = new CatalogIndex(catalogFullName);
 			}
 
-			// Settings come from the current template, not actTemplate; an existing index supplies
-			// the description only when those settings are null.
-			CatalogTemplateSettings settings = CurrentCatalogTemplate.Template.Settings;
+			// Settings come from actTemplate; an existing index supplies the description only when
+			// those settings are null.
+			CatalogTemplateSettings settings = actTemplate.Settings;
 			if (null == settings) {
 				settings = new CatalogTemplateSettings();
 				if (null != eCatalog) {	// existing Catalog

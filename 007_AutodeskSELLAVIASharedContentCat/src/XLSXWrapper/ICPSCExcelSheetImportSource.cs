@@ -14,6 +14,7 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.XLSXWrapper
         string m_worksheetName;
         ICPSCXlsxReader m_reader;
         ICPSCExcelWrapper m_wrapper;
+        bool m_ownsWrapper;
 
         /// <summary>
         /// This constructor initialize the Excel file name and sheet name
@@ -22,8 +23,9 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.XLSXWrapper
         /// <param name="sheetname">worksheet name</param>
         public ICPSCExcelSheetImportSource(string filename, string sheetname)
         {
-            // This constructor leaves the wrapper null, so Prepare would build a reader on a null
-            // wrapper.
+            // The workbook is opened here and closed again by Dispose.
+            m_wrapper = new ICPSCExcelWrapper(filename, true);
+            m_ownsWrapper = true;
             m_workbookName = filename;
             m_worksheetName = sheetname;
         }
@@ -74,6 +76,8 @@ namespace Autodesk.SELLAVIASharedContent.CatalogBuilder.XLSXWrapper
             if (m_reader != null)
                 m_reader.Close();
             m_reader = null;
+            if (m_ownsWrapper)
+                m_wrapper.Dispose();
         }
 
         /// <summary>
